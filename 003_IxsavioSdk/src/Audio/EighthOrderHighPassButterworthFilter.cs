@@ -1,0 +1,55 @@
+namespace Ixsavio.Sdk.Audio
+{
+
+    /// <summary>
+    /// Cascade several 2nd-order sections.
+    /// </summary>
+    class EighthOrderHighPassButterworthFilter
+    {
+        /// <summary>
+        /// Four second-order sections in series give eighth order. Each section keeps its own
+        /// history, so order and instances must not be shared.
+        /// </summary>
+        private readonly SecondOrderHighPassButtersworthFilter[] cascadeFilters = new SecondOrderHighPassButtersworthFilter[4];
+
+        public EighthOrderHighPassButterworthFilter(float frequency, float sampleFrequency)
+        {
+
+            for (int i = 0; i < 4; i++)
+            {
+
+                cascadeFilters[i] = new SecondOrderHighPassButtersworthFilter(frequency, sampleFrequency);
+
+            }
+        }
+
+        /// <summary>
+        /// Clears the history of every section. Do this when the input stream restarts to avoid
+        /// transients from old samples.
+        /// </summary>
+        public void Reset()
+        {
+            foreach (SecondOrderHighPassButtersworthFilter filter in cascadeFilters)
+            {
+
+                filter.Reset();
+
+            }
+        }
+
+        public float FilterSample(float sample)
+        {
+
+            // The output of each section feeds the next, so every sample must pass through all
+            // four in sequence.
+            foreach (SecondOrderHighPassButtersworthFilter filter in cascadeFilters)
+            {
+
+                sample = (float)filter.FilterSample(sample);
+
+            }
+
+            return sample;
+        }
+    }
+}

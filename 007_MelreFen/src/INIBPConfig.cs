@@ -1,0 +1,34 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace MelreFen
+{
+    /// <summary>
+    /// Configuration interface for blood-pressure settings; extends ISDKConfig, so base slots
+    /// precede these.
+    /// </summary>
+    [ComImport]
+    [Guid("98C02F70-9EFD-4719-819E-54AAC5484D5E")]
+    [InterfaceType(ComInterfaceType.InterfaceIsDual)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual
+        | TypeLibTypeFlags.FNonExtensible)]
+    public interface INIBPConfig
+        : ISDKConfig
+    {
+        /// <summary>
+        /// Loads settings, optionally limited to a parameter set passed as a VARIANT.
+        /// </summary>
+        [DispId(21)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void Read([In, Optional
+            , MarshalAs(UnmanagedType.Struct)] object pParamSet);
+        /// <summary>
+        /// Runs a configuration command with an optional VARIANT argument.
+        /// </summary>
+        [DispId(22)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void Execute([In] WASDKCommandID commandID
+            , [In, Optional, MarshalAs(UnmanagedType.Struct)] object pParams);
+    }
+}
