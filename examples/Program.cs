@@ -1,0 +1,11 @@
+// Examples: one short file per part, chosen by the first argument.
+return args.FirstOrDefault() switch
+{
+    _ => Usage(),
+};
+
+static int Usage()
+{
+    Console.Error.WriteLine("usage: dotnet run --project examples -- <part> [args]");
+    return 2;
+}
