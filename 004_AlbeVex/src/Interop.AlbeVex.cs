@@ -124,6 +124,79 @@ namespace AlbeVex
     }
     
     /// <summary>
+    ///   A device the SDK has found
+    ///</summary>
+    [ComImportAttribute()]
+    [TypeLibTypeAttribute(((short)(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)))]
+    [GuidAttribute("036867E6-AB88-4396-B737-20814898E031")]
+    public interface IDevice
+    {
+        ///<summary>
+        ///  The id that OnDeviceArrival and OnDeviceRemoval carry for this device
+        ///</summary>
+        [DispId(1)]
+        string SourceId
+        {
+            [DispId(1)]
+            [MethodImplAttribute(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+        }
+    }
+    
+    /// <summary>
+    ///   Devices found by the last scan, in the order they arrived
+    ///</summary>
+    [ComImportAttribute()]
+    [TypeLibTypeAttribute(((short)(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)))]
+    [GuidAttribute("260921FF-3DD1-41DD-9CDA-D6586862E518")]
+    public interface IDevices
+    {
+        ///<summary>
+        ///  Device at a zero-based index
+        ///</summary>
+        [DispId(0)]
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        IDevice Item([In] int Index);
+        
+        [DispId(1)]
+        int Count
+        {
+            [DispId(1)]
+            [MethodImplAttribute(MethodImplOptions.InternalCall)]
+            get;
+        }
+    }
+    
+    /// <summary>
+    ///   Vitals interface; the DispIds are those of VitalsClass
+    ///</summary>
+    [ComImportAttribute()]
+    [TypeLibTypeAttribute(((short)(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)))]
+    [GuidAttribute("6624692C-B780-4C3A-BEF0-006F7520AB65")]
+    public interface IVitals
+    {
+        [DispId(1)]
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        IDevice Connect([In, Optional, DefaultParameterValue(false)] bool Synch);
+        
+        [DispId(23)]
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        IDevices GetDevices();
+        
+        [DispId(24)]
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void Disconnect();
+        
+        [DispId(25)]
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void ScanDevices([In, Optional, DefaultParameterValue(false)] bool Synch);
+    }
+    
+    /// <summary>
     ///  Vitals events interface
     ///</summary>
     [ComImportAttribute()]
@@ -163,7 +236,37 @@ namespace AlbeVex
     /// source interface.
     /// </summary>
     [ComVisible(false)]
+    public delegate void _IVitalsEvents_OnDeviceArrivalEventHandler([In, MarshalAs(UnmanagedType.BStr)] string SourceId);
+
+    [ComVisible(false)]
+    public delegate void _IVitalsEvents_OnDeviceRemovalEventHandler([In, MarshalAs(UnmanagedType.BStr)] string SourceId);
+
+    [ComVisible(false)]
     public delegate void _IVitalsEvents_OnDeviceScanCompleteEventHandler();
+
+    /// <summary>
+    ///   Managed events over _IVitalsEvents, one for each of its methods
+    ///</summary>
+    [ComVisible(false)]
+    [TypeLibTypeAttribute(((short)(TypeLibTypeFlags.FHidden)))]
+    public interface _IVitalsEvents_Event
+    {
+        event _IVitalsEvents_OnDeviceArrivalEventHandler OnDeviceArrival;
+        
+        event _IVitalsEvents_OnDeviceRemovalEventHandler OnDeviceRemoval;
+        
+        event _IVitalsEvents_OnDeviceScanCompleteEventHandler OnDeviceScanComplete;
+    }
+    
+    /// <summary>
+    ///   Vitals coclass interface; new Vitals() creates a VitalsClass
+    ///</summary>
+    [ComImportAttribute()]
+    [GuidAttribute("6624692C-B780-4C3A-BEF0-006F7520AB65")]
+    [CoClassAttribute(typeof(VitalsClass))]
+    public interface Vitals : IVitals, _IVitalsEvents_Event
+    {
+    }
 
     /// <summary>
     /// Creatable COM class; its events are raised through _IVitalsEvents, named by the
@@ -201,5 +304,11 @@ namespace AlbeVex
         [DispId(25)]
         [MethodImplAttribute(MethodImplOptions.InternalCall)]
         public virtual extern void ScanDevices([In, Optional, DefaultParameterValue(false)] bool Synch);
+        
+        public virtual extern event _IVitalsEvents_OnDeviceArrivalEventHandler OnDeviceArrival;
+        
+        public virtual extern event _IVitalsEvents_OnDeviceRemovalEventHandler OnDeviceRemoval;
+        
+        public virtual extern event _IVitalsEvents_OnDeviceScanCompleteEventHandler OnDeviceScanComplete;
     }
 }
