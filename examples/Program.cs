@@ -1,6 +1,7 @@
 // Examples: one short file per part, chosen by the first argument.
 return args.FirstOrDefault() switch
 {
+    "004" => VitalsExample.Run(args[1..]),
     _ => Usage(),
 };
 
