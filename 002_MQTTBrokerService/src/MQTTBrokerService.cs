@@ -5,6 +5,7 @@ using Microsoft.Extensions.Hosting;
 using MQTTBrokerService.Auth;
 using MQTTBrokerService.Certificates;
 using MQTTBrokerService.Connection;
+using MQTTBrokerService.GatewayOnboarding;
 using MQTTBrokerService.Logging;
 using MQTTBrokerService.Messaging;
 using MQTTBrokerService.Models;
@@ -1120,6 +1121,64 @@ namespace MQTTBrokerService
             if (details.KeyAccessError != null)
             {
                 _logger.Log("    Warning: Could not access private key details: " + details.KeyAccessError, "WARN");
+            }
+        }
+
+        /// <summary>
+        /// Re-reads the configuration every 15 s and, when the device identity (provisioning,
+        /// environment, certificate, client id, IdP host) differs from the one this process
+        /// started with, restarts the service so it comes back with the new identity. Each restart
+        /// needs the governor's consent and is recorded before it is scheduled; a refused or failed
+        /// restart keeps the current identity and is tried again after
+        /// <see cref="FailedRestartRetryInterval"/>. Ends on cancellation.
+        /// </summary>
+        private async Task MonitorDeviceIdentityAsync(CancellationToken stop)
+        {
+            var current = DeviceIdentity.From(_config);
+            var nextAttempt = DateTimeOffset.MinValue;
+
+            while (true)
+            {
+                try
+                {
+                    await Task.Delay(TimeSpan.FromSeconds(15), stop);
+                }
+                catch (OperationCanceledException)
+                {
+                    return;
+                }
+
+                var loaded = TryLoadConfiguration();
+                if (loaded is null)
+                {
+                    continue;
+                }
+
+                var identity = DeviceIdentity.From(loaded);
+                var now = DateTimeOffset.UtcNow;
+                if (identity == current || now < nextAttempt)
+                {
+                    continue;
+                }
+
+                var reason = $"device identity {current} -> {identity}";
+                _logger.Log("Device identity changed: " + reason, "INFO");
+
+                if (!_restartGovernor.IsRestartAllowed(now))
+                {
+                    _logger.Log("Restart refused: too many restarts in the last hour; keeping the current identity, " +
+                                $"next try in {FailedRestartRetryInterval.TotalMinutes:0} min", "WARN");
+                    nextAttempt = now + FailedRestartRetryInterval;
+                    continue;
+                }
+
+                _restartGovernor.RecordRestart(now);
+                if (ServiceRestarter.ScheduleRestart(reason, _logger))
+                {
+                    _lifetime.StopApplication();
+                    return;
+                }
+                nextAttempt = now + FailedRestartRetryInterval;
             }
         }
 

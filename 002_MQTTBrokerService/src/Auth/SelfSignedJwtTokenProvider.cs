@@ -3,6 +3,7 @@ using System.Buffers.Binary;
 using System.Security.Cryptography;
 using System.Text.Json;
 using Microsoft.IdentityModel.Tokens;
+using MQTTBrokerService.GatewayOnboarding;
 
 namespace MQTTBrokerService.Auth;
 

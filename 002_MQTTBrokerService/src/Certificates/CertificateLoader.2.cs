@@ -28,7 +28,7 @@ namespace MQTTBrokerService.Certificates;
 /// contained a comma.)
 /// </para>
 /// </remarks>
-public static class CertificateLoader
+public static partial class CertificateLoader
 {
     /// <summary>
     /// Scan cert stores for an mTLS certificate matching

@@ -4,32 +4,8 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace MQTTBrokerService.Certificates;
 
-public static class CertificateLoader
+public static partial class CertificateLoader
 {
-    /// <summary>
-    /// Loads a certificate from the Windows certificate store by thumbprint.
-    /// Searches specified store location (LocalMachine or CurrentUser).
-    /// </summary>
-    public static X509Certificate2? LoadByThumbprint(string thumbprint, string storeLocation)
-    {
-        // Any value other than "CurrentUser", in any case, falls back to LocalMachine.
-        var location = storeLocation.Equals("CurrentUser", StringComparison.OrdinalIgnoreCase)
-            ? StoreLocation.CurrentUser
-            : StoreLocation.LocalMachine;
-
-        using var store = new X509Store(StoreName.My, location);
-        store.Open(OpenFlags.ReadOnly);
-
-        // validOnly false returns expired or untrusted certificates too; only the first match is
-        // used.
-        var certs = store.Certificates.Find(
-            X509FindType.FindByThumbprint,
-            thumbprint,
-            validOnly: false);
-
-        return certs.Count > 0 ? certs[0] : null;
-    }
-
     /// <summary>
     /// Loads a certificate by thumbprint, searching LocalMachine first then CurrentUser.
     /// </summary>
@@ -44,27 +20,6 @@ public static class CertificateLoader
 
         // Fall back to CurrentUser
         return LoadByThumbprint(thumbprint, "CurrentUser");
-    }
-
-    /// <summary>
-    /// Extracts the Common Name (CN) from an X.509 certificate subject.
-    /// </summary>
-    public static string ExtractCNFromSubject(string subject)
-    {
-        var parts = subject.Split(',');
-        foreach (var part in parts)
-        {
-            var trimmed = part.Trim();
-            if (trimmed.StartsWith("CN=", StringComparison.OrdinalIgnoreCase))
-            {
-                // Returns the first CN found; a subject with a comma inside a quoted value is
-                // split there, so such a CN comes back truncated.
-                return trimmed.Substring(3).Trim();
-            }
-        }
-
-        // Throws rather than returning null when no CN part exists.
-        throw new InvalidOperationException($"Could not extract CN from certificate subject: {subject}");
     }
 
     public static CertificateDetails GetDetails(X509Certificate2 cert)
@@ -99,15 +54,15 @@ public static class CertificateLoader
         }
 
         return new CertificateDetails(
-            Subject: cert.GetNameInfo(X509NameType.SimpleName, forIssuer: false),
-            Thumbprint: cert.Thumbprint,
-            Issuer: cert.Issuer,
-            NotBefore: cert.NotBefore,
-            NotAfter: cert.NotAfter,
-            HasPrivateKey: cert.HasPrivateKey,
-            Exportable: exportable,
-            KeyContainerPath: keyPath,
-            KeyError: keyError
+            subjectCN: cert.GetNameInfo(X509NameType.SimpleName, forIssuer: false),
+            thumbprint: cert.Thumbprint,
+            issuer: cert.Issuer,
+            notBefore: cert.NotBefore,
+            notAfter: cert.NotAfter,
+            hasPrivateKey: cert.HasPrivateKey,
+            isExportable: exportable,
+            keyFilePath: keyPath,
+            keyAccessError: keyError
         );
     }
 }

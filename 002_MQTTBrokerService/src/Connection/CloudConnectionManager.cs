@@ -5,6 +5,7 @@ using MQTTnet;
 using MQTTnet.Formatter;
 using MQTTnet.Protocol;
 using MQTTBrokerService.Configuration;
+using MQTTBrokerService.GatewayOnboarding;
 using MQTTBrokerService.Logging;
 using MQTTBrokerService.Status;
 
@@ -152,7 +153,7 @@ public sealed class CloudConnectionManager : IDisposable
     {
         // The status goes through the current client instance. With no client, nothing is sent.
         return _client != null
-            ? _statusPublisher.PublishCloudStatusAsync(_client, isOnline: true, stop)
+            ? _statusPublisher.PublishCloudStatusAsync(_client, online: true, stop)
             : Task.CompletedTask;
     }
 
@@ -162,7 +163,7 @@ public sealed class CloudConnectionManager : IDisposable
     public Task PublishOfflineStatusAsync(CancellationToken stop)
     {
         return _client != null
-            ? _statusPublisher.PublishCloudStatusAsync(_client, isOnline: false, stop)
+            ? _statusPublisher.PublishCloudStatusAsync(_client, online: false, stop)
             : Task.CompletedTask;
     }
 
