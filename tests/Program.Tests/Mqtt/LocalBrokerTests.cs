@@ -1,0 +1,109 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using MQTTnet;
+using MQTTnet.Protocol;
+using Xunit;
+
+namespace Program.Tests.Mqtt;
+
+public class LocalBrokerTests
+{
+    // M1: the service, started as its program, carries messages between a TCP client on
+    // LocalBroker:Port and a WebSocket client on /mqtt at LocalBroker:WebSocketPort.
+    [Fact]
+    public async Task Broker_carries_messages_between_tcp_and_websocket_clients()
+    {
+        var tcpPort = FreePort();
+        var wsPort = FreePort();
+        var logDir = Path.Combine(Path.GetTempPath(), "m1-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        var output = new ConcurrentQueue<string>();
+
+        var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (var arg in new[]
+                 {
+                     "exec", typeof(MQTTBrokerService.VersionInfo).Assembly.Location,
+                     $"--LocalBroker:Port={tcpPort}", $"--LocalBroker:WebSocketPort={wsPort}", $"--FileLogging:LogPath={logDir}"
+                 })
+        {
+            start.ArgumentList.Add(arg);
+        }
+
+        using var service = Process.Start(start)!;
+        service.OutputDataReceived += (_, e) => output.Enqueue(e.Data ?? "");
+        service.ErrorDataReceived += (_, e) => output.Enqueue(e.Data ?? "");
+        service.BeginOutputReadLine();
+        service.BeginErrorReadLine();
+        try
+        {
+            var factory = new MqttClientFactory();
+            using var tcp = factory.CreateMqttClient();
+            using var ws = factory.CreateMqttClient();
+            await ConnectAsync(service, output, tcp, new MqttClientOptionsBuilder()
+                .WithTcpServer("127.0.0.1", tcpPort).WithClientId("m1-tcp").Build());
+            await ConnectAsync(service, output, ws, new MqttClientOptionsBuilder()
+                .WithWebSocketServer(o => o.WithUri($"ws://127.0.0.1:{wsPort}/mqtt")).WithClientId("m1-ws").Build());
+
+            Assert.Equal("from tcp", await RoundTripAsync(tcp, ws, "m1/tcp-to-ws", "from tcp"));
+            Assert.Equal("from ws", await RoundTripAsync(ws, tcp, "m1/ws-to-tcp", "from ws"));
+        }
+        finally
+        {
+            service.Kill(entireProcessTree: true);
+            await service.WaitForExitAsync();
+            if (Directory.Exists(logDir))
+            {
+                Directory.Delete(logDir, recursive: true);
+            }
+        }
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    // The service needs a moment to start listening, so the first connects may be refused.
+    private static async Task ConnectAsync(Process service, ConcurrentQueue<string> output, IMqttClient client, MqttClientOptions options)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(30);
+        while (true)
+        {
+            try
+            {
+                using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(5));
+                await client.ConnectAsync(options, timeout.Token);
+                return;
+            }
+            catch (Exception) when (!service.HasExited && DateTime.UtcNow < deadline)
+            {
+                await Task.Delay(200);
+            }
+            catch (Exception ex)
+            {
+                throw new Xunit.Sdk.XunitException($"Could not connect ({ex.Message}); service output:\n{string.Join("\n", output)}");
+            }
+        }
+    }
+
+    private static async Task<string> RoundTripAsync(IMqttClient publisher, IMqttClient subscriber, string topic, string payload)
+    {
+        var received = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        subscriber.ApplicationMessageReceivedAsync += e =>
+        {
+            if (e.ApplicationMessage.Topic == topic)
+            {
+                received.TrySetResult(e.ApplicationMessage.ConvertPayloadToString());
+            }
+            return Task.CompletedTask;
+        };
+        await subscriber.SubscribeAsync(topic, MqttQualityOfServiceLevel.AtLeastOnce);
+        await publisher.PublishStringAsync(topic, payload, MqttQualityOfServiceLevel.AtLeastOnce);
+        return await received.Task.WaitAsync(TimeSpan.FromSeconds(10));
+    }
+}
