@@ -75,7 +75,7 @@ namespace BluetoothWinRT
 			catch (Exception ex)
 			{
 				// Exceptions are only logged; no pairing result event is raised for them.
-				string logMessage = "Exception while pairing Bluetooth LE Device " + deviceInfo.Name + ": " + ex.Message;
+				string logMessage = "Exception while pairing Bluetooth LE Device " + deviceInfo?.Name + ": " + ex.Message;
 				PrintLog(logMessage);
 			}
 
