@@ -60,5 +60,24 @@ namespace MelreFen
         [return: MarshalAs(UnmanagedType.Interface)]
         WAErrorData GetErrorData
             ([In, Optional, MarshalAs(UnmanagedType.Struct)] object pParams);
+        /// <summary>
+        /// Name and version of the module picked by the species parameter of the last Request.
+        /// </summary>
+        [DispId(1)]
+        string Description
+        {
+            [DispId(1)]
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+        }
+        [DispId(2)]
+        string Version
+        {
+            [DispId(2)]
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+        }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using System.Runtime.InteropServices.CustomMarshalers;
 
 namespace MelreFen
 {
@@ -25,7 +24,7 @@ namespace MelreFen
         [DispId(-4)]
         [TypeLibFunc(TypeLibFuncFlags.FRestricted)]
         [return: MarshalAs(UnmanagedType.CustomMarshaler
-            , MarshalTypeRef = typeof(EnumeratorToEnumVariantMarshaler))]
+            , MarshalType = "System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler, CustomMarshalers, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
         [MethodImpl(MethodImplOptions.InternalCall)]
         new IEnumerator GetEnumerator();
         /// <summary>

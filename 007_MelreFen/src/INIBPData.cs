@@ -52,5 +52,44 @@ namespace MelreFen
         [return: MarshalAs(UnmanagedType.Interface)]
         WAErrorData GetErrorData([In, Optional
             , MarshalAs(UnmanagedType.Struct)] object pParams);
+        /// <summary>
+        /// The reading latched by the last Request: its status, then pressures in the display unit
+        /// and the pulse rate. The properties number from DispId 1, apart from the methods above.
+        /// </summary>
+        [DispId(1)]
+        DataStatus Status
+        {
+            [DispId(1)]
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
+        [DispId(2)]
+        int Systolic
+        {
+            [DispId(2)]
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
+        [DispId(3)]
+        int Diastolic
+        {
+            [DispId(3)]
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
+        [DispId(4)]
+        int HR
+        {
+            [DispId(4)]
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
+        [DispId(5)]
+        int MAP
+        {
+            [DispId(5)]
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
     }
 }

@@ -559,6 +559,28 @@ namespace MelreFen {
         [System.Runtime.InteropServices.DispIdAttribute(((int)(25)))]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         WAErrorData GetErrorData([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParams) ;
+        /// <summary>
+        /// Status of the reading latched by the last Request, its pulse rate and its saturation in
+        /// percent.
+        /// </summary>
+        [System.Runtime.InteropServices.DispIdAttribute(((int)(1)))]
+        DataStatus Status {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [System.Runtime.InteropServices.DispIdAttribute(((int)(1)))]
+            get;
+        }
+        [System.Runtime.InteropServices.DispIdAttribute(((int)(2)))]
+        int HR {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [System.Runtime.InteropServices.DispIdAttribute(((int)(2)))]
+            get;
+        }
+        [System.Runtime.InteropServices.DispIdAttribute(((int)(3)))]
+        int Sat {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [System.Runtime.InteropServices.DispIdAttribute(((int)(3)))]
+            get;
+        }
     }
     
     /// <summary>

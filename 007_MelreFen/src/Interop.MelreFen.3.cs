@@ -126,6 +126,13 @@ namespace MelreFen
         [return: MarshalAs(UnmanagedType.Interface)]
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x19)]
         new WAErrorData GetErrorData([MarshalAs(UnmanagedType.Struct), Optional, In] object pParams);
+        /// <summary>
+        /// Status of the reading latched by the last Request and the temperature in the display unit.
+        /// </summary>
+        [DispId(1)]
+        DataStatus Status { [MethodImpl(MethodImplOptions.InternalCall), DispId(1)] get; }
+        [DispId(2)]
+        float TEMPERATURE { [MethodImpl(MethodImplOptions.InternalCall), DispId(2)] get; }
     }
 
     /// <summary>

@@ -170,6 +170,10 @@ namespace MelreFen
         [return: MarshalAs(UnmanagedType.Interface)]
         [MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern WADeviceData Item([In] int Index);
+
+        public virtual extern event _IDevicesEvents_DeviceArrivalEventHandler DeviceArrival;
+
+        public virtual extern event _IDevicesEvents_DeviceRemovalEventHandler DeviceRemoval;
     }
     
     /// <summary>
@@ -334,6 +338,24 @@ namespace MelreFen
         [return: MarshalAs(UnmanagedType.Interface)]
         [MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern WAErrorData GetErrorData([In, Optional, MarshalAs(UnmanagedType.Struct)] object pParams);
+
+        [DispId(1)]
+        public virtual extern string Description
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(1)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+        }
+
+        [DispId(2)]
+        public virtual extern string Version
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(2)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+        }
     }
     
     /// <summary>
@@ -426,6 +448,46 @@ namespace MelreFen
         [return: MarshalAs(UnmanagedType.Interface)]
         [MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern WAErrorData GetErrorData([In, Optional, MarshalAs(UnmanagedType.Struct)] object pParams);
+
+        [DispId(1)]
+        public virtual extern DataStatus Status
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(1)]
+            get;
+        }
+
+        [DispId(2)]
+        public virtual extern int Systolic
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(2)]
+            get;
+        }
+
+        [DispId(3)]
+        public virtual extern int Diastolic
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(3)]
+            get;
+        }
+
+        [DispId(4)]
+        public virtual extern int HR
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(4)]
+            get;
+        }
+
+        [DispId(5)]
+        public virtual extern int MAP
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(5)]
+            get;
+        }
     }
     
     /// <summary>

@@ -403,6 +403,8 @@ namespace MelreFen
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         [System.Runtime.InteropServices.DispId(13)]
         public virtual extern int GetCount();
+
+        public virtual extern event _ISessionDataEvents_DataArrivalEventHandler DataArrival;
     }
 
     /// <summary>
@@ -470,6 +472,30 @@ namespace MelreFen
         [System.Runtime.InteropServices.DispId(25)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         public virtual extern WAErrorData GetErrorData([System.Runtime.InteropServices.In, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct), System.Runtime.InteropServices.Optional()] object pParams);
+
+        [System.Runtime.InteropServices.DispId(1)]
+        public virtual extern DataStatus Status
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [System.Runtime.InteropServices.DispId(1)]
+            get;
+        }
+
+        [System.Runtime.InteropServices.DispId(2)]
+        public virtual extern int HR
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [System.Runtime.InteropServices.DispId(2)]
+            get;
+        }
+
+        [System.Runtime.InteropServices.DispId(3)]
+        public virtual extern int Sat
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [System.Runtime.InteropServices.DispId(3)]
+            get;
+        }
     }
 
     [System.Runtime.InteropServices.ComImport()]
@@ -517,6 +543,22 @@ namespace MelreFen
         [System.Runtime.InteropServices.DispId(25)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         public virtual extern WAErrorData GetErrorData([System.Runtime.InteropServices.In, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct), System.Runtime.InteropServices.Optional()] object pParams);
+
+        [System.Runtime.InteropServices.DispId(1)]
+        public virtual extern DataStatus Status
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [System.Runtime.InteropServices.DispId(1)]
+            get;
+        }
+
+        [System.Runtime.InteropServices.DispId(2)]
+        public virtual extern float TEMPERATURE
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [System.Runtime.InteropServices.DispId(2)]
+            get;
+        }
     }
 
     [System.Runtime.InteropServices.ComImport()]

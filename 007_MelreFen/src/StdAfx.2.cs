@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using System.Runtime.Versioning;
 
 namespace MelreFen
 {
@@ -34,4 +35,44 @@ namespace MelreFen
 
     [ComVisible(false)]
     public delegate void _IDevicesEvents_DeviceRemovalEventHandler([MarshalAs(UnmanagedType.BStr)] string bszDeviceID);
+
+    /// <summary>
+    /// Managed view of the _IDevicesEvents source: += and -= on a device collection attach handlers to
+    /// the server's connection point through the event provider.
+    /// </summary>
+    [ComEventInterface(typeof(_IDevicesEvents), typeof(_IDevicesEvents_EventProvider))]
+    [TypeLibType((short) 16)]
+    [ComVisible(false)]
+    public interface _IDevicesEvents_Event
+    {
+        event _IDevicesEvents_DeviceArrivalEventHandler DeviceArrival;
+        event _IDevicesEvents_DeviceRemovalEventHandler DeviceRemoval;
+    }
+
+    /// <summary>
+    /// The runtime makes one for a COM object when a handler is first added; each event is bound
+    /// to its DispId on _IDevicesEvents, so the server's calls reach the handlers.
+    /// </summary>
+    [SupportedOSPlatform("windows")]
+    internal sealed class _IDevicesEvents_EventProvider : _IDevicesEvents_Event
+    {
+        public _IDevicesEvents_EventProvider(object source)
+        {
+            m_source = source;
+        }
+
+        public event _IDevicesEvents_DeviceArrivalEventHandler DeviceArrival
+        {
+            add { ComEventsHelper.Combine(m_source, typeof(_IDevicesEvents).GUID, 1, value); }
+            remove { ComEventsHelper.Remove(m_source, typeof(_IDevicesEvents).GUID, 1, value); }
+        }
+
+        public event _IDevicesEvents_DeviceRemovalEventHandler DeviceRemoval
+        {
+            add { ComEventsHelper.Combine(m_source, typeof(_IDevicesEvents).GUID, 2, value); }
+            remove { ComEventsHelper.Remove(m_source, typeof(_IDevicesEvents).GUID, 2, value); }
+        }
+
+        private readonly object m_source;
+    }
 }
