@@ -52,6 +52,15 @@ namespace WelchAllynSDKWrapper
         }
 
         /// <summary>
+        /// Hands in the connectivity object that Initialize otherwise creates through COM.
+        /// </summary>
+        public WelchAllynControlClass(WAConnectivityATL connectivity)
+            : this()
+        {
+            m_welchAllynConnectivity = connectivity;
+        }
+
+        /// <summary>
         /// The finalizer only zeroes the stored pointers. The host owns the functions they point
         /// to, and nothing here frees them.
         /// </summary>
@@ -67,6 +76,30 @@ namespace WelchAllynSDKWrapper
             m_temperatureCallback = IntPtr.Zero;
             m_clearCallback = IntPtr.Zero;
             m_logCallback = IntPtr.Zero;
+        }
+
+        public bool Initialize()
+        {
+            try
+            {
+                if (m_welchAllynConnectivity == null)
+                {
+                    m_welchAllynConnectivity = new WAConnectivityATL();
+                }
+                m_welchAllynConnectivity.Connect(null);
+                m_welchAllynDevices = m_welchAllynConnectivity.GetDevices();
+
+                m_deviceArrival = new _IDevicesEvents_DeviceArrivalEventHandler(OnDeviceArrival);
+                m_deviceRemoval = new _IDevicesEvents_DeviceRemovalEventHandler(OnDeviceRemoval);
+                m_welchAllynDevices.DeviceArrival += m_deviceArrival;
+                m_welchAllynDevices.DeviceRemoval += m_deviceRemoval;
+            }
+            catch (Exception e)
+            {
+                PrintLog("Exception while connecting to SDK: " + e.Message);
+                return false;
+            }
+            return true;
         }
 
         public bool Uninitialize()
@@ -155,7 +188,7 @@ namespace WelchAllynSDKWrapper
             INIBPData nibpData = null;
             try
             {
-                nibpData = (INIBPData)m_deviceData.GetDatum().Item(WASDKObjectID.NIBPRoutine);
+                nibpData = (INIBPData)m_deviceData.GetDatum().Item(WASDKObjectID.WA_NIBPDataID);
                 nibpData.Request(null);
                 if (nibpData.Status == DataStatus.DS_SUCCESS)
                 {
@@ -195,7 +228,7 @@ namespace WelchAllynSDKWrapper
             ISpO2Data spO2Data = null;
             try
             {
-                spO2Data = (ISpO2Data)m_deviceData.GetDatum().Item(WASDKObjectID.SpO2);
+                spO2Data = (ISpO2Data)m_deviceData.GetDatum().Item(WASDKObjectID.WA_SpO2DataID);
                 spO2Data.Request(null);
                 if (spO2Data.Status == DataStatus.DS_SUCCESS)
                 {
@@ -228,7 +261,7 @@ namespace WelchAllynSDKWrapper
             ITempData tempData = null;
             try
             {
-                tempData = (ITempData)m_deviceData.GetDatum().Item(WASDKObjectID.Temperature);
+                tempData = (ITempData)m_deviceData.GetDatum().Item(WASDKObjectID.WA_TempDataID);
                 tempData.Request(null);
                 if (tempData.Status == DataStatus.DS_SUCCESS)
                 {
@@ -260,11 +293,11 @@ namespace WelchAllynSDKWrapper
 
             try
             {
-                IModuleData moduleData = m_deviceData.GetModules().Item(WASDKObjectID.Manuf_Spec);
-                ISDKParams sdkParams = moduleData.GetParams(WASDKParamSetID.PS_DEVICE_INFO);
+                IModuleData moduleData = m_deviceData.GetModules().Item(WASDKObjectID.WA_ModuleDataID);
+                ISDKParams sdkParams = moduleData.GetParams(WASDKParamSetID.WA_ModuleIndexerParamsID);
                 // Restricts the device-info request to the main module, so Description and Version
                 // describe that module.
-                sdkParams.Set(WASDKParamID.PI_UNSIGNED_SHORT, ModuleSpecies.MS_MAIN_MODULE);
+                sdkParams.Set(WASDKParamID.ModuleIndexerSpeciesParam, ModuleSpecies.DEVICE_FIRMWARE);
                 moduleData.Request(sdkParams);
                 string log = "GetFirmwareVersion(): Module: " + moduleData.Description + ", Version: " + moduleData.Version;
                 PrintLog(log);
