@@ -1,6 +1,7 @@
 // Examples: one short file per part, chosen by the first argument.
 return args.FirstOrDefault() switch
 {
+    "005" => VitalSigns.Run(),
     _ => Usage(),
 };
 
