@@ -1,8 +1,8 @@
 namespace MelreFen
 {
     /// <summary>
-    /// These enums keep the NONE and UNKNOWN markers at 0 and 1, as the other enums of the
-    /// component do; the values must match the server.
+    /// As in the other enums of the component, NONE is 0 and UNKNOWN is 1 wherever they occur;
+    /// the values must match the server.
     /// </summary>
     public enum ClinicianExtStatus
     {

@@ -1,4 +1,3 @@
-using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
@@ -101,7 +100,7 @@ namespace MelreFen
     }
 
     /// <summary>
-    /// Second interface of a device object; this interop calls none of its members.
+    /// Second interface of a device object; it declares no members here.
     /// </summary>
     [ComImport]
     [Guid("432F1383-9B95-4127-BCEB-93383F716AD3")]
