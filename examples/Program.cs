@@ -3,6 +3,7 @@ return args.FirstOrDefault() switch
 {
     "004" => VitalsExample.Run(args[1..]),
     "006" => BluetoothExample.Run(args.Skip(1).ToArray()),
+    "005" => VitalSigns.Run(),
     _ => Usage(),
 };
 
