@@ -329,10 +329,9 @@ namespace Ixsavio.Sdk
                     // recording is not suppressed.
                     _previousPercentage = 0;
                     Log.Debug(string.Format(Constants.StartRecording, fileName, recordingTime));
-                    // The secondsToRecord argument is given the recording time in seconds
-                    // multiplied by the sample rate, for example 10 seconds gives 40,000.
-                    var settings = new WavFileSettings(audioFormatTag: 1, sampleRate: SampleRate, bitsPerSample: 2,
-                        secondsToRecord: recordingTime * SampleRate);
+                    // 16-bit samples, as the data holds them; 10 seconds gives 80,000 bytes.
+                    var settings = new WavFileSettings(audioFormatTag: 1, sampleRate: SampleRate, bitsPerSample: 16,
+                        secondsToRecord: recordingTime);
                     WavFileStream = new WavFileStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.None,
                         settings.MaxBytesToRecord, FileOptions.SequentialScan, settings);
                     State = State | DeviceState.Recording;

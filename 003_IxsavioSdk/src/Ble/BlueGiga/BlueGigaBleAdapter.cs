@@ -365,10 +365,13 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
 
         protected void OnConnectionStateChanged(ConnectionStateChangedEventArgs eventArgs)
         {
-            // BeginInvoke makes subscribers run on a thread-pool thread, so the adapter callback
-            // thread never waits on them. The call goes through when there is exactly one
-            // subscriber; with more than one, BeginInvoke throws ArgumentException.
-            ConnectionStateChangedHandler?.BeginInvoke(this, eventArgs, null, null);
+            // Subscribers run on a thread-pool thread, so the adapter callback thread never waits
+            // on them.
+            var handler = ConnectionStateChangedHandler;
+            if (handler != null)
+            {
+                Task.Run(() => handler(this, eventArgs));
+            }
         }
 
         private void OnConnectionRestored()

@@ -251,9 +251,13 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
 
         protected void OnConnectionStateChanged(bool isConnected)
         {
-            // BeginInvoke raises the handlers on a thread-pool thread and nothing waits for them,
-            // so they may run after the state has changed again and in a different order.
-            connectionStatusChanged?.BeginInvoke(this, new ConnectionStatusEventArgs(isConnected), null, null);
+            // The handlers are raised on a thread-pool thread and nothing waits for them, so they
+            // may run after the state has changed again and in a different order.
+            var handler = connectionStatusChanged;
+            if (handler != null)
+            {
+                Task.Run(() => handler(this, new ConnectionStatusEventArgs(isConnected)));
+            }
         }
 
         protected void OnSignalLevelChanged(SignalLevelChangedEventArgs e)

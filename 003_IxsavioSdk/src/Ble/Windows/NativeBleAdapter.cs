@@ -368,9 +368,13 @@ namespace Ixsavio.Sdk.Ble.Windows
 
         protected void OnConnectionStateChanged(ConnectionStateChangedEventArgs eventArgs)
         {
-            // BeginInvoke runs the handlers asynchronously, so the monitoring loop does not wait
-            // for subscribers.
-            ConnectionStateChanged?.BeginInvoke(this, eventArgs, null, null);
+            // The handlers run on a thread-pool thread, so the monitoring loop does not wait for
+            // subscribers.
+            var handler = ConnectionStateChanged;
+            if (handler != null)
+            {
+                Task.Run(() => handler(this, eventArgs));
+            }
         }
 
         /// <summary>

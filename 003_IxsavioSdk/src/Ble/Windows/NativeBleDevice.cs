@@ -118,7 +118,7 @@ namespace Ixsavio.Sdk.Ble.Windows
                 }
 
                 return list;
-            }, blockCall: true, logMessage: "Failed to gather GATT services...");
+            }, rethrow: true, operationName: "Failed to gather GATT services...");
 
             return gattServices;
         }
@@ -162,7 +162,7 @@ namespace Ixsavio.Sdk.Ble.Windows
                 }
 
                 return result;
-            }, blockCall: true, logMessage: "Failed to gather GATT service...");
+            }, rethrow: true, operationName: "Failed to gather GATT service...");
 
             return gattService;
         }
@@ -172,7 +172,7 @@ namespace Ixsavio.Sdk.Ble.Windows
         /// </summary>
         public async Task PairAsync()
         {
-            await OperationExceptionHandler.ExecuteOperationAsync(nameof(PairAsync), PairAsyncInternal, blockCall: true, logMessage: "Failed to pair...");
+            await OperationExceptionHandler.ExecuteOperationAsync(nameof(PairAsync), PairAsyncInternal, rethrow: true, operationName: "Failed to pair...");
         }
                 
         /// <summary>
@@ -195,7 +195,7 @@ namespace Ixsavio.Sdk.Ble.Windows
         private void ThrowBleDeviceException(string errorMessage)
         {
             Log.Error(errorMessage);
-            throw new BleDeviceException(errorMessage, _bluetoothLeDevice.DeviceId);
+            throw new BleDeviceException(_bluetoothLeDevice.DeviceId, errorMessage);
         }
 
         private void OnConnectionStatusChanged(BluetoothLEDevice sender, object state)
@@ -205,7 +205,7 @@ namespace Ixsavio.Sdk.Ble.Windows
                 // The status is read from sender at event time, so subscribers get the state
                 // current when the event fires.
                 OnConnectionStateChanged(sender.ConnectionStatus == BluetoothConnectionStatus.Connected);
-            }, blockCall: true, logMessage: "Failed to invoke 'OnConnectionStatusChanged'...");
+            }, rethrow: true, operationName: "Failed to invoke 'OnConnectionStatusChanged'...");
         }
 
         protected void OnConnectionStateChanged(bool isConnected)

@@ -24,7 +24,7 @@ namespace Ixsavio.Sdk.Ble.Windows
             var isLowEnergyDevice = (bool?)deviceInformation.Properties["System.Devices.Aep.Bluetooth.Le.IsConnectable"] == true;
             var parentIsPaired = (bool?)deviceInformation.Properties["System.Devices.Aep.Bluetooth.Le.IsConnected"] == true;
                         
-            _deviceAdvertisement = new BleDeviceAdvertisement(id, name, isPaired, isLowEnergyDevice, parentIsPaired);
+            _deviceAdvertisement = new BleDeviceAdvertisement(id, name, isPaired, parentIsPaired, isLowEnergyDevice);
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace Ixsavio.Sdk.Ble.Windows
             var parentIsPaired = (bool?)DeviceInformation.Properties["System.Devices.Aep.Bluetooth.Le.IsConnected"] == true;
             // The existing advertisement is updated in place rather than replaced, so anyone
             // holding DeviceAdvertisement sees the new values.
-            deviceAdvertisement.Update(id, name, isPaired, isLowEnergyDevice, parentIsPaired);
+            deviceAdvertisement.Update(id, name, isPaired, parentIsPaired, isLowEnergyDevice);
         }
 
         private string GetIdFromDeviceInformationId(string id)

@@ -1,0 +1,24 @@
+using System;
+
+namespace Ixsavio.Sdk.Ble.Core
+{
+    /// <summary>
+    /// Chooses and creates the Bluetooth LE adapter, and watches for adapters coming and going.
+    /// </summary>
+    public interface IBleAdapterFactory
+    {
+        event EventHandler<AdapterAddedEventArgs> AdapterAdded;
+
+        event EventHandler<AdapterRemovedEventArgs> AdapterRemoved;
+
+        IBleAdapter CreateBleAdapter();
+
+        /// <summary>
+        /// Starts watching for adapters; AdapterAdded and AdapterRemoved report what appears and
+        /// goes.
+        /// </summary>
+        void StartScanning();
+
+        void StopScanning();
+    }
+}

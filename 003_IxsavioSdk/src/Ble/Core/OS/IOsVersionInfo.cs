@@ -1,0 +1,7 @@
+namespace Ixsavio.Sdk.Ble.Core.OS
+{
+    internal interface IOsVersionInfo
+    {
+        OsVersion GetOsVersion();
+    }
+}

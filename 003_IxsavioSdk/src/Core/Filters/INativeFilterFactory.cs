@@ -1,0 +1,7 @@
+namespace Ixsavio.Sdk.Core.Filters
+{
+    public interface INativeFilterFactory
+    {
+        INativeFilter CreateFilter();
+    }
+}

@@ -1,0 +1,47 @@
+namespace Ixsavio.Sdk.Core
+{
+    /// <summary>
+    /// Checks that packet sequence numbers follow each other. Numbers run from 0 to 15 and wrap, so
+    /// 15 is followed by 0.
+    /// </summary>
+    internal class SequenceCounter
+    {
+        private int _lastSequenceNumber = -1;
+        private ulong _totalSequenceNumberErrors;
+
+        /// <summary>
+        /// The last number received, or -1 before the first packet.
+        /// </summary>
+        internal int LastSequenceNumber => _lastSequenceNumber;
+
+        internal ulong TotalSequenceNumberErrors => _totalSequenceNumberErrors;
+
+        /// <summary>
+        /// Returns false, and counts an error, when the number is not the one after the last; the
+        /// first number after a Reset is always accepted. The number becomes the new last either
+        /// way, so one gap is reported once.
+        /// </summary>
+        internal bool Check(byte sequenceNumber)
+        {
+            var isNext = _lastSequenceNumber < 0 ||
+                         sequenceNumber == ((_lastSequenceNumber + 1) & IxsavioCore2.SequenceNumberMask);
+            if (!isNext)
+            {
+                _totalSequenceNumberErrors++;
+            }
+
+            _lastSequenceNumber = sequenceNumber;
+            return isNext;
+        }
+
+        /// <summary>
+        /// Starts a new run: the next number is accepted whatever it is, and the error total is
+        /// zero again.
+        /// </summary>
+        internal void Reset()
+        {
+            _lastSequenceNumber = -1;
+            _totalSequenceNumberErrors = 0;
+        }
+    }
+}

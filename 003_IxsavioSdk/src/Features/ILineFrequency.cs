@@ -1,0 +1,7 @@
+namespace Ixsavio.Sdk.Features
+{
+    public interface ILineFrequency
+    {
+        LineFrequency LineFrequency { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ixsavio.Sdk
+{
+    public enum IxsavioDeviceManagerState
+    {
+        Stopped,
+        Scanning
+    }
+}

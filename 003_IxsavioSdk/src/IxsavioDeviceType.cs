@@ -1,0 +1,9 @@
+namespace Ixsavio.Sdk
+{
+    public enum IxsavioDeviceType
+    {
+        Core,
+        Duo,
+        Core2
+    }
+}

@@ -1,0 +1,39 @@
+using Ixsavio.Sdk;
+using Ixsavio.Sdk.Ble.Core;
+using SimulatedBluetooth;
+using Xunit;
+
+namespace Program.Tests.Sdk;
+
+[Collection(SimulatedRadioCollection.Name)]
+public class DeviceManagerTests
+{
+    [Fact]
+    public async Task StartBleScan_NativeAdapter_AddsTheStethoscopeInRange()
+    {
+        var peripheral = new SimulatedPeripheral(0x00A1B2C3D4E5, "Ixsavio Core");
+        SimulatedRadio.Default.Add(peripheral);
+        try
+        {
+            using var manager = new IxsavioDeviceManager();
+            var added = new TaskCompletionSource<IIxsavioDevice>();
+            manager.IxsavioDeviceAdded += (_, e) => added.TrySetResult(e.IxsavioDevice);
+
+            manager.StartBleScan();
+
+            var device = await added.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Equal(BleAdapterType.Native, manager.ActiveAdapter.AdapterType);
+            Assert.Equal(IxsavioDeviceType.Core, device.DeviceType);
+            Assert.Equal("Ixsavio Core", device.Name);
+            Assert.Equal("00A1B2C3D4E5", device.Id);
+            Assert.Same(device, Assert.Single(manager.Devices));
+
+            manager.StopBleScan();
+            Assert.Equal(IxsavioDeviceManagerState.Stopped, manager.State);
+        }
+        finally
+        {
+            SimulatedRadio.Default.Remove(peripheral);
+        }
+    }
+}
