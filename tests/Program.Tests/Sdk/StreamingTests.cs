@@ -1,0 +1,81 @@
+using Ixsavio.Sdk;
+using SimulatedBluetooth;
+using Xunit;
+
+namespace Program.Tests.Sdk;
+
+[Collection(SimulatedRadioCollection.Name)]
+public class StreamingTests
+{
+    internal static short[] Tone(double frequency, int amplitude, int sampleRate, double seconds)
+    {
+        return Enumerable.Range(0, (int)(sampleRate * seconds))
+            .Select(i => (short)(amplitude * Math.Sin(2 * Math.PI * frequency * i / sampleRate)))
+            .ToArray();
+    }
+
+    internal static short[] Samples(IReadOnlyList<byte> bytes)
+    {
+        var samples = new short[bytes.Count / 2];
+        for (var i = 0; i < samples.Length; i++)
+        {
+            samples[i] = (short)(bytes[2 * i] | (bytes[2 * i + 1] << 8));
+        }
+        return samples;
+    }
+
+    /// <summary>
+    /// Frequency from the rising zero crossings of the samples.
+    /// </summary>
+    internal static double Frequency(short[] samples, int sampleRate)
+    {
+        var crossings = new List<int>();
+        for (var i = 1; i < samples.Length; i++)
+        {
+            if (samples[i - 1] < 0 && samples[i] >= 0)
+            {
+                crossings.Add(i);
+            }
+        }
+        return (crossings.Count - 1) * (double)sampleRate / (crossings[^1] - crossings[0]);
+    }
+
+    [Fact]
+    public async Task StartStreamDataAsync_DeliversTheDevicesToneAndItsRate()
+    {
+        using var stethoscope = new SimulatedStethoscope(StethoscopeModel.Core, 0x00A1B2C3D4E6);
+        stethoscope.Audio = Tone(200, 8000, SimulatedStethoscope.SampleRate, 1);
+        SimulatedRadio.Default.Add(stethoscope.Peripheral);
+        try
+        {
+            using var manager = new IxsavioDeviceManager();
+            var device = manager.CreateIxsavioDevice("00A1B2C3D4E6", IxsavioDeviceType.Core);
+            await device.ConnectAsync();
+            var audio = new List<byte>();
+            device.DeviceDataReceived += (_, e) => { lock (audio) { audio.AddRange(e.Data.StethoscopeData); } };
+            var rate = new TaskCompletionSource<ushort>();
+            device.SampleRateUpdate += (_, e) => { if (e.SamplesPerSecond > 0) { rate.TrySetResult(e.SamplesPerSecond); } };
+
+            await device.StartStreamDataAsync();
+            var packetsPerSecond = await rate.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            await device.StopStreamingDataAsync();
+            await device.DisconnectAsync();
+
+            Assert.False(stethoscope.IsStreaming);
+            Assert.InRange(packetsPerSecond, 100, 122);
+            short[] samples;
+            lock (audio)
+            {
+                samples = Samples(audio);
+            }
+            Assert.True(samples.Length > 3000, $"only {samples.Length} samples");
+            var settled = samples.Skip(800).ToArray();
+            Assert.InRange(Frequency(settled, SimulatedStethoscope.SampleRate), 195, 205);
+            Assert.InRange(settled.Max(), 5000, 11000);
+        }
+        finally
+        {
+            SimulatedRadio.Default.Remove(stethoscope.Peripheral);
+        }
+    }
+}
