@@ -78,4 +78,43 @@ public class StreamingTests
             SimulatedRadio.Default.Remove(stethoscope.Peripheral);
         }
     }
+
+    [Fact]
+    public async Task DroppedSequenceNumber_RaisesOneErrorAndTheCodecResetFollows()
+    {
+        using var stethoscope = new SimulatedStethoscope(StethoscopeModel.Core2, 0x00A1B2C3D4E7);
+        stethoscope.Audio = Tone(300, 6000, SimulatedStethoscope.SampleRate, 1);
+        SimulatedRadio.Default.Add(stethoscope.Peripheral);
+        try
+        {
+            using var manager = new IxsavioDeviceManager();
+            var device = manager.CreateIxsavioDevice("00A1B2C3D4E7", IxsavioDeviceType.Core2);
+            await device.ConnectAsync();
+            var errors = new List<ulong>();
+            device.SequenceNumberError += (_, e) => { lock (errors) { errors.Add(e.TotalSequenceNumberErrors); } };
+            var resetAfterError = new TaskCompletionSource();
+            device.CodecReset += (_, _) => { lock (errors) { if (errors.Any(total => total > 0)) { resetAfterError.TrySetResult(); } } };
+
+            await device.StartStreamDataAsync();
+            // Past 15 packets the 4-bit sequence numbers have wrapped, which is no error.
+            await Task.Delay(300);
+            lock (errors)
+            {
+                Assert.DoesNotContain(errors, total => total > 0);
+            }
+            stethoscope.SkipSequenceNumber();
+            await resetAfterError.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            await device.StopStreamingDataAsync();
+
+            Assert.Equal(1, stethoscope.CodecResets);
+            lock (errors)
+            {
+                Assert.Equal(1, errors.Count(total => total > 0));
+            }
+        }
+        finally
+        {
+            SimulatedRadio.Default.Remove(stethoscope.Peripheral);
+        }
+    }
 }
