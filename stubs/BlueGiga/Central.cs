@@ -57,10 +57,15 @@ public class Central : IDisposable
             m_radio.PeripheralRemoved += OnRemoved;
             m_radio.PeripheralUpdated += OnUpdated;
         }
-        foreach (SimulatedPeripheral peripheral in m_radio.Peripherals)
+        // The advertisements of the peripherals already in range arrive one scan window (50 ms)
+        // after the command returns.
+        Task.Delay(50).ContinueWith(_ =>
         {
-            OnAdded(peripheral);
-        }
+            foreach (SimulatedPeripheral peripheral in m_radio.Peripherals)
+            {
+                OnAdded(peripheral);
+            }
+        });
     }
 
     public void StopScan()
