@@ -140,6 +140,8 @@ public class Peripheral
         return uuid.ToString("D").ToUpperInvariant();
     }
 
+    internal bool IsConnected => m_connected;
+
     internal void EnsureConnected()
     {
         m_central.EnsureDongle();

@@ -79,6 +79,13 @@ public class Characteristic
     /// </summary>
     public void Subscribe(bool asIndication, bool unsubscribe)
     {
+        if (unsubscribe && !m_peripheral.IsConnected)
+        {
+            // The subscription ended with the link; there is nothing left to write.
+            m_simulated.Notified -= OnNotified;
+            m_listening = false;
+            return;
+        }
         m_peripheral.EnsureConnected();
         if (!m_simulated.Subscribe(!unsubscribe))
         {
