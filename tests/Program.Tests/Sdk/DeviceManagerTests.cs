@@ -30,6 +30,7 @@ public class DeviceManagerTests
 
             manager.StopBleScan();
             Assert.Equal(IxsavioDeviceManagerState.Stopped, manager.State);
+            Assert.Equal(BleAdapterStatus.Stopped, manager.ActiveAdapter.Status);
         }
         finally
         {
