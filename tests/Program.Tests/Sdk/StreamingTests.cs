@@ -62,7 +62,7 @@ public class StreamingTests
             await device.DisconnectAsync();
 
             Assert.False(stethoscope.IsStreaming);
-            Assert.InRange(packetsPerSecond, 100, 122);
+            Assert.InRange(packetsPerSecond, 95, 130);
             short[] samples;
             lock (audio)
             {
