@@ -52,12 +52,24 @@ public class StreamingTests
             var device = manager.CreateIxsavioDevice("00A1B2C3D4E6", IxsavioDeviceType.Core);
             await device.ConnectAsync();
             var audio = new List<byte>();
-            device.DeviceDataReceived += (_, e) => { lock (audio) { audio.AddRange(e.Data.StethoscopeData); } };
+            var enough = new TaskCompletionSource();
+            device.DeviceDataReceived += (_, e) =>
+            {
+                lock (audio)
+                {
+                    audio.AddRange(e.Data.StethoscopeData);
+                    if (audio.Count >= 2 * 3600)
+                    {
+                        enough.TrySetResult();
+                    }
+                }
+            };
             var rate = new TaskCompletionSource<ushort>();
             device.SampleRateUpdate += (_, e) => { if (e.SamplesPerSecond > 0) { rate.TrySetResult(e.SamplesPerSecond); } };
 
             await device.StartStreamDataAsync();
-            var packetsPerSecond = await rate.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            var packetsPerSecond = await rate.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            await enough.Task.WaitAsync(TimeSpan.FromSeconds(10));
             await device.StopStreamingDataAsync();
             await device.DisconnectAsync();
 
@@ -68,7 +80,6 @@ public class StreamingTests
             {
                 samples = Samples(audio);
             }
-            Assert.True(samples.Length > 3000, $"only {samples.Length} samples");
             var settled = samples.Skip(800).ToArray();
             Assert.InRange(Frequency(settled, SimulatedStethoscope.SampleRate), 195, 205);
             Assert.InRange(settled.Max(), 5000, 11000);
