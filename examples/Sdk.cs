@@ -12,7 +12,7 @@ static class SdkExample
     public static int Run(string[] args)
     {
         string? input = args.Length > 0 ? args[0] : null;
-        string output = Path.GetFullPath(args.Length > 1 ? args[1] : "ixsavio-recording.wav");
+        string output = Path.GetFullPath(args.Length > 1 ? args[1] : Path.Combine(Path.GetTempPath(), "ixsavio-recording.wav"));
 
         using SimulatedStethoscope stethoscope = new SimulatedStethoscope(StethoscopeModel.Core2, 0x00C0FFEE0003) { BatteryLevel = 80 };
         stethoscope.Audio = input != null
