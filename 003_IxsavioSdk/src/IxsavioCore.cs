@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixsavio.Sdk.Ble.Core;
@@ -88,7 +89,7 @@ namespace Ixsavio.Sdk
             return new IxsavioDevicePacket(codecReset, SequenceFromCount(packetData[1]), battery, packetData.Skip(2).ToList());
         }
 
-        private protected System.Collections.Generic.List<byte> DecodeAudio(byte[] adpcm)
+        private protected List<byte> DecodeAudio(byte[] adpcm)
         {
             var pcm = Codec.Decode(adpcm).ToList();
             CopyByteArrayAndApplyTransform(pcm, FilterAndAmplify);
