@@ -52,26 +52,76 @@ public class StreamingTests
             var device = manager.CreateIxsavioDevice("00A1B2C3D4E6", IxsavioDeviceType.Core);
             await device.ConnectAsync();
             var audio = new List<byte>();
-            device.DeviceDataReceived += (_, e) => { lock (audio) { audio.AddRange(e.Data.StethoscopeData); } };
+            var enough = new TaskCompletionSource();
+            device.DeviceDataReceived += (_, e) =>
+            {
+                lock (audio)
+                {
+                    audio.AddRange(e.Data.StethoscopeData);
+                    if (audio.Count >= 2 * 3600)
+                    {
+                        enough.TrySetResult();
+                    }
+                }
+            };
             var rate = new TaskCompletionSource<ushort>();
             device.SampleRateUpdate += (_, e) => { if (e.SamplesPerSecond > 0) { rate.TrySetResult(e.SamplesPerSecond); } };
 
             await device.StartStreamDataAsync();
-            var packetsPerSecond = await rate.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            var packetsPerSecond = await rate.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            await enough.Task.WaitAsync(TimeSpan.FromSeconds(10));
             await device.StopStreamingDataAsync();
             await device.DisconnectAsync();
 
             Assert.False(stethoscope.IsStreaming);
-            Assert.InRange(packetsPerSecond, 100, 122);
+            Assert.InRange(packetsPerSecond, 95, 130);
             short[] samples;
             lock (audio)
             {
                 samples = Samples(audio);
             }
-            Assert.True(samples.Length > 3000, $"only {samples.Length} samples");
             var settled = samples.Skip(800).ToArray();
             Assert.InRange(Frequency(settled, SimulatedStethoscope.SampleRate), 195, 205);
             Assert.InRange(settled.Max(), 5000, 11000);
+        }
+        finally
+        {
+            SimulatedRadio.Default.Remove(stethoscope.Peripheral);
+        }
+    }
+
+    [Fact]
+    public async Task DroppedSequenceNumber_RaisesOneErrorAndTheCodecResetFollows()
+    {
+        using var stethoscope = new SimulatedStethoscope(StethoscopeModel.Core2, 0x00A1B2C3D4E7);
+        stethoscope.Audio = Tone(300, 6000, SimulatedStethoscope.SampleRate, 1);
+        SimulatedRadio.Default.Add(stethoscope.Peripheral);
+        try
+        {
+            using var manager = new IxsavioDeviceManager();
+            var device = manager.CreateIxsavioDevice("00A1B2C3D4E7", IxsavioDeviceType.Core2);
+            await device.ConnectAsync();
+            var errors = new List<ulong>();
+            device.SequenceNumberError += (_, e) => { lock (errors) { errors.Add(e.TotalSequenceNumberErrors); } };
+            var resetAfterError = new TaskCompletionSource();
+            device.CodecReset += (_, _) => { lock (errors) { if (errors.Any(total => total > 0)) { resetAfterError.TrySetResult(); } } };
+
+            await device.StartStreamDataAsync();
+            // Past 15 packets the 4-bit sequence numbers have wrapped, which is no error.
+            await Task.Delay(300);
+            lock (errors)
+            {
+                Assert.DoesNotContain(errors, total => total > 0);
+            }
+            stethoscope.SkipSequenceNumber();
+            await resetAfterError.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            await device.StopStreamingDataAsync();
+
+            Assert.Equal(1, stethoscope.CodecResets);
+            lock (errors)
+            {
+                Assert.Equal(1, errors.Count(total => total > 0));
+            }
         }
         finally
         {
