@@ -629,7 +629,7 @@ namespace MQTTBrokerService
         {
             // The certificate is loaded once and reused for every reconnect, so a replaced
             // certificate is not picked up by this loop.
-            var certificate = CertificateLoader.LoadByThumbprint(_config.CertThumbprint);
+            var certificate = CertificateLoader.LoadByThumbprint(_config.CertThumbprint, _config.TokenCertStoreLocation);
             if (certificate is null)
             {
                 _logger.Log("No certificate found - cannot connect to cloud", "WARN");

@@ -1,5 +1,5 @@
 // Command line of the cloud broker stand-in (see CloudBrokerStandIn.cs): starts it and prints the
-// settings that point 002_MQTTBrokerService at it, then runs until Ctrl+C or --minutes have passed.
+// settings that point 002_MQTTBrokerService at it, then runs until Ctrl+C, SIGTERM or --minutes have passed.
 //   dotnet run --project stubs/CloudBroker -- [--mode SelfSigned|Idp|X509] [--client-id ID]
 //     [--host NAME] [--mqtt-port N] [--token-port N] [--crl-port N] [--token-lifetime SECONDS]
 //     [--minutes N]
@@ -38,13 +38,40 @@ public static class CloudBrokerProgram
         Console.WriteLine($"Start the service against this stand-in ({mode}):");
         Console.WriteLine("  dotnet run --project 002_MQTTBrokerService -- " +
                           string.Join(" ", settings.Select(s => $"--{s.Key}={s.Value}")));
+        Console.WriteLine("Commands on standard input: pub TOPIC PAYLOAD | stop | start | drop CLIENTID | retained TOPIC | refuse-reauth on|off");
         Console.WriteLine();
 
         using var stop = new CancellationTokenSource(TimeSpan.FromMinutes(double.Parse(Get("minutes", "30"))));
-        Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.Cancel(); };
+        // Ctrl+C or SIGTERM stop the stand-in's host, which ends the wait below, so the stores
+        // are cleaned on the way out.
+        using var any = CancellationTokenSource.CreateLinkedTokenSource(stop.Token, standIn.Stopping);
+        _ = Task.Run(async () =>
+        {
+            while (Console.In.ReadLine() is { } line)
+            {
+                var words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+                try
+                {
+                    switch (words)
+                    {
+                        case ["pub", var topic, var payload]: await standIn.PublishAsync(topic, payload); break;
+                        case ["stop"]: await standIn.StopBrokerAsync(); break;
+                        case ["start"]: await standIn.StartBrokerAsync(); break;
+                        case ["drop", var clientId]: await standIn.DropClientAsync(clientId); break;
+                        case ["retained", var topic]: Console.WriteLine($"retained {topic}: {await standIn.RetainedAsync(topic)}"); break;
+                        case ["refuse-reauth", var on]: standIn.RefuseReauthentication = on == "on"; break;
+                        default: Console.WriteLine("unknown command: " + line); break;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex.Message);
+                }
+            }
+        });
         try
         {
-            await Task.Delay(Timeout.Infinite, stop.Token);
+            await Task.Delay(Timeout.Infinite, any.Token);
         }
         catch (OperationCanceledException)
         {

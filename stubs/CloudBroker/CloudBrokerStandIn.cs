@@ -120,6 +120,8 @@ public sealed class CloudBrokerStandIn : IAsyncDisposable
     /// <summary>One entry per admitted login: "CUSTOM-JWT" or "X509".</summary>
     public IReadOnlyCollection<string> Logins => _logins.ToArray();
     public IReadOnlyList<ReceivedMessage> Received => _received.ToArray();
+    /// <summary>Cancelled when the stand-in's host is told to stop (Ctrl+C, SIGTERM).</summary>
+    public CancellationToken Stopping => _http!.Lifetime.ApplicationStopping;
 
     public static async Task<CloudBrokerStandIn> StartAsync(CloudBrokerOptions options)
     {
@@ -327,7 +329,9 @@ public sealed class CloudBrokerStandIn : IAsyncDisposable
     private Task InterceptInboundPacketAsync(InterceptingPacketEventArgs e)
     {
         if (e.Packet is not MqttAuthPacket auth) return Task.CompletedTask;
-        e.ProcessPacket = false;
+        // The server goes on with a PINGREQ in its place, so the AUTH counts as the client's
+        // activity for the keep-alive check.
+        e.Packet = MqttPingReqPacket.Instance;
 
         var refusal = auth.ReasonCode != MqttAuthenticateReasonCode.ReAuthenticate ? "not a re-authentication"
             : auth.AuthenticationMethod != "CUSTOM-JWT" ? "unknown authentication method"

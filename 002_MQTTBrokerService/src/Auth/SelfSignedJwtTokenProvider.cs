@@ -49,13 +49,16 @@ public static class SelfSignedJwtTokenProvider
         // Load RSA private key (expect PKCS#8 PEM). We intentionally do NOT support the old "RSA_PRIVATE_KEY_B64" env var path
         // to prevent accidental or malicious in-memory redirection.
         var pem = File.ReadAllText(privateKeyPath);
-        // The RSA key is disposed on return. This is fine because WriteToken signs before the
-        // method exits.
+        // The RSA key is disposed on return, after WriteToken has signed. Signature providers are
+        // not cached, so a later call never reuses one that holds this disposed key.
         using var rsa = RSA.Create();
         rsa.ImportFromPem(pem);
 
         var key = new RsaSecurityKey(rsa) { KeyId = kid };
-        var creds = new SigningCredentials(key, SecurityAlgorithms.RsaSha256);
+        var creds = new SigningCredentials(key, SecurityAlgorithms.RsaSha256)
+        {
+            CryptoProviderFactory = new CryptoProviderFactory { CacheSignatureProviders = false }
+        };
 
         var now = DateTimeOffset.UtcNow;
         var exp = now.AddSeconds(tokenLifeSeconds);

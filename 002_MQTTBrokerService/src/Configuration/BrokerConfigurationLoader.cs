@@ -229,7 +229,7 @@ public static class BrokerConfigurationLoader
             }
 
             // Load certificate using DI dependency
-            var certResult = p.LoadCertificate(specificCertThumbprint, "LocalMachine");
+            var certResult = p.LoadCertificate(specificCertThumbprint, tokenCertStoreLocation);
             // Unlike Idp mode, a missing or unloadable certificate here stops startup.
             if (!certResult.Success)
             {
