@@ -7,8 +7,9 @@
 // - An HTTPS token endpoint that requires a client certificate of its CA and issues
 //   client-credentials access tokens whose aud names the broker host.
 // - The CA's CRL over plain HTTP, named by the server certificate's CRL distribution point.
-// The CA, server and client certificates and the JWT signing keys are made at start. The CA is
-// added to the CurrentUser\Root store while the stand-in runs, so TLS clients of this user trust it.
+// The CA, server and client certificates (ECDSA) and the JWT signing keys are made at run time.
+// The CA is added to the CurrentUser\Root store while the stand-in runs, so TLS clients of this
+// user trust it.
 using System.Collections.Concurrent;
 using System.IdentityModel.Tokens.Jwt;
 using System.Net;
@@ -59,8 +60,9 @@ public sealed class CloudBrokerStandIn : IAsyncDisposable
     private readonly CloudBrokerOptions _options;
     private readonly X509Certificate2 _ca;
     private readonly X509Certificate2 _serverCertificate;
-    private readonly RSA _idpKey = RSA.Create(2048);
-    private readonly RSA _devKey = RSA.Create(2048);
+    // RSA keys are slow to make, so one development key serves every stand-in of the process.
+    private static readonly Lazy<RSA> s_devKey = new(() => RSA.Create(2048));
+    private readonly ECDsa _idpKey = ECDsa.Create(ECCurve.NamedCurves.nistP256);
     private readonly byte[] _crl;
     private readonly string _workDirectory;
     private readonly ConcurrentQueue<ReceivedMessage> _received = new();
@@ -80,8 +82,8 @@ public sealed class CloudBrokerStandIn : IAsyncDisposable
         _workDirectory = Directory.CreateTempSubdirectory("cloudbroker-").FullName;
 
         // A name unique to this run keeps CRLs cached by earlier runs from being taken for this CA's.
-        using var caKey = RSA.Create(2048);
-        var caRequest = new CertificateRequest($"CN=CloudBroker Stand-in CA {Guid.NewGuid():N}", caKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        using var caKey = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+        var caRequest = new CertificateRequest($"CN=CloudBroker Stand-in CA {Guid.NewGuid():N}", caKey, HashAlgorithmName.SHA256);
         caRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
         caRequest.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign | X509KeyUsageFlags.CrlSign, true));
         caRequest.CertificateExtensions.Add(new X509SubjectKeyIdentifierExtension(caRequest.PublicKey, false));
@@ -96,10 +98,10 @@ public sealed class CloudBrokerStandIn : IAsyncDisposable
             request.CertificateExtensions.Add(CertificateRevocationListBuilder.BuildCrlDistributionPointExtension(new[] { CrlUrl }));
         });
         ClientCertificate = Issue(options.ClientId, "1.3.6.1.5.5.7.3.2", _ => { });
-        _crl = new CertificateRevocationListBuilder().Build(_ca, 1, DateTimeOffset.UtcNow.AddDays(1), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        _crl = new CertificateRevocationListBuilder().Build(_ca, 1, DateTimeOffset.UtcNow.AddDays(1), HashAlgorithmName.SHA256);
 
         DevKeyPath = Path.Combine(_workDirectory, "dev-jwt-key.pem");
-        File.WriteAllText(DevKeyPath, _devKey.ExportPkcs8PrivateKeyPem());
+        File.WriteAllText(DevKeyPath, s_devKey.Value.ExportPkcs8PrivateKeyPem());
     }
 
     public string Host => _options.Host;
@@ -254,10 +256,10 @@ public sealed class CloudBrokerStandIn : IAsyncDisposable
 
     private X509Certificate2 Issue(string commonName, string usageOid, Action<CertificateRequest> extend)
     {
-        using var key = RSA.Create(2048);
-        var request = new CertificateRequest($"CN={commonName}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        using var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+        var request = new CertificateRequest($"CN={commonName}", key, HashAlgorithmName.SHA256);
         request.CertificateExtensions.Add(new X509BasicConstraintsExtension(false, false, 0, false));
-        request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.DigitalSignature | X509KeyUsageFlags.KeyEncipherment, true));
+        request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.DigitalSignature, true));
         request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid(usageOid) }, false));
         request.CertificateExtensions.Add(X509AuthorityKeyIdentifierExtension.CreateFromCertificate(_ca, true, false));
         extend(request);
@@ -366,9 +368,10 @@ public sealed class CloudBrokerStandIn : IAsyncDisposable
             ValidAudiences = new[] { Host, Host + "/" },
             IssuerSigningKeys = new SecurityKey[]
             {
-                new RsaSecurityKey(_idpKey.ExportParameters(false)) { KeyId = IdpKid },
-                new RsaSecurityKey(_devKey.ExportParameters(false)) { KeyId = _options.DevKid }
+                new ECDsaSecurityKey(_idpKey) { KeyId = IdpKid },
+                new RsaSecurityKey(s_devKey.Value) { KeyId = _options.DevKid }
             },
+            CryptoProviderFactory = new CryptoProviderFactory { CacheSignatureProviders = false },
             ClockSkew = TimeSpan.Zero,
             RequireExpirationTime = true
         };
@@ -442,7 +445,7 @@ public sealed class CloudBrokerStandIn : IAsyncDisposable
             new("iat", now.ToUnixTimeSeconds().ToString(), ClaimValueTypes.Integer64)
         };
         if (!string.IsNullOrEmpty(form["scope"])) claims.Add(new Claim("scope", form["scope"].ToString()));
-        var credentials = new SigningCredentials(new RsaSecurityKey(_idpKey) { KeyId = IdpKid }, SecurityAlgorithms.RsaSha256)
+        var credentials = new SigningCredentials(new ECDsaSecurityKey(_idpKey) { KeyId = IdpKid }, SecurityAlgorithms.EcdsaSha256)
         {
             CryptoProviderFactory = new CryptoProviderFactory { CacheSignatureProviders = false }
         };
@@ -489,6 +492,5 @@ public sealed class CloudBrokerStandIn : IAsyncDisposable
         }
         Directory.Delete(_workDirectory, true);
         _idpKey.Dispose();
-        _devKey.Dispose();
     }
 }
