@@ -17,9 +17,13 @@ namespace MQTTBrokerService.Configuration;
 /// </summary>
 public static class NetworkEnvironmentConfigReader
 {
-    /// <summary>Folder of Config.ini, Companion.ini and the DCE files when no path is given.</summary>
+    /// <summary>
+    /// Folder of Config.ini, Companion.ini and the DCE files when no path is given: ValviRel Health
+    /// under %ProgramData%, else under the common application data folder.
+    /// </summary>
     internal static readonly string DefaultFolder = Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ValviRel Health");
+        Environment.GetEnvironmentVariable("ProgramData") ?? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+        "ValviRel Health");
 
     /// <summary>
     /// Null paths mean the default folder; the DCE files default to the folder of Config.ini.

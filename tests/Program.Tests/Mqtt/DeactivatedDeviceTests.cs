@@ -1,0 +1,50 @@
+using System.Net;
+using System.Net.Sockets;
+using MQTTnet;
+using MQTTnet.Protocol;
+using Xunit;
+
+namespace Program.Tests.Mqtt;
+
+public class DeactivatedDeviceTests
+{
+    // M11: a provisioned device in Idp mode whose Companion.ini says Deactivated=true asks the
+    // token endpoint for nothing and still serves local clients.
+    [Fact]
+    public async Task Deactivated_device_requests_no_token_and_keeps_its_local_broker()
+    {
+        var tokenEndpoint = new TcpListener(IPAddress.Loopback, 0);
+        tokenEndpoint.Start();
+        using var certificate = new DeviceCertificate("m11-device");
+        certificate.Store();
+        using var service = new BrokerProcess(
+            s => File.WriteAllText(Path.Combine(s.DataFolder, "Companion.ini"), "[System]\nName=m11-device\nDeactivated=true\n"),
+            false,
+            $"--Dev:CertThumbprint={certificate.Thumbprint}", "--Auth:StoreLocation=CurrentUser",
+            $"--Dev:TokenUrl=https://127.0.0.1:{((IPEndPoint)tokenEndpoint.LocalEndpoint).Port}/connect/mtls/token");
+        try
+        {
+            await service.WaitForAsync("Device is deactivated (ROBOT-6758 quiet mode)");
+
+            using var client = new MqttClientFactory().CreateMqttClient();
+            await service.WaitForAsync("Now listening on");
+            await client.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", service.Port).WithClientId("m11").Build());
+            var received = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+            client.ApplicationMessageReceivedAsync += e =>
+            {
+                received.TrySetResult(e.ApplicationMessage.ConvertPayloadToString());
+                return Task.CompletedTask;
+            };
+            await client.SubscribeAsync("m11/local", MqttQualityOfServiceLevel.AtLeastOnce);
+            await client.PublishStringAsync("m11/local", "still here", MqttQualityOfServiceLevel.AtLeastOnce);
+
+            Assert.Equal("still here", await received.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+            Assert.False(tokenEndpoint.Pending(), "the token endpoint was called");
+            Assert.Equal(0, service.Count("[JWT-STARTUP] Token URL"));
+        }
+        finally
+        {
+            tokenEndpoint.Stop();
+        }
+    }
+}
