@@ -153,9 +153,17 @@ public static partial class CertificateLoader
 
     private static X509Certificate2? TryLoad(string thumbprintRaw, string thumbprintNormalized, StoreLocation location)
     {
-        // The store is opened read-only and disposed at the end of the scan.
+        // The store is opened read-only and disposed at the end of the scan. A store the platform
+        // does not offer (LocalMachine\My off Windows) holds nothing.
         using var store = new X509Store(StoreName.My, location);
-        store.Open(OpenFlags.ReadOnly);
+        try
+        {
+            store.Open(OpenFlags.ReadOnly);
+        }
+        catch (System.Security.Cryptography.CryptographicException)
+        {
+            return null;
+        }
 
         // Set a flag if we found a matching thumbprint in this store
         var foundMatchingThumbprint = false;

@@ -1,0 +1,37 @@
+using System.Globalization;
+using Xunit;
+
+namespace Program.Tests.Mqtt;
+
+public class IdentityWatchTests
+{
+    // M12: two services wait unprovisioned for the certificate Dev:CertThumbprint names; once it
+    // is stored, each sees its identity change within the watch's 15 s. The one with no restart
+    // history records a restart, finds it cannot restart itself off Windows and keeps running;
+    // the one with five restarts in the last hour is refused and records nothing.
+    [Fact]
+    public async Task Identity_change_restarts_as_the_history_allows()
+    {
+        using var certificate = new DeviceCertificate("m12-device");
+        string[] settings = [$"--Dev:CertThumbprint={certificate.Thumbprint}", "--Auth:StoreLocation=CurrentUser"];
+        var stamps = Enumerable.Range(1, 5).Select(i => DateTimeOffset.UtcNow.AddMinutes(-i).ToString("o", CultureInfo.InvariantCulture)).ToArray();
+        using var allowed = new BrokerProcess(null, false, settings);
+        using var refused = new BrokerProcess(
+            s => { Directory.CreateDirectory(s.LogFolder); File.WriteAllLines(Path.Combine(s.LogFolder, "restart-history.txt"), stamps); },
+            false, settings);
+        await allowed.WaitForAsync("Device is not provisioned");
+        await refused.WaitForAsync("Device is not provisioned");
+
+        certificate.Store();
+        await Task.WhenAll(
+            allowed.WaitForAsync("Device identity changed: device identity Production/unprovisioned -> Production/m12-device", 25),
+            refused.WaitForAsync("Device identity changed", 25));
+        await allowed.WaitForAsync("but this is not running as a Windows service, so it cannot restart itself");
+        await refused.WaitForAsync("Restart refused: too many restarts in the last hour");
+
+        Assert.Single(File.ReadAllLines(Path.Combine(allowed.LogFolder, "restart-history.txt")));
+        Assert.Equal(stamps, File.ReadAllLines(Path.Combine(refused.LogFolder, "restart-history.txt")));
+        Assert.Equal(0, refused.Count("Configuration change detected"));
+        Assert.False(allowed.HasExited || refused.HasExited);
+    }
+}
