@@ -11,7 +11,8 @@ namespace Program.Tests.Mqtt;
 /// <summary>
 /// The built broker service run as its own process in a fresh temporary folder: ProgramData
 /// points there (its files go in "ValviRel Health" below it), FileLogging:LogPath is its logs
-/// folder, the local broker takes free ports, and further settings come as arguments. With
+/// folder, the local broker takes free ports, and further settings come as arguments ({Folder}
+/// in them stands for the folder). With
 /// <c>isolatedNetwork</c> it runs in its own network namespace (unshare), where a line on
 /// <see cref="ChangeNetworkAsync"/> adds an address. Dispose kills it and removes the folder.
 /// </summary>
@@ -37,7 +38,7 @@ internal sealed class BrokerProcess : IDisposable
             $"--LocalBroker:Port={Port}", $"--LocalBroker:WebSocketPort={FreePort()}",
             $"--FileLogging:LogPath={LogFolder}{Path.DirectorySeparatorChar}"
         };
-        args.AddRange(settings);
+        args.AddRange(settings.Select(s => s.Replace("{Folder}", Folder)));
 
         var start = new ProcessStartInfo(isolatedNetwork ? "unshare" : "dotnet")
         {

@@ -1,0 +1,51 @@
+using System.Net.WebSockets;
+using System.Text;
+using System.Text.Json;
+using MQTTnet;
+using Xunit;
+
+namespace Program.Tests.Mqtt;
+
+public class LogStreamingTests
+{
+    // M13: a viewer on the WebSocket log port gets the entries logged before it joined, then new
+    // ones as they happen, each as JSON; the same entries go to the file under FileLogging:LogPath.
+    [Fact]
+    public async Task Log_entries_are_replayed_streamed_and_written_to_the_file()
+    {
+        var logPort = BrokerProcess.FreePort();
+        using var service = new BrokerProcess(null, false, "--WebSocketLogging:Enabled=true", $"--WebSocketLogging:Port={logPort}");
+        await service.WaitForAsync("Now listening on");
+
+        using var viewer = new ClientWebSocket();
+        await viewer.ConnectAsync(new Uri($"ws://127.0.0.1:{logPort}/"), CancellationToken.None);
+        var replayed = await ReceiveUntilAsync(viewer, "Logger initialized");
+
+        using var client = new MqttClientFactory().CreateMqttClient();
+        await client.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", service.Port).WithClientId("m13").Build());
+        var streamed = await ReceiveUntilAsync(viewer, "[LOCAL CLIENT] Connected: m13");
+
+        Assert.Equal("INFO", streamed.GetProperty("level").GetString());
+        Assert.True(streamed.GetProperty("sequence").GetInt64() > replayed.GetProperty("sequence").GetInt64());
+        Assert.True(DateTime.TryParse(streamed.GetProperty("timestamp").GetString(), out _));
+        var file = Assert.Single(Directory.GetFiles(service.LogFolder, "edgebroker_*.log"));
+        var lines = File.ReadAllLines(file);
+        Assert.Contains(lines, l => l.EndsWith("] [INFO] Logger initialized"));
+        Assert.Contains(lines, l => l.Contains("] [INFO] [LOCAL CLIENT] Connected: m13 ("));
+    }
+
+    private static async Task<JsonElement> ReceiveUntilAsync(ClientWebSocket viewer, string message)
+    {
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+        var buffer = new byte[16384];
+        while (true)
+        {
+            var result = await viewer.ReceiveAsync(buffer, timeout.Token);
+            var entry = JsonDocument.Parse(Encoding.UTF8.GetString(buffer, 0, result.Count)).RootElement;
+            if (entry.GetProperty("message").GetString()!.StartsWith(message, StringComparison.Ordinal))
+            {
+                return entry;
+            }
+        }
+    }
+}
