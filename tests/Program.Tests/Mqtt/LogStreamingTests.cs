@@ -1,7 +1,9 @@
+using System.Buffers;
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json;
 using MQTTnet;
+using MQTTBrokerService.Logging;
 using Xunit;
 
 namespace Program.Tests.Mqtt;
@@ -32,6 +34,38 @@ public class LogStreamingTests
         var lines = File.ReadAllLines(file);
         Assert.Contains(lines, l => l.EndsWith("] [INFO] Logger initialized"));
         Assert.Contains(lines, l => l.Contains("] [INFO] [LOCAL CLIENT] Connected: m13 ("));
+    }
+
+    // A viewer that joins late gets only the last WebSocketLogging:MaxRecentLogs entries, oldest first.
+    [Fact]
+    public async Task Late_viewer_gets_only_the_most_recent_entries()
+    {
+        var port = BrokerProcess.FreePort();
+        using var broadcaster = new WebSocketLogBroadcaster(port, 10, _ => { });
+        broadcaster.Start();
+        for (var i = 1; i <= 15; i++)
+        {
+            broadcaster.Broadcast("entry " + i);
+        }
+
+        using var viewer = new ClientWebSocket();
+        await viewer.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/"), CancellationToken.None);
+        var replayed = new List<string>();
+        for (var i = 0; i < 10; i++)
+        {
+            replayed.Add((await ReceiveUntilAsync(viewer, "entry ")).GetProperty("message").GetString()!);
+        }
+
+        Assert.Equal(Enumerable.Range(6, 10).Select(i => "entry " + i), replayed);
+    }
+
+    // The payload text in the log: "(empty)" for none, else cut at the limit with its full size.
+    [Fact]
+    public void Payload_text_is_marked_empty_or_cut_with_its_size()
+    {
+        Assert.Equal("(empty)", PayloadFormatter.GetPayloadString(ReadOnlySequence<byte>.Empty));
+        var payload = new ReadOnlySequence<byte>(Encoding.UTF8.GetBytes(new string('a', 600)));
+        Assert.Equal(new string('a', 500) + "... (600 bytes total)", PayloadFormatter.GetPayloadString(payload, 500));
     }
 
     private static async Task<JsonElement> ReceiveUntilAsync(ClientWebSocket viewer, string message)
