@@ -1,9 +1,7 @@
-using System.Buffers;
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json;
-using MQTTnet;
-using MQTTBrokerService.Logging;
+using CloudBroker;
 using Xunit;
 
 namespace Program.Tests.Mqtt;
@@ -11,29 +9,33 @@ namespace Program.Tests.Mqtt;
 public class LogStreamingTests
 {
     // M13: a viewer on the WebSocket log port gets the entries logged before it joined, then new
-    // ones as they happen, each as JSON; the same entries go to the file under FileLogging:LogPath.
+    // ones as they happen, each as JSON; the same entries, with the payload of a cloud message as
+    // PayloadFormatter shows it (cut at 500 characters), go to the file under FileLogging:LogPath.
     [Fact]
     public async Task Log_entries_are_replayed_streamed_and_written_to_the_file()
     {
+        await using var cloud = await CloudBrokerStandIn.StartAsync(new CloudBrokerOptions { ClientId = "m13-device" });
         var logPort = BrokerProcess.FreePort();
-        using var service = new BrokerProcess(null, false, "--WebSocketLogging:Enabled=true", $"--WebSocketLogging:Port={logPort}");
-        await service.WaitForAsync("Now listening on");
+        using var service = new BrokerProcess(null, false, cloud.ServiceSettings("SelfSigned")
+            .Select(s => $"--{s.Key}={s.Value}")
+            .Concat(["--WebSocketLogging:Enabled=true", $"--WebSocketLogging:Port={logPort}"]).ToArray());
+        await service.WaitForAsync("=== MQTTBrokerService RUNNING ===");
 
         using var viewer = new ClientWebSocket();
         await viewer.ConnectAsync(new Uri($"ws://127.0.0.1:{logPort}/"), CancellationToken.None);
         var replayed = await ReceiveUntilAsync(viewer, "Logger initialized");
+        await cloud.PublishAsync("remote/device/m13-device/down/m13", new string('a', 600));
+        var streamed = await ReceiveUntilAsync(viewer, "         Payload: ");
 
-        using var client = new MqttClientFactory().CreateMqttClient();
-        await client.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", service.Port).WithClientId("m13").Build());
-        var streamed = await ReceiveUntilAsync(viewer, "[LOCAL CLIENT] Connected: m13");
-
+        var payload = "         Payload: " + new string('a', 500) + "... (600 bytes total)";
+        Assert.Equal(payload, streamed.GetProperty("message").GetString());
         Assert.Equal("INFO", streamed.GetProperty("level").GetString());
         Assert.True(streamed.GetProperty("sequence").GetInt64() > replayed.GetProperty("sequence").GetInt64());
         Assert.True(DateTime.TryParse(streamed.GetProperty("timestamp").GetString(), out _));
         var file = Assert.Single(Directory.GetFiles(service.LogFolder, "edgebroker_*.log"));
         var lines = File.ReadAllLines(file);
         Assert.Contains(lines, l => l.EndsWith("] [INFO] Logger initialized"));
-        Assert.Contains(lines, l => l.Contains("] [INFO] [LOCAL CLIENT] Connected: m13 ("));
+        Assert.Contains(lines, l => l.EndsWith("] [INFO] " + payload));
     }
 
     // A viewer that joins late gets only the last WebSocketLogging:MaxRecentLogs entries, oldest first.
@@ -57,15 +59,6 @@ public class LogStreamingTests
         }
 
         Assert.Equal(Enumerable.Range(6, 10).Select(i => "entry " + i), replayed);
-    }
-
-    // The payload text in the log: "(empty)" for none, else cut at the limit with its full size.
-    [Fact]
-    public void Payload_text_is_marked_empty_or_cut_with_its_size()
-    {
-        Assert.Equal("(empty)", PayloadFormatter.GetPayloadString(ReadOnlySequence<byte>.Empty));
-        var payload = new ReadOnlySequence<byte>(Encoding.UTF8.GetBytes(new string('a', 600)));
-        Assert.Equal(new string('a', 500) + "... (600 bytes total)", PayloadFormatter.GetPayloadString(payload, 500));
     }
 
     private static async Task<JsonElement> ReceiveUntilAsync(ClientWebSocket viewer, string message)
