@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using CloudBroker;
 using MQTTnet;
 using MQTTnet.Protocol;
 using Xunit;
@@ -46,5 +47,29 @@ public class DeactivatedDeviceTests
         {
             tokenEndpoint.Stop();
         }
+    }
+
+    // A device deactivated while online drops its cloud link at the next check and asks for no
+    // token while it stays deactivated; reactivated, it fetches a token and reconnects.
+    [Fact]
+    public async Task Deactivation_while_online_holds_the_cloud_link_down_until_reactivated()
+    {
+        await using var cloud = await CloudBrokerStandIn.StartAsync(new CloudBrokerOptions { ClientId = "m11-online" });
+        cloud.InstallClientCertificate();
+        using var service = new BrokerProcess(null, false, cloud.ServiceSettings("Idp")
+            .Select(s => $"--{s.Key}={s.Value}").Append("--Connection:MonitorIntervalSeconds=1").ToArray());
+        await service.WaitForAsync("=== MQTTBrokerService RUNNING ===");
+        var companion = Path.Combine(service.DataFolder, "Companion.ini");
+
+        File.WriteAllText(companion, "[System]\nDeactivated=true\n");
+        await service.WaitForAsync("Device deactivated (ROBOT-6758 quiet mode)");
+        await service.WaitForAsync("[CLOUD] Disconnected");
+        var tokens = cloud.TokensIssued;
+        await Task.Delay(1500);
+        Assert.Equal(tokens, cloud.TokensIssued);
+
+        File.WriteAllText(companion, "[System]\nDeactivated=false\n");
+        await service.WaitForAsync("[DIAGNOSTIC] Reconnected");
+        Assert.True(cloud.TokensIssued > tokens);
     }
 }
