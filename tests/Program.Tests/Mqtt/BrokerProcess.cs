@@ -47,7 +47,7 @@ internal sealed class BrokerProcess : IDisposable
         if (isolatedNetwork)
         {
             // The service runs in the background so the shell can add an address on request.
-            foreach (var arg in new[] { "-rn", "sh", "-c", "ip link set lo up && \"$@\" & read x; ip addr add 10.231.0.1/32 dev lo; wait", "sh", "dotnet" })
+            foreach (var arg in new[] { "-rn", "sh", "-c", "ip link set lo up && \"$@\" & read x; ip addr add 127.0.0.2/32 dev lo; wait", "sh", "dotnet" })
             {
                 start.ArgumentList.Add(arg);
             }
