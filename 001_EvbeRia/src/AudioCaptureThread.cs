@@ -33,7 +33,7 @@ namespace EvbeRia
             {
                 if (!m_audioCaptureThread.Join(1000))
                 {
-                    m_audioCaptureThread.Abort();
+                    m_audioCaptureThread.Interrupt();
                 }
 
                 m_audioCaptureThread = null;
@@ -67,9 +67,9 @@ namespace EvbeRia
             }
         }
 
-        public void Stop(bool notify)
+        public void Stop(bool blockUntilStopped)
         {
-            // Defaults to true so a mutex timeout still leads to a join and abort.
+            // Defaults to true so a mutex timeout still leads to a join and interrupt.
             bool isRunning = true;
 
             if (m_threadRunningMutex.WaitOne(2000))
@@ -83,18 +83,19 @@ namespace EvbeRia
             {
                 try
                 {
-                    // Set before the join so an exception raised in the capture thread by Abort is
-                    // not reported as a read error.
+                    // Set before the join so an exception raised in the capture thread by Interrupt
+                    // is not reported as a read error.
                     m_ignoreAudioThreadException = true;
 
-                    // Waits up to one second for the loop to notice the cleared flag before
-                    // aborting the thread.
+                    // Waits up to one second for the loop to notice the cleared flag, then
+                    // interrupts the thread's sleep or wait, which ends the loop, and waits for it.
                     if (!m_audioCaptureThread.Join(1000))
                     {
-                        m_audioCaptureThread.Abort();
+                        m_audioCaptureThread.Interrupt();
+                        m_audioCaptureThread.Join(1000);
                     }
 
-                    if (notify)
+                    if (blockUntilStopped)
                     {
                         // An empty message signals a normal stop rather than an error.
                         ReadDataStopped("");
@@ -102,7 +103,7 @@ namespace EvbeRia
                 }
                 catch (Exception ex)
                 {
-                    if (notify)
+                    if (blockUntilStopped)
                     {
                         ReadDataStopped($"Exception when stopping audio capture: {ex}");
                     }

@@ -20,8 +20,8 @@ namespace EvbeRia
     internal sealed class RobotBleAdapter : IBleAdapter
     {
         /// <summary>
-        /// Starts at the enum's default value. Start treats only Available and Busy as already
-        /// running, so a fresh adapter can always be started.
+        /// Starts at the enum's default value. Start treats only Started and EnumerationCompleted
+        /// as already running, so a fresh adapter can always be started.
         /// </summary>
         private BleAdapterStatus _status;
         private bool _isConnected;
@@ -29,7 +29,7 @@ namespace EvbeRia
 
         public BleAdapterStatus Status { get { return _status; } }
         public bool IsConnected { get { return _isConnected; } }
-        public BleAdapterType AdapterType { get { return BleAdapterType.ConnectAndDisconnect; } }
+        public BleAdapterType AdapterType { get { return BleAdapterType.Native; } }
 
         public event EventHandler<BleDeviceAddedEventArgs> Added;
         public event EventHandler<EventArgs> EnumerationCompleted;
@@ -45,7 +45,7 @@ namespace EvbeRia
             // A second Start while running would announce the device and raise
             // EnumerationCompleted again, so it is ignored. From Stopped the adapter may be
             // started again.
-            if (_status == BleAdapterStatus.Available || _status == BleAdapterStatus.Busy)
+            if (_status == BleAdapterStatus.Started || _status == BleAdapterStatus.EnumerationCompleted)
             {
                 RobotBleConfig.Log("RobotBleAdapter: Start() called while already " + _status + "; ignoring");
                 return;
@@ -53,7 +53,7 @@ namespace EvbeRia
 
             // Report the adapter as started and announce the configured target
             // as if a scan had discovered it.
-            _status = BleAdapterStatus.Available;
+            _status = BleAdapterStatus.Started;
             // Reported as connected right away because no radio work happens here. The device link
             // itself is made later through CreateBleDeviceAsync.
             _isConnected = true;
@@ -80,9 +80,9 @@ namespace EvbeRia
                 RobotBleConfig.Log("RobotBleAdapter: TargetDeviceAddress not set - no Added event fired");
             }
 
-            // Busy is set before EnumerationCompleted is raised, so a handler that calls Start
-            // again gets the "already running" path.
-            _status = BleAdapterStatus.Busy;
+            // The status is set before EnumerationCompleted is raised, so a handler that calls
+            // Start again gets the "already running" path.
+            _status = BleAdapterStatus.EnumerationCompleted;
             var enumCompleted = EnumerationCompleted;
             if (enumCompleted != null) enumCompleted(this, EventArgs.Empty);
         }
@@ -93,7 +93,7 @@ namespace EvbeRia
             // an adapter that is already stopped.
             if (_disposed || _status == BleAdapterStatus.Stopped) return;
             // Leaves any created device alone: no scan was ever started.
-            _status = BleAdapterStatus.TryingToStop;
+            _status = BleAdapterStatus.Stopping;
             _isConnected = false;
             var conn = ConnectionStateChanged;
             if (conn != null) conn(this, new ConnectionStateChangedEventArgs(false));
@@ -244,6 +244,17 @@ namespace EvbeRia
                 }, TaskContinuationOptions.OnlyOnRanToCompletion);
         }
 
+        public void Dispose()
+        {
+            if (_disposed) return;
+            _disposed = true;
+            // The status handler is removed before the native device is released, so no
+            // connection event reaches the SDK afterwards. Exceptions are swallowed so that
+            // Dispose cannot throw.
+            try { _device.ConnectionStatusChanged -= _statusHandler; } catch { }
+            try { _device.Dispose(); } catch { }
+        }
+
         private static string FormatAddress(ulong addr)
         {
             // On the little-endian platforms this runs on, GetBytes puts the least significant
@@ -387,6 +398,19 @@ namespace EvbeRia
             return _characteristic.WriteClientCharacteristicConfigurationDescriptorAsync(
                     GattClientCharacteristicConfigurationDescriptorValue.None).AsTask()
                 .ContinueWith(q => { });
+        }
+
+        public void Dispose()
+        {
+            if (_disposed) return;
+            _disposed = true;
+            // Only the handler is removed: the characteristic belongs to its service, which
+            // releases it.
+            if (_winrtHandler != null)
+            {
+                try { _characteristic.ValueChanged -= _winrtHandler; } catch { }
+                _winrtHandler = null;
+            }
         }
 
         private static byte[] BufferToBytes(IBuffer buffer)
