@@ -80,8 +80,8 @@ namespace EvbeRia
                 RobotBleConfig.Log("RobotBleAdapter: TargetDeviceAddress not set - no Added event fired");
             }
 
-            // The status is set before EnumerationCompleted is raised, so a handler that calls
-            // Start again gets the "already running" path.
+            // The status is set before EnumerationCompleted is raised, so a handler that calls Start
+            // again gets the "already running" path.
             _status = BleAdapterStatus.EnumerationCompleted;
             var enumCompleted = EnumerationCompleted;
             if (enumCompleted != null) enumCompleted(this, EventArgs.Empty);
