@@ -2,6 +2,7 @@
 return args.FirstOrDefault() switch
 {
     "006" => BluetoothExample.Run(args.Skip(1).ToArray()),
+    "001" => StethoscopeExample.Run(args.Skip(1).ToArray()),
     _ => Usage(),
 };
 

@@ -365,6 +365,16 @@ namespace EvbeRia
                     {
                         PrintLog("Started scanning for stethoscopes externally");
                         m_isScanningExternally = true;
+
+                        // Devices announced while StartBleScan ran came before the flag was set,
+                        // so they are sent to the host's list now.
+                        foreach (IIxsavioDevice device in m_ixsavioDeviceManager.Devices.ToList())
+                        {
+                            if (device.IsConnectable)
+                            {
+                                UpdateList(device.Id, device.Name, true);
+                            }
+                        }
                     }
                 }
                 catch (Exception e)
