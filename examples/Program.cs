@@ -3,6 +3,7 @@ return args.FirstOrDefault() switch
 {
     "006" => BluetoothExample.Run(args.Skip(1).ToArray()),
     "001" => StethoscopeExample.Run(args.Skip(1).ToArray()),
+    "003" => SdkExample.Run(args.Skip(1).ToArray()),
     _ => Usage(),
 };
 
