@@ -1214,7 +1214,8 @@ namespace EvbeRia
         private void DeviceDataReceived(object sender, IxsavioDeviceDataReceivedEventArgs deviceDataReceivedEvent) 
         {
             // This callback is thrown at least every 20ms (50Hz). It may be different when using earlier Ixsavio firmware versions or an Ixsavio Duo.
-            m_audioCaptureThread.InsertAudio(deviceDataReceivedEvent.Data.StethoscopeData);
+            // Data that arrives once streaming has started but before the capture thread is created is dropped.
+            m_audioCaptureThread?.InsertAudio(deviceDataReceivedEvent.Data.StethoscopeData);
         }
     }
 }

@@ -58,6 +58,7 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
 
     public void Dispose()
     {
+        m_control.StartOrStopAudioCapture(false);
         m_control.Disconnect();
         SimulatedRadio.Default.DonglePresent = false;
         SimulatedRadio.Default.Remove(m_stethoscope.Peripheral);
