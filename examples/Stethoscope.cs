@@ -20,7 +20,7 @@ static unsafe class StethoscopeExample
     public static int Run(string[] args)
     {
         string mode = args.FirstOrDefault(a => a == "gone" || a == "unknown") ?? "";
-        string output = args.FirstOrDefault(a => a != mode) ?? "stethoscope.raw";
+        string output = args.FirstOrDefault(a => a != mode) ?? Path.Combine(Path.GetTempPath(), "stethoscope.raw");
 
         using SimulatedStethoscope stethoscope = new SimulatedStethoscope(StethoscopeModel.Core, Address);
         stethoscope.Audio = Enumerable.Range(0, SimulatedStethoscope.SampleRate)
