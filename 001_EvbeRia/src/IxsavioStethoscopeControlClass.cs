@@ -365,6 +365,16 @@ namespace EvbeRia
                     {
                         PrintLog("Started scanning for stethoscopes externally");
                         m_isScanningExternally = true;
+
+                        // Devices announced while StartBleScan ran came before the flag was set,
+                        // so they are sent to the host's list now.
+                        foreach (IIxsavioDevice device in m_ixsavioDeviceManager.Devices.ToList())
+                        {
+                            if (device.IsConnectable)
+                            {
+                                UpdateList(device.Id, device.Name, true);
+                            }
+                        }
                     }
                 }
                 catch (Exception e)
@@ -1204,7 +1214,8 @@ namespace EvbeRia
         private void DeviceDataReceived(object sender, IxsavioDeviceDataReceivedEventArgs deviceDataReceivedEvent) 
         {
             // This callback is thrown at least every 20ms (50Hz). It may be different when using earlier Ixsavio firmware versions or an Ixsavio Duo.
-            m_audioCaptureThread.InsertAudio(deviceDataReceivedEvent.Data.StethoscopeData);
+            // Data that arrives once streaming has started but before the capture thread is created is dropped.
+            m_audioCaptureThread?.InsertAudio(deviceDataReceivedEvent.Data.StethoscopeData);
         }
     }
 }

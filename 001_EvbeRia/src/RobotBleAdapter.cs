@@ -244,6 +244,17 @@ namespace EvbeRia
                 }, TaskContinuationOptions.OnlyOnRanToCompletion);
         }
 
+        public void Dispose()
+        {
+            if (_disposed) return;
+            _disposed = true;
+            // The status handler is removed before the native device is released, so no
+            // connection event reaches the SDK afterwards. Exceptions are swallowed so that
+            // Dispose cannot throw.
+            try { _device.ConnectionStatusChanged -= _statusHandler; } catch { }
+            try { _device.Dispose(); } catch { }
+        }
+
         private static string FormatAddress(ulong addr)
         {
             // On the little-endian platforms this runs on, GetBytes puts the least significant
@@ -387,6 +398,19 @@ namespace EvbeRia
             return _characteristic.WriteClientCharacteristicConfigurationDescriptorAsync(
                     GattClientCharacteristicConfigurationDescriptorValue.None).AsTask()
                 .ContinueWith(q => { });
+        }
+
+        public void Dispose()
+        {
+            if (_disposed) return;
+            _disposed = true;
+            // Only the handler is removed: the characteristic belongs to its service, which
+            // releases it.
+            if (_winrtHandler != null)
+            {
+                try { _characteristic.ValueChanged -= _winrtHandler; } catch { }
+                _winrtHandler = null;
+            }
         }
 
         private static byte[] BufferToBytes(IBuffer buffer)
