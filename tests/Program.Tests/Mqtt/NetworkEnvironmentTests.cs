@@ -1,10 +1,14 @@
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using MQTTBrokerService.Configuration;
+using MQTTBrokerService.GatewayOnboarding;
 using Xunit;
 
 namespace Program.Tests.Mqtt;
 
+// The decryptor's key is process-wide; tests that set it or rely on it run one at a time.
+[Collection("NetworkEnvironmentDecryptor")]
 public class NetworkEnvironmentTests
 {
     // M10 failures: each way Config.ini or the environment file it names can be wrong comes
@@ -44,6 +48,54 @@ public class NetworkEnvironmentTests
         }
         finally
         {
+            Directory.Delete(folder, recursive: true);
+        }
+    }
+
+    // M10 success: with the decryptor's key set to this test's own key while the test runs,
+    // the environment file it names decrypts, and the provider hands on the environment, IdP
+    // host and endpoint from it, the device id and the thumbprint (spaces dropped) from
+    // Companion.ini. A fingerprint that is no SHA-1 thumbprint is a ReadException that still
+    // carries what was read before it.
+    [Fact]
+    public void Environment_read_hands_on_the_decrypted_environment_and_rejects_a_bad_fingerprint()
+    {
+        var folder = Directory.CreateTempSubdirectory("m10-").FullName;
+        var key = (byte[])typeof(NetworkEnvironmentDecryptor)
+            .GetField("Key", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
+        var original = (byte[])key.Clone();
+        try
+        {
+            RandomNumberGenerator.GetBytes(32).CopyTo(key, 0);
+            using var aes = Aes.Create();
+            aes.Key = key;
+            var iv = RandomNumberGenerator.GetBytes(16);
+            var json = "{\"Environment\":\"QA\",\"IdpHost\":\"idp.test\",\"Endpoint\":\"ns.test\"}".PadRight(64);
+            var cipher = aes.EncryptCfb(Encoding.UTF8.GetBytes(json), iv, PaddingMode.None, 128);
+            File.WriteAllText(Path.Combine(folder, "env.dce"), "V1-" + Convert.ToBase64String(iv.Concat(cipher).ToArray()));
+            var configPath = Path.Combine(folder, "Config.ini");
+            File.WriteAllText(configPath, "[File:Network]\nFP=env.dce\n");
+            var thumbprint = RandomNumberGenerator.GetBytes(20);
+            var companion = Path.Combine(folder, "Companion.ini");
+            File.WriteAllText(companion, $"[System]\nName=m10-device\nFingerprint_QA={BitConverter.ToString(thumbprint).Replace('-', ' ')}\n");
+            var provider = new DefaultNetworkEnvironmentProvider(configPath, folder);
+
+            var result = provider.GetEnvironment();
+
+            Assert.True(result.Success, result.ErrorMessage);
+            Assert.Equal(("QA", "idp.test", "ns.test", "m10-device", Convert.ToHexString(thumbprint)),
+                (result.Environment, result.IdpHost, result.Endpoint, result.DeviceId, result.CertificateFingerprint));
+
+            File.WriteAllText(companion, "[System]\nName=m10-device\nFingerprint_QA=not-a-thumbprint\n");
+            var bad = provider.GetEnvironment();
+
+            Assert.False(bad.Success);
+            Assert.Equal(NetworkEnvironmentErrorType.ReadException, bad.ErrorType);
+            Assert.Equal(("QA", "idp.test", "not-a-thumbprint"), (bad.Environment, bad.IdpHost, bad.CertificateFingerprint));
+        }
+        finally
+        {
+            original.CopyTo(key, 0);
             Directory.Delete(folder, recursive: true);
         }
     }
