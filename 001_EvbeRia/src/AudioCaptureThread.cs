@@ -67,7 +67,7 @@ namespace EvbeRia
             }
         }
 
-        public void Stop(bool blockUntilStopped)
+        public void Stop(bool notify)
         {
             // Defaults to true so a mutex timeout still leads to a join and interrupt.
             bool isRunning = true;
@@ -95,7 +95,7 @@ namespace EvbeRia
                         m_audioCaptureThread.Join(1000);
                     }
 
-                    if (blockUntilStopped)
+                    if (notify)
                     {
                         // An empty message signals a normal stop rather than an error.
                         ReadDataStopped("");
@@ -103,7 +103,7 @@ namespace EvbeRia
                 }
                 catch (Exception ex)
                 {
-                    if (blockUntilStopped)
+                    if (notify)
                     {
                         ReadDataStopped($"Exception when stopping audio capture: {ex}");
                     }

@@ -973,7 +973,7 @@ namespace EvbeRia
                 {
                     // Blocks until the thread has stopped, so no more audio is forwarded before
                     // streaming stops.
-                    m_audioCaptureThread.Stop(blockUntilStopped: true);
+                    m_audioCaptureThread.Stop(notify: true);
                 }
             }
             catch (Exception e)
