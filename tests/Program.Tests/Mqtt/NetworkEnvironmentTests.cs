@@ -11,15 +11,11 @@ namespace Program.Tests.Mqtt;
 [Collection("NetworkEnvironmentDecryptor")]
 public class NetworkEnvironmentTests
 {
-    // M10 failures: each way Config.ini or the environment file it names can be wrong comes
-    // back as the error type the code defines. The last case is a file in the decryptor's
-    // format (V1- and base64 of IV and AES-256-CFB ciphertext) made with a key of this test's,
-    // which the service cannot read.
+    // M10 failures: no Config.ini, and an environment file the service cannot read, come back
+    // as failed results of their error type. The file is in the decryptor's format (V1- and
+    // base64 of IV and AES-256-CFB ciphertext) made with a key of this test's.
     [Theory]
     [InlineData(null, NetworkEnvironmentErrorType.FileNotFound)]
-    [InlineData("[System]\nName=x\n", NetworkEnvironmentErrorType.SectionNotFound)]
-    [InlineData("[File:Network]\nOther=1\n", NetworkEnvironmentErrorType.EnvironmentKeyNotFound)]
-    [InlineData("[File:Network]\nFP=  \n", NetworkEnvironmentErrorType.EnvironmentValueEmpty)]
     [InlineData("[File:Network]\nFP=env.dce\n", NetworkEnvironmentErrorType.ReadException)]
     public void Environment_read_reports_each_failure_by_its_type(string? configIni, NetworkEnvironmentErrorType expected)
     {

@@ -6,20 +6,17 @@ namespace Program.Tests.Mqtt;
 
 public class RestartGovernorTests
 {
-    // With four restarts in the last hour, a fifth line that has just expired (exactly an hour
-    // old), lies in the future or is no time at all does not count: the restart is allowed, and
+    // With four restarts in the last hour, lines that have just expired (exactly an hour old),
+    // lie in the future or are no time at all do not count: the restart is allowed, and
     // recording it leaves only the four and the new one.
-    [Theory]
-    [InlineData("-60")]
-    [InlineData("+5")]
-    [InlineData("not a time")]
-    public void Only_restarts_within_the_last_hour_count_and_stay(string fifth)
+    [Fact]
+    public void Only_restarts_within_the_last_hour_count_and_stay()
     {
         var now = new DateTimeOffset(2026, 1, 5, 10, 30, 0, TimeSpan.Zero);
         string Stamp(int minutes) => now.AddMinutes(minutes).ToString("o", CultureInfo.InvariantCulture);
         var history = Path.Combine(Directory.CreateTempSubdirectory("m12-").FullName, "restart-history.txt");
         var recent = new[] { Stamp(-1), Stamp(-20), Stamp(-40), Stamp(-59) };
-        File.WriteAllLines(history, recent.Append(int.TryParse(fifth, out var minutes) ? Stamp(minutes) : fifth));
+        File.WriteAllLines(history, recent.Concat([Stamp(-60), Stamp(5), "not a time"]));
         var governor = new RestartGovernor(history);
 
         Assert.True(governor.IsRestartAllowed(now));

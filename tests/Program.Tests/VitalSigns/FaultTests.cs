@@ -1,4 +1,3 @@
-using MelreFen;
 using WelchAllynSdk;
 using Xunit;
 
@@ -26,20 +25,6 @@ public class FaultTests
 
         Assert.False(host.Plugin.Uninitialize());
         Assert.StartsWith("log Exception while disconnecting from SDK: ", Assert.Single(host.Take()));
-    }
-
-    [Fact]
-    public void An_aborted_reading_logs_its_error_and_a_missing_one_logs_nothing()
-    {
-        var host = new Host();
-        host.Plugin.Initialize();
-        var device = new Device("dev-1");
-        device.AddModule(ModuleSpecies.DEVICE_FIRMWARE, "Main firmware", "2.4.1");
-        device.AddFailure(WASDKObjectID.WA_NIBPDataID, DataStatus.DS_ABORTED, 1, "Aborted", "Stopped by the user.");
-
-        host.Sdk.Devices.Plug(device);
-        var logs = host.Take().Where(l => l.StartsWith("log Error")).ToList();
-        Assert.Equal(new[] { "log Error Code: 1\nError ClassID: 17\nError Text: Aborted\nError Description: Stopped by the user." }, logs);
     }
 
     [Fact]

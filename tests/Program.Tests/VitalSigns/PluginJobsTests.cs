@@ -74,12 +74,18 @@ public class PluginJobsTests
         host.Plugin.Initialize();
         var device = new Device("dev-1");
         device.AddModule(ModuleSpecies.DEVICE_FIRMWARE, "Main firmware", "2.4.1");
+        device.AddFailure(WASDKObjectID.WA_NIBPDataID, DataStatus.DS_ABORTED, 1, "Aborted", "Stopped by the user.");
         device.AddFailure(WASDKObjectID.WA_SpO2DataID, DataStatus.DS_ERROR, 6, "No probe", "Attach the sensor.");
 
         host.Sdk.Devices.Plug(device);
         var lines = host.Take();
         Assert.Contains("log GetFirmwareVersion(): Module: Main firmware, Version: 2.4.1", lines);
-        Assert.Contains("log Error Code: 6\nError ClassID: 31\nError Text: No probe\nError Description: Attach the sensor.", lines);
+        // The temperature, which has no reading at all, logs no error.
+        Assert.Equal(new[]
+        {
+            "log Error Code: 1\nError ClassID: 17\nError Text: Aborted\nError Description: Stopped by the user.",
+            "log Error Code: 6\nError ClassID: 31\nError Text: No probe\nError Description: Attach the sensor."
+        }, lines.Where(l => l.StartsWith("log Error")));
     }
 
     [Fact]
