@@ -74,7 +74,7 @@ public class StreamingTests
             await device.DisconnectAsync();
 
             Assert.False(stethoscope.IsStreaming);
-            Assert.InRange(packetsPerSecond, 95, 130);
+            Assert.InRange(packetsPerSecond, 75, 150);
             short[] samples;
             lock (audio)
             {

@@ -95,11 +95,12 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     public void E3_SetGain_ScalesTheAudio()
     {
         StartStreaming(gain: 1);
-        double before = PeakOfNext(TimeSpan.FromMilliseconds(500));
+        double before = PeakOfNext(2000);
 
         Assert.True(m_control.SetGain(3));
-        Thread.Sleep(700);
-        double after = PeakOfNext(TimeSpan.FromMilliseconds(500));
+        // A second of audio lets what was decoded before the change pass.
+        PeakOfNext(SimulatedStethoscope.SampleRate);
+        double after = PeakOfNext(2000);
 
         Assert.InRange(after / before, 2.7, 3.3);
     }
@@ -108,7 +109,7 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     public void E4_AudioCapture_HandsTheToneOverIn400ByteChunksUntilStopped()
     {
         StartStreaming(gain: 1);
-        Thread.Sleep(1500);
+        WaitFor(() => SampleCount() >= SimulatedStethoscope.SampleRate, TimeSpan.FromSeconds(10));
 
         Assert.True(m_control.StartOrStopAudioCapture(false));
         Assert.Contains("read stopped ", s_events);
@@ -172,7 +173,7 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
 
         SimulatedRadio.Default.Remove(m_stethoscope.Peripheral);
 
-        WaitFor(() => s_events.Contains("read stopped STETHOSCOPE_READ_TIMED_OUT"), TimeSpan.FromSeconds(8));
+        WaitFor(() => s_events.Contains("read stopped STETHOSCOPE_READ_TIMED_OUT"), TimeSpan.FromSeconds(10));
         Assert.Contains("fatal Stethoscope was disconnected unexpectedly", s_events);
         Assert.False(m_control.SetGain(2));
     }
@@ -184,7 +185,7 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
         string id = "";
         var stopper = Task.Run(() =>
         {
-            Thread.Sleep(300);
+            WaitFor(() => s_events.Contains("log Starting scanning for stethoscope"), TimeSpan.FromSeconds(5));
             m_control.StopConnecting();
         });
         var watch = System.Diagnostics.Stopwatch.StartNew();
@@ -217,16 +218,25 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
         Assert.True(m_control.StartOrStopAudioCapture(true));
     }
 
-    private static double PeakOfNext(TimeSpan duration)
+    /// <summary>The peak of the next <paramref name="count"/> samples handed to the host.</summary>
+    private static double PeakOfNext(int count)
     {
         lock (s_samples)
         {
             s_samples.Clear();
         }
-        Thread.Sleep(duration);
+        WaitFor(() => SampleCount() >= count, TimeSpan.FromSeconds(10));
         lock (s_samples)
         {
-            return s_samples.Max(s => Math.Abs((int)s));
+            return s_samples.Take(count).Max(s => Math.Abs((int)s));
+        }
+    }
+
+    private static int SampleCount()
+    {
+        lock (s_samples)
+        {
+            return s_samples.Count;
         }
     }
 

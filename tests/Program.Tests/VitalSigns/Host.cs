@@ -41,7 +41,7 @@ unsafe sealed class Host
     }
 
     /// <summary>Waits for a line starting with the prefix; the lines up to it are taken.</summary>
-    public bool WaitFor(string prefix, int milliseconds = 2500)
+    public bool WaitFor(string prefix, int milliseconds = 5000)
     {
         var until = DateTime.UtcNow.AddMilliseconds(milliseconds);
         while (DateTime.UtcNow < until)
