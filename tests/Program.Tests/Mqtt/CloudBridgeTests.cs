@@ -224,6 +224,8 @@ public class CloudBridgeTests
                 ["FileLogging:LogPath"] = _logDirectory
             };
             foreach (var (key, value) in all) start.ArgumentList.Add($"--{key}={value}");
+            // Config.ini and Companion.ini are looked for under ProgramData; there are none here.
+            start.Environment["ProgramData"] = _logDirectory;
             _process = Process.Start(start)!;
             _process.OutputDataReceived += (_, e) => _output.Enqueue(e.Data ?? "");
             _process.ErrorDataReceived += (_, e) => _output.Enqueue(e.Data ?? "");

@@ -29,6 +29,8 @@ public class LocalBrokerTests
         {
             start.ArgumentList.Add(arg);
         }
+        // Config.ini and Companion.ini are looked for under ProgramData; there are none here.
+        start.Environment["ProgramData"] = logDir;
 
         using var service = Process.Start(start)!;
         service.OutputDataReceived += (_, e) => output.Enqueue(e.Data ?? "");
