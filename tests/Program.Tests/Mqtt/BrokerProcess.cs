@@ -40,10 +40,13 @@ internal sealed class BrokerProcess : IDisposable
         };
         args.AddRange(settings.Select(s => s.Replace("{Folder}", Folder)));
 
-        var start = new ProcessStartInfo(isolatedNetwork ? "unshare" : "dotnet")
+        // timeout ends the service by itself should the test host die before Dispose.
+        var start = new ProcessStartInfo("timeout")
         {
             RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true
         };
+        start.ArgumentList.Add("300");
+        start.ArgumentList.Add(isolatedNetwork ? "unshare" : "dotnet");
         if (isolatedNetwork)
         {
             // The service runs in the background so the shell can add an address on request.

@@ -212,7 +212,10 @@ public class CloudBridgeTests
 
         private BridgedService(IReadOnlyDictionary<string, string> settings)
         {
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            // timeout ends the service by itself should the test host die before Dispose.
+            var start = new ProcessStartInfo("timeout") { RedirectStandardOutput = true, RedirectStandardError = true };
+            start.ArgumentList.Add("300");
+            start.ArgumentList.Add("dotnet");
             start.ArgumentList.Add("exec");
             start.ArgumentList.Add(typeof(MQTTBrokerService.VersionInfo).Assembly.Location);
             var all = new Dictionary<string, string>(settings)

@@ -20,10 +20,11 @@ public class LocalBrokerTests
         var logDir = Path.Combine(Path.GetTempPath(), "m1-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
         var output = new ConcurrentQueue<string>();
 
-        var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+        // timeout ends the service by itself should the test host die before it is killed.
+        var start = new ProcessStartInfo("timeout") { RedirectStandardOutput = true, RedirectStandardError = true };
         foreach (var arg in new[]
                  {
-                     "exec", typeof(MQTTBrokerService.VersionInfo).Assembly.Location,
+                     "300", "dotnet", "exec", typeof(MQTTBrokerService.VersionInfo).Assembly.Location,
                      $"--LocalBroker:Port={tcpPort}", $"--LocalBroker:WebSocketPort={wsPort}", $"--FileLogging:LogPath={logDir}"
                  })
         {
