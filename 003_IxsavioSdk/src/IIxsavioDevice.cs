@@ -24,8 +24,6 @@ namespace Ixsavio.Sdk
 
         string Id { get; }
 
-        bool IsConnected { get; }
-
         bool IsConnectable { get; }
 
         bool IsPaired { get; }
@@ -84,7 +82,5 @@ namespace Ixsavio.Sdk
         /// Records the streamed audio to a WAV file for the given number of seconds.
         /// </summary>
         bool StartRecording(string fileName, int recordingTime);
-
-        void StopRecording();
     }
 }

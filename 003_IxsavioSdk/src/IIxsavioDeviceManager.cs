@@ -20,12 +20,8 @@ namespace Ixsavio.Sdk
 
         IReadOnlyList<IIxsavioDevice> Devices { get; }
 
-        IxsavioDeviceManagerState State { get; }
-
         void StartBleScan();
 
         void StopBleScan();
-
-        IIxsavioDevice CreateIxsavioDevice(string deviceId, IxsavioDeviceType deviceType);
     }
 }

@@ -2,6 +2,5 @@ namespace Ixsavio.Sdk.Features
 {
     public interface ILineFrequency
     {
-        LineFrequency LineFrequency { get; set; }
     }
 }

@@ -11,11 +11,6 @@ namespace Ixsavio.Sdk.Ble.Core
     {
         BleAdapterStatus Status { get; }
 
-        /// <summary>
-        /// Whether the radio behind the adapter is present and usable.
-        /// </summary>
-        bool IsConnected { get; }
-
         BleAdapterType AdapterType { get; }
 
         event EventHandler<ConnectionStateChangedEventArgs> ConnectionStateChanged;

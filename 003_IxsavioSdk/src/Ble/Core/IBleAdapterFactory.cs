@@ -7,10 +7,6 @@ namespace Ixsavio.Sdk.Ble.Core
     /// </summary>
     public interface IBleAdapterFactory
     {
-        event EventHandler<AdapterAddedEventArgs> AdapterAdded;
-
-        event EventHandler<AdapterRemovedEventArgs> AdapterRemoved;
-
         IBleAdapter CreateBleAdapter();
 
         /// <summary>

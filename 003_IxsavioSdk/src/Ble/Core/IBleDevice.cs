@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace Ixsavio.Sdk.Ble.Core
@@ -10,8 +9,6 @@ namespace Ixsavio.Sdk.Ble.Core
     public interface IBleDevice : IDisposable
     {
         string Id { get; }
-
-        bool IsConnected { get; }
 
         /// <summary>
         /// Whether the adapter reports the device's signal level (RSSI).
@@ -27,8 +24,6 @@ namespace Ixsavio.Sdk.Ble.Core
         Task ConnectAsync(bool encryptConnection = false);
 
         Task PairAsync();
-
-        Task<IReadOnlyList<IGattService>> GetGattServicesAsync();
 
         /// <summary>
         /// The primary service with this UUID, or null when the device has none.

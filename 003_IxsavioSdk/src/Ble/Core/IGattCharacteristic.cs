@@ -5,14 +5,6 @@ namespace Ixsavio.Sdk.Ble.Core
 {
     public interface IGattCharacteristic : IDisposable
     {
-        Guid Uuid { get; }
-
-        string UserDescription { get; }
-
-        GattCharacteristicUuidType CharacteristicType { get; }
-
-        BleGattCharacteristicProperties CharacteristicProperties { get; }
-
         /// <summary>
         /// Raised for each notification or indication once they are enabled.
         /// </summary>

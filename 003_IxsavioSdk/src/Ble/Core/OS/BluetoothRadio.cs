@@ -33,7 +33,7 @@ namespace Ixsavio.Sdk.Ble.Core.OS
                         if (NativeMethods.DeviceIoControl(handle, NativeMethods.IoctlBthGetLocalInfo, IntPtr.Zero, 0,
                                 out var info, Marshal.SizeOf<NativeMethods.BthLocalRadioInfo>(), out _, IntPtr.Zero))
                         {
-                            radios.Add(new RadioInfo(info.localInfo.name, info.localInfo.address, info.radioInfo.lmpVersion));
+                            radios.Add(new RadioInfo(info.radioInfo.lmpVersion));
                         }
                     }
                 }
@@ -49,16 +49,10 @@ namespace Ixsavio.Sdk.Ble.Core.OS
 
         private sealed class RadioInfo : IBluetoothRadioInfo
         {
-            internal RadioInfo(string name, ulong address, int lmpVersion)
+            internal RadioInfo(int lmpVersion)
             {
-                Name = name;
-                Address = address;
                 LmpVersion = lmpVersion;
             }
-
-            public string Name { get; }
-
-            public ulong Address { get; }
 
             public int LmpVersion { get; }
         }

@@ -2,10 +2,6 @@ namespace Ixsavio.Sdk.Ble.Core.OS
 {
     internal interface IBluetoothRadioInfo
     {
-        string Name { get; }
-
-        ulong Address { get; }
-
         /// <summary>
         /// The radio's link-manager protocol version; 6 is Bluetooth 4.0, the first with Low Energy.
         /// </summary>
