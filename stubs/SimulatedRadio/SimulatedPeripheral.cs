@@ -110,11 +110,6 @@ public class SimulatedPeripheral
         return service;
     }
 
-    public SimulatedService FindService(Guid uuid)
-    {
-        return Services.FirstOrDefault(s => s.Uuid == uuid);
-    }
-
     /// <summary>
     /// Opens one link to the peripheral. Fails when it is out of range or not connectable.
     /// Each successful Connect is closed by one Disconnect; the peripheral stays connected while

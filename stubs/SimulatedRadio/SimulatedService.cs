@@ -51,11 +51,6 @@ public class SimulatedService
         }
         return characteristic;
     }
-
-    public SimulatedCharacteristic FindCharacteristic(Guid uuid)
-    {
-        return Characteristics.FirstOrDefault(c => c.Uuid == uuid);
-    }
 }
 
 /// <summary>

@@ -74,7 +74,6 @@ public static class GattCharacteristicUuids
 internal static class AttError
 {
     internal const byte ReadNotPermitted = 0x02;
-    internal const byte WriteNotPermitted = 0x03;
 }
 
 public sealed class GattDeviceServicesResult
