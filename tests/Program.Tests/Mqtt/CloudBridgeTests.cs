@@ -1,7 +1,5 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using CloudBroker;
 using MQTTnet;
 using MQTTnet.Protocol;
@@ -208,7 +206,7 @@ public class CloudBridgeTests
         private readonly Process _process;
         private readonly ConcurrentQueue<string> _output = new();
         private readonly string _logDirectory = Path.Combine(Path.GetTempPath(), "bridge-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-        private readonly int _localPort = FreePort();
+        private readonly int _localPort = BrokerProcess.FreePort();
 
         private BridgedService(IReadOnlyDictionary<string, string> settings)
         {
@@ -218,7 +216,7 @@ public class CloudBridgeTests
             var all = new Dictionary<string, string>(settings)
             {
                 ["LocalBroker:Port"] = _localPort.ToString(),
-                ["LocalBroker:WebSocketPort"] = FreePort().ToString(),
+                ["LocalBroker:WebSocketPort"] = BrokerProcess.FreePort().ToString(),
                 ["Connection:MonitorIntervalSeconds"] = "1",
                 ["Connection:RetryDelaySeconds"] = "1",
                 ["FileLogging:LogPath"] = _logDirectory
@@ -258,15 +256,6 @@ public class CloudBridgeTests
                 .WithClientId("local-" + Guid.NewGuid().ToString("N")[..8])
                 .Build());
             return client;
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         public async ValueTask DisposeAsync()

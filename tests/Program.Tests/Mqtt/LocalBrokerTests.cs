@@ -1,7 +1,5 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using MQTTnet;
 using MQTTnet.Protocol;
 using Xunit;
@@ -15,8 +13,8 @@ public class LocalBrokerTests
     [Fact]
     public async Task Broker_carries_messages_between_tcp_and_websocket_clients()
     {
-        var tcpPort = FreePort();
-        var wsPort = FreePort();
+        var tcpPort = BrokerProcess.FreePort();
+        var wsPort = BrokerProcess.FreePort();
         var logDir = Path.Combine(Path.GetTempPath(), "m1-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
         var output = new ConcurrentQueue<string>();
 
@@ -57,15 +55,6 @@ public class LocalBrokerTests
                 Directory.Delete(logDir, recursive: true);
             }
         }
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     // The service needs a moment to start listening, so the first connects may be refused.
