@@ -1,5 +1,3 @@
-using System;
-
 namespace Ixsavio.Sdk.Ble.Core
 {
     /// <summary>
@@ -10,8 +8,8 @@ namespace Ixsavio.Sdk.Ble.Core
         IBleAdapter CreateBleAdapter();
 
         /// <summary>
-        /// Starts watching for adapters; AdapterAdded and AdapterRemoved report what appears and
-        /// goes.
+        /// Starts watching for adapters; the factory's AdapterAdded and AdapterRemoved report what
+        /// appears and goes.
         /// </summary>
         void StartScanning();
 
