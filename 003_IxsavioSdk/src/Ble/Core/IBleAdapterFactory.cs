@@ -1,5 +1,3 @@
-using System;
-
 namespace Ixsavio.Sdk.Ble.Core
 {
     /// <summary>
@@ -7,15 +5,11 @@ namespace Ixsavio.Sdk.Ble.Core
     /// </summary>
     public interface IBleAdapterFactory
     {
-        event EventHandler<AdapterAddedEventArgs> AdapterAdded;
-
-        event EventHandler<AdapterRemovedEventArgs> AdapterRemoved;
-
         IBleAdapter CreateBleAdapter();
 
         /// <summary>
-        /// Starts watching for adapters; AdapterAdded and AdapterRemoved report what appears and
-        /// goes.
+        /// Starts watching for adapters; the factory's AdapterAdded and AdapterRemoved report what
+        /// appears and goes.
         /// </summary>
         void StartScanning();
 
