@@ -3,7 +3,7 @@ using System;
 namespace Ixsavio.Sdk.Ble.Core.Exceptions
 {
     /// <summary>
-    /// Raised when an operation on a Bluetooth LE device fails.
+    /// Raised when an operation on a Bluetooth LE device fails; carries the device's id.
     /// </summary>
     [Serializable]
     public class BleDeviceException : Exception
@@ -14,6 +14,9 @@ namespace Ixsavio.Sdk.Ble.Core.Exceptions
 
         public BleDeviceException(string deviceId, string message, Exception innerException) : base(message, innerException)
         {
+            DeviceId = deviceId;
         }
+
+        public string DeviceId { get; }
     }
 }

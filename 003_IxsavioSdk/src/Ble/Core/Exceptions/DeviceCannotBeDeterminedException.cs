@@ -10,6 +10,9 @@ namespace Ixsavio.Sdk.Ble.Core.Exceptions
     {
         public DeviceCannotBeDeterminedException(string deviceName) : base($"The device type of '{deviceName}' cannot be determined.")
         {
+            DeviceName = deviceName;
         }
+
+        public string DeviceName { get; }
     }
 }

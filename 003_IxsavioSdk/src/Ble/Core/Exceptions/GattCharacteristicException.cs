@@ -3,7 +3,8 @@ using System;
 namespace Ixsavio.Sdk.Ble.Core.Exceptions
 {
     /// <summary>
-    /// Raised when reading, writing or configuring a characteristic fails.
+    /// Raised when reading, writing or configuring a characteristic fails; carries the UUID of the
+    /// characteristic or of the service it was looked up in.
     /// </summary>
     [Serializable]
     public class GattCharacteristicException : Exception
@@ -14,6 +15,9 @@ namespace Ixsavio.Sdk.Ble.Core.Exceptions
 
         public GattCharacteristicException(string message, Guid uuid, Exception innerException) : base(message, innerException)
         {
+            Uuid = uuid;
         }
+
+        public Guid Uuid { get; }
     }
 }
