@@ -40,21 +40,21 @@ internal sealed class BrokerProcess : IDisposable
         };
         args.AddRange(settings.Select(s => s.Replace("{Folder}", Folder)));
 
-        // timeout ends the service by itself should the test host die before Dispose.
-        var start = new ProcessStartInfo("timeout")
+        var start = new ProcessStartInfo(isolatedNetwork ? "unshare" : "timeout")
         {
             RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true
         };
-        start.ArgumentList.Add("300");
-        start.ArgumentList.Add(isolatedNetwork ? "unshare" : "dotnet");
         if (isolatedNetwork)
         {
             // The service runs in the background so the shell can add an address on request.
-            foreach (var arg in new[] { "-rn", "sh", "-c", "ip link set lo up && \"$@\" & read x; ip addr add 127.0.0.2/32 dev lo; wait", "sh", "dotnet" })
+            foreach (var arg in new[] { "-rn", "sh", "-c", "ip link set lo up && \"$@\" & read x; ip addr add 127.0.0.2/32 dev lo; wait", "sh", "timeout" })
             {
                 start.ArgumentList.Add(arg);
             }
         }
+        // timeout ends the service by itself should the test host die before Dispose.
+        start.ArgumentList.Add("300");
+        start.ArgumentList.Add("dotnet");
         foreach (var arg in args)
         {
             start.ArgumentList.Add(arg);
@@ -103,7 +103,7 @@ internal sealed class BrokerProcess : IDisposable
     public void Dispose()
     {
         _process.Kill(entireProcessTree: true);
-        _process.WaitForExit();
+        _process.WaitForExit(10000);
         _process.Dispose();
         Directory.Delete(Folder, recursive: true);
     }

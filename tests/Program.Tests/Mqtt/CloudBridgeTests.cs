@@ -266,7 +266,7 @@ public class CloudBridgeTests
         public async ValueTask DisposeAsync()
         {
             _process.Kill(entireProcessTree: true);
-            await _process.WaitForExitAsync();
+            _process.WaitForExit(10000);
             _process.Dispose();
             if (Directory.Exists(_logDirectory)) Directory.Delete(_logDirectory, recursive: true);
         }

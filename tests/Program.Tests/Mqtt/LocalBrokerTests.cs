@@ -52,7 +52,7 @@ public class LocalBrokerTests
         finally
         {
             service.Kill(entireProcessTree: true);
-            await service.WaitForExitAsync();
+            service.WaitForExit(10000);
             if (Directory.Exists(logDir))
             {
                 Directory.Delete(logDir, recursive: true);
