@@ -6,7 +6,7 @@ namespace MQTTBrokerService.Models;
 /// Bridge status sent to the cloud broker (and as its last will):
 /// {"type":"status","version":"1.0","timestamp":...,"online":...}.
 /// </summary>
-public sealed class BridgeStatusPayload
+public class BridgeStatusPayload
 {
     [JsonPropertyName("type")]
     public string Type { get; set; } = string.Empty;
