@@ -697,6 +697,8 @@ namespace EvbeRia
             catch (Exception e)
             {
                 PrintException($"Connection Error: Exception while connecting to stethoscope: {e}");
+                RemoveStethoscopeEventListeners();
+                m_stethoscope = null;
             }
 
             return success;

@@ -92,6 +92,24 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     }
 
     [Fact]
+    public void E2_ConnectThatSucceedsOnItsSecondAttempt_ReportsEachBatteryLevelOnce()
+    {
+        m_stethoscope.BatteryLevel = 87;
+        SimulatedRadio.Default.Remove(m_stethoscope.Peripheral);
+        string id = Id;
+        var connect = Task.Run(() => m_control.Connect(1, ref id));
+        WaitFor(() => s_events.Any(e => e.StartsWith("exception Connection Error")), TimeSpan.FromSeconds(5));
+        SimulatedRadio.Default.Add(m_stethoscope.Peripheral);
+
+        Assert.True(connect.Result);
+        Assert.True(m_control.StartOrStopAudioCapture(true));
+
+        WaitFor(() => s_events.Contains("battery level 87"), TimeSpan.FromSeconds(5));
+        Thread.Sleep(200);
+        Assert.Single(s_events, e => e == "battery level 87");
+    }
+
+    [Fact]
     public void E3_SetGain_ScalesTheAudio()
     {
         StartStreaming(gain: 1);
@@ -159,6 +177,8 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
         Assert.Contains(s_events, e => e.StartsWith("log Connecting to the stethoscope: Ixsavio Core") && e.Contains(id));
         Assert.Contains(s_events, e => e.StartsWith("exception Connection Error"));
         Assert.False(m_stethoscope.Peripheral.IsConnected);
+        // The failed attempt leaves no stethoscope behind.
+        Assert.False(m_control.SetGain(2));
 
         // The handler the plug-in put on AppDomain.UnhandledException, as the runtime calls it.
         var handler = typeof(IxsavioStethoscopeControlClass).GetMethod("UnhandledExceptionEventHandler", BindingFlags.Instance | BindingFlags.NonPublic)!;
