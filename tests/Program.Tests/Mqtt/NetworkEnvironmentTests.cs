@@ -7,8 +7,6 @@ using Xunit;
 
 namespace Program.Tests.Mqtt;
 
-// The decryptor's key is process-wide; tests that set it or rely on it run one at a time.
-[Collection("NetworkEnvironmentDecryptor")]
 public class NetworkEnvironmentTests
 {
     // M10 failures: no Config.ini, and an environment file the service cannot read, come back
@@ -48,8 +46,8 @@ public class NetworkEnvironmentTests
         }
     }
 
-    // M10 success: with the decryptor's key set to this test's own key while the test runs,
-    // the environment file it names decrypts, and the provider hands on the environment, IdP
+    // M10 success: an environment file encrypted with the decryptor's key as the code holds it
+    // (read here, never changed) decrypts, and the provider hands on the environment, IdP
     // host and endpoint from it, the device id and the thumbprint (spaces dropped) from
     // Companion.ini. A fingerprint that is no SHA-1 thumbprint is a ReadException that still
     // carries what was read before it.
@@ -59,10 +57,8 @@ public class NetworkEnvironmentTests
         var folder = Directory.CreateTempSubdirectory("m10-").FullName;
         var key = (byte[])typeof(NetworkEnvironmentDecryptor)
             .GetField("Key", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
-        var original = (byte[])key.Clone();
         try
         {
-            RandomNumberGenerator.GetBytes(32).CopyTo(key, 0);
             using var aes = Aes.Create();
             aes.Key = key;
             var iv = RandomNumberGenerator.GetBytes(16);
@@ -91,7 +87,6 @@ public class NetworkEnvironmentTests
         }
         finally
         {
-            original.CopyTo(key, 0);
             Directory.Delete(folder, recursive: true);
         }
     }
