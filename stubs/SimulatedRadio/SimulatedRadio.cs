@@ -1,5 +1,8 @@
 // Stand-in: a simulated Bluetooth LE radio. It replaces the machine's Bluetooth hardware for the
-// WinRT stand-in and the BlueGiga driver stand-in, which both read and drive the same radio.
+// WinRT stand-in, the BlueGiga driver stand-in and the Windows Bluetooth radio API stand-in, which
+// all read or drive the same radio.
+using System.Runtime.InteropServices;
+
 namespace SimulatedBluetooth;
 
 /// <summary>
@@ -19,10 +22,33 @@ public sealed class SimulatedRadio
     public static SimulatedRadio Default { get; } = new SimulatedRadio();
 
     /// <summary>
+    /// Default's host adapter as the Windows Bluetooth radio API stand-in asks for it: its LMP
+    /// version while it is on, -1 while it is off.
+    /// </summary>
+    private static readonly HostAdapterLmpVersion s_hostAdapterLmpVersion = () => Default.IsOn ? Default.LmpVersion : -1;
+
+    static SimulatedRadio()
+    {
+        RegisterHostAdapter(s_hostAdapterLmpVersion);
+    }
+
+    private delegate int HostAdapterLmpVersion();
+
+    [DllImport("bthprops.cpl", EntryPoint = "simulated_radio_register")]
+    private static extern void RegisterHostAdapter(HostAdapterLmpVersion lmpVersion);
+
+    /// <summary>
     /// Whether the host's own adapter is switched on. While it is off the WinRT view sees no
-    /// peripheral and reaches none; the dongle is not affected.
+    /// peripheral and reaches none, and the Windows Bluetooth API lists no radio; the dongle is
+    /// not affected.
     /// </summary>
     public bool IsOn { get; set; } = true;
+
+    /// <summary>
+    /// The link-manager protocol version of the host's adapter; 9 is Bluetooth 5.0, and below 6
+    /// (Bluetooth 4.0) there is no Low Energy.
+    /// </summary>
+    public int LmpVersion { get; set; } = 9;
 
     /// <summary>
     /// Whether a BlueGiga USB dongle is plugged in.

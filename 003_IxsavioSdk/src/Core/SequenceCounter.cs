@@ -7,10 +7,12 @@ namespace Ixsavio.Sdk.Core
     internal class SequenceCounter
     {
         private int _lastSequenceNumber = -1;
+        private int _currentSequenceNumber = -1;
         private ulong _totalSequenceNumberErrors;
 
         /// <summary>
-        /// The last number received, or -1 before the first packet.
+        /// The number received before the one last checked (the last good number when that one
+        /// broke the run), or -1 when there is none.
         /// </summary>
         internal int LastSequenceNumber => _lastSequenceNumber;
 
@@ -18,19 +20,20 @@ namespace Ixsavio.Sdk.Core
 
         /// <summary>
         /// Returns false, and counts an error, when the number is not the one after the last; the
-        /// first number after a Reset is always accepted. The number becomes the new last either
-        /// way, so one gap is reported once.
+        /// first number after a Reset is always accepted. The next number is checked against this
+        /// one either way, so one gap is reported once.
         /// </summary>
         internal bool Check(byte sequenceNumber)
         {
-            var isNext = _lastSequenceNumber < 0 ||
-                         sequenceNumber == ((_lastSequenceNumber + 1) & IxsavioCore2.SequenceNumberMask);
+            var isNext = _currentSequenceNumber < 0 ||
+                         sequenceNumber == ((_currentSequenceNumber + 1) & IxsavioCore2.SequenceNumberMask);
             if (!isNext)
             {
                 _totalSequenceNumberErrors++;
             }
 
-            _lastSequenceNumber = sequenceNumber;
+            _lastSequenceNumber = _currentSequenceNumber;
+            _currentSequenceNumber = sequenceNumber;
             return isNext;
         }
 
@@ -41,6 +44,7 @@ namespace Ixsavio.Sdk.Core
         internal void Reset()
         {
             _lastSequenceNumber = -1;
+            _currentSequenceNumber = -1;
             _totalSequenceNumberErrors = 0;
         }
     }

@@ -36,11 +36,16 @@ public class BleAdapterFactoryTests
         }
     }
 
+    // Off Windows the OS version is the kernel's: a 6.1 kernel reads as Windows 7, which on
+    // Windows would need the dongle. Here the native adapter is taken, and the dongle when it is in.
     [Fact]
-    public void CreateBleAdapter_BeforeWindows10_NeedsTheDongle()
+    public void CreateBleAdapter_OffWindows_TakesTheNativeAdapterWhateverTheKernelReports()
     {
         var factory = new BleAdapterFactory(new FixedOsVersion(OsVersion.Windows7), new Usb());
-        Assert.Throws<PlatformNotSupportedException>(() => factory.CreateBleAdapter());
+        using (var native = factory.CreateBleAdapter())
+        {
+            Assert.Equal(BleAdapterType.Native, native.AdapterType);
+        }
 
         SimulatedRadio.Default.DonglePresent = true;
         try

@@ -1,3 +1,4 @@
+using System.Threading.Channels;
 using Ixsavio.Sdk;
 using Ixsavio.Sdk.Ble.Core;
 using SimulatedBluetooth;
@@ -35,6 +36,32 @@ public class DeviceManagerTests
         finally
         {
             SimulatedRadio.Default.Remove(peripheral);
+        }
+    }
+
+    // The native adapter learns of the host's radio through the Windows Bluetooth API: none while
+    // it is off, and one before Bluetooth 4.0 counts as none.
+    [Fact]
+    public async Task HostAdapterSwitchedOffAndOn_NativeAdapterReportsItsState()
+    {
+        using var manager = new IxsavioDeviceManager();
+        var states = Channel.CreateUnbounded<bool>();
+        manager.AdapterConnectionStatusChanged += (_, e) => states.Writer.TryWrite(e.IsConnected);
+        manager.StartBleScan();
+        Assert.Equal(BleAdapterType.Native, manager.ActiveAdapter.AdapterType);
+        try
+        {
+            SimulatedRadio.Default.IsOn = false;
+            Assert.False(await states.Reader.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(5)));
+            SimulatedRadio.Default.IsOn = true;
+            Assert.True(await states.Reader.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(5)));
+            SimulatedRadio.Default.LmpVersion = 5;
+            Assert.False(await states.Reader.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(5)));
+        }
+        finally
+        {
+            SimulatedRadio.Default.IsOn = true;
+            SimulatedRadio.Default.LmpVersion = 9;
         }
     }
 }

@@ -102,7 +102,12 @@ public class StreamingTests
             var device = manager.CreateIxsavioDevice("00A1B2C3D4E7", IxsavioDeviceType.Core2);
             await device.ConnectAsync();
             var errors = new List<ulong>();
-            device.SequenceNumberError += (_, e) => { lock (errors) { errors.Add(e.TotalSequenceNumberErrors); } };
+            var gap = new TaskCompletionSource<(byte Last, byte Received)>();
+            device.SequenceNumberError += (_, e) =>
+            {
+                lock (errors) { errors.Add(e.TotalSequenceNumberErrors); }
+                if (e.TotalSequenceNumberErrors > 0) { gap.TrySetResult((e.LastSequenceNumber, e.SequenceNumber)); }
+            };
             var resetAfterError = new TaskCompletionSource();
             device.CodecReset += (_, _) => { lock (errors) { if (errors.Any(total => total > 0)) { resetAfterError.TrySetResult(); } } };
 
@@ -118,6 +123,9 @@ public class StreamingTests
             await device.StopStreamingDataAsync();
 
             Assert.Equal(1, stethoscope.CodecResets);
+            // The event names the last good number and the one received, one number apart.
+            var (last, received) = await gap.Task;
+            Assert.Equal((last + 2) & 0xF, received);
             lock (errors)
             {
                 Assert.Equal(1, errors.Count(total => total > 0));

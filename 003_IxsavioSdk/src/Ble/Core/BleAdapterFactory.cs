@@ -65,8 +65,9 @@ namespace Ixsavio.Sdk.Ble.Core
                 return new BlueGigaBleAdapter();
             }
 
+            // Off Windows the OS version is the kernel's, which tells nothing of a Windows version.
             var osVersion = _osVersionInfo.GetOsVersion();
-            if (osVersion == OsVersion.Windows7 || osVersion == OsVersion.Windows8 || osVersion == OsVersion.Windows81)
+            if (OperatingSystem.IsWindows() && (osVersion == OsVersion.Windows7 || osVersion == OsVersion.Windows8 || osVersion == OsVersion.Windows81))
             {
                 throw new PlatformNotSupportedException($"{osVersion} has no Bluetooth LE API; plug in a BLED112 dongle.");
             }
