@@ -1,6 +1,8 @@
 // Example for 006: watch and list the Bluetooth devices in range, pair two of them (by
 // confirming and with a PIN), read a battery level, then unpair. The devices are simulated
-// peripherals put on the simulated radio here.
+// peripherals put on the simulated radio here, each with a PNG glyph drawn here.
+using System.Drawing;
+using System.Drawing.Imaging;
 using BluetoothWinRT;
 using SimulatedBluetooth;
 
@@ -10,9 +12,9 @@ static class BluetoothExample
 
     public static int Run(string[] args)
     {
-        SimulatedPeripheral oximeter = new SimulatedPeripheral(0x0CA11B0A0001, "Oximeter") { PairingKind = SimulatedPairingKind.ConfirmOnly };
-        SimulatedPeripheral cuff = new SimulatedPeripheral(0x0CA11B0A0002, "BP Cuff") { PairingKind = SimulatedPairingKind.ProvidePin, Pin = Pin };
-        SimulatedPeripheral thermometer = new SimulatedPeripheral(0x0CA11B0A0003, "Thermometer");
+        SimulatedPeripheral oximeter = new SimulatedPeripheral(0x0CA11B0A0001, "Oximeter") { PairingKind = SimulatedPairingKind.ConfirmOnly, Glyph = Glyph(Color.Crimson) };
+        SimulatedPeripheral cuff = new SimulatedPeripheral(0x0CA11B0A0002, "BP Cuff") { PairingKind = SimulatedPairingKind.ProvidePin, Pin = Pin, Glyph = Glyph(Color.SteelBlue) };
+        SimulatedPeripheral thermometer = new SimulatedPeripheral(0x0CA11B0A0003, "Thermometer") { Glyph = Glyph(Color.SeaGreen) };
         // The SIG battery service (0x180F) with its battery level characteristic (0x2A19).
         thermometer.AddService(new Guid("0000180f-0000-1000-8000-00805f9b34fb"))
             .AddCharacteristic(new Guid("00002a19-0000-1000-8000-00805f9b34fb"), CharacteristicProperties.Read | CharacteristicProperties.Notify, new byte[] { 76 });
@@ -27,7 +29,7 @@ static class BluetoothExample
 
         Console.WriteLine("B1: watch and list");
         watcher.StartWatcher();
-        WaitUntil(() => watcher.GetDeviceList().Count >= 3);
+        WaitUntil(() => watcher.GetDeviceList().Count(d => d.base64String.Length > 0) >= 3);
         PrintList(watcher);
 
         Console.WriteLine("B2: pair by confirming and with a PIN");
@@ -97,6 +99,20 @@ static class BluetoothExample
         {
             Console.WriteLine($"  {device.id}  {device.name,-12} paired={device.isPaired} thumbnail={device.base64String.Length} chars");
         }
+    }
+
+    /// <summary>A 32x32 PNG: a disc of the given colour.</summary>
+    static byte[] Glyph(Color color)
+    {
+        using Bitmap bitmap = new Bitmap(32, 32);
+        using (Graphics graphics = Graphics.FromImage(bitmap))
+        using (SolidBrush brush = new SolidBrush(color))
+        {
+            graphics.FillEllipse(brush, 2, 2, 28, 28);
+        }
+        using MemoryStream stream = new MemoryStream();
+        bitmap.Save(stream, ImageFormat.Png);
+        return stream.ToArray();
     }
 
     static string FirstLine(string message)

@@ -1,3 +1,5 @@
+using System.Drawing;
+using System.Drawing.Imaging;
 using BluetoothWinRT;
 using SimulatedBluetooth;
 using Windows.Devices.Enumeration;
@@ -18,7 +20,7 @@ public class BluetoothWinRTTests
     [Fact]
     public void B1_WatcherListsDevicesAsTheyAreAddedUpdatedAndRemoved()
     {
-        SimulatedPeripheral paired = new SimulatedPeripheral(0xB10000000001, "Paired one");
+        SimulatedPeripheral paired = new SimulatedPeripheral(0xB10000000001, "Paired one") { Glyph = Png(24, 16) };
         paired.Pair();
         SimulatedPeripheral other = new SimulatedPeripheral(0xB10000000002, "Other one");
         DeviceWatcherHelper helper = new DeviceWatcherHelper();
@@ -30,6 +32,12 @@ public class BluetoothWinRTTests
             Assert.True(SpinWait.SpinUntil(() => Mine(helper).Count == 2, 5000));
             Assert.Contains(Mine(helper), d => d.id == paired.Id && d.name == "Paired one" && d.isPaired);
             Assert.Contains(Mine(helper), d => d.id == other.Id && d.name == "Other one" && !d.isPaired);
+            // The glyph comes back as a base64 thumbnail of the same image.
+            Assert.True(SpinWait.SpinUntil(() => Mine(helper).Any(d => d.id == paired.Id && d.base64String.Length > 0), 5000));
+            using (Image thumbnail = Image.FromStream(new MemoryStream(Convert.FromBase64String(Mine(helper).Single(d => d.id == paired.Id).base64String))))
+            {
+                Assert.Equal(new Size(24, 16), thumbnail.Size);
+            }
 
             other.Name = "Renamed";
             Assert.True(SpinWait.SpinUntil(() => Mine(helper).Any(d => d.name == "Renamed"), 5000));
@@ -155,6 +163,14 @@ public class BluetoothWinRTTests
     static List<BluetoothInfo> Mine(DeviceWatcherHelper helper)
     {
         return helper.GetDeviceList().Where(d => d.id.EndsWith("-b10000000001") || d.id.EndsWith("-b10000000002") || d.id.Contains("-b2")).ToList();
+    }
+
+    static byte[] Png(int width, int height)
+    {
+        using Bitmap bitmap = new Bitmap(width, height);
+        using MemoryStream stream = new MemoryStream();
+        bitmap.Save(stream, ImageFormat.Png);
+        return stream.ToArray();
     }
 
     static int Count(List<string> list)
