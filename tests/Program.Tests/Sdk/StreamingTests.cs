@@ -123,7 +123,7 @@ public class StreamingTests
             await device.StopStreamingDataAsync();
 
             Assert.Equal(1, stethoscope.CodecResets);
-            // The event names the last good number and the one received, one number apart.
+            // The event names the last good number and the one received, with one number lost between.
             var (last, received) = await gap.Task;
             Assert.Equal((last + 2) & 0xF, received);
             lock (errors)
