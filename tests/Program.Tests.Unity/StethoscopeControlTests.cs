@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using EvbeRia;
-using Ixsavio.Sdk.Ble.Core;
 using SimulatedBluetooth;
 using Xunit;
 
@@ -12,18 +11,14 @@ namespace Program.Tests.Unity;
 /// Jobs E1-E7 through IxsavioStethoscopeControlClass as Unity drives it: native callbacks as
 /// function pointers, a simulated Ixsavio Core on the simulated radio playing a 200 Hz tone.
 /// </summary>
-[Collection("SimulatedRadio")]
 public sealed unsafe class StethoscopeControlTests : IDisposable
 {
     private const string Id = "00:A0:C8:F1:E2:D4";
     private const int ToneHz = 200;
 
-    private static readonly FieldInfo s_createNativeAdapter = typeof(BleAdapterFactory).GetField("CreateNativeAdapter", BindingFlags.Instance | BindingFlags.NonPublic)!;
-    private static readonly FieldInfo s_installed = typeof(RobotBleAdapterInstaller).GetField("s_installed", BindingFlags.Static | BindingFlags.NonPublic)!;
     private static readonly ConcurrentQueue<string> s_events = new();
     private static readonly List<short> s_samples = new();
 
-    private readonly object m_sdkNativeAdapter;
     private readonly SimulatedStethoscope m_stethoscope = new(StethoscopeModel.Core, 0x00A0C8F1E2D4);
     private readonly IxsavioStethoscopeControl m_control;
 
@@ -38,7 +33,6 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
             .Select(i => (short)(3000 * Math.Sin(2 * Math.PI * ToneHz * i / SimulatedStethoscope.SampleRate))).ToArray();
         SimulatedRadio.Default.Add(m_stethoscope.Peripheral);
 
-        m_sdkNativeAdapter = s_createNativeAdapter.GetValue(BleAdapterFactory.Instance)!;
         RobotBleConfig.TargetDeviceAddress = Id;
         m_control = new IxsavioStethoscopeControlClass();
         m_control.SetStethoscopeLogCallback((long)(delegate* unmanaged<byte*, int, void>)&OnLog);
@@ -63,10 +57,6 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
         SimulatedRadio.Default.DonglePresent = false;
         SimulatedRadio.Default.Remove(m_stethoscope.Peripheral);
         m_stethoscope.Dispose();
-        // The SDK's factory gets its own native adapter back, for the other parts' tests; the next
-        // plug-in instance installs RobotBleAdapter again.
-        s_createNativeAdapter.SetValue(BleAdapterFactory.Instance, m_sdkNativeAdapter);
-        s_installed.SetValue(null, false);
     }
 
     [Fact]
