@@ -91,7 +91,7 @@ namespace EvbeRia
         {
             // Makes Stop idempotent. The check also keeps Dispose from raising the events again on
             // an adapter that is already stopped.
-            if (_disposed || _status == BleAdapterStatus.Stopped) return;
+            if (_status == BleAdapterStatus.Stopped) return;
             // Leaves any created device alone: no scan was ever started.
             _status = BleAdapterStatus.Stopping;
             _isConnected = false;

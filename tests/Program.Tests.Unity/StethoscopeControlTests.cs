@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using EvbeRia;
+using Ixsavio.Sdk.Ble.Core;
 using SimulatedBluetooth;
 using Xunit;
 
@@ -132,6 +133,22 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
         int chunks = s_events.Count(e => e == "chunk 400");
         Thread.Sleep(200);
         Assert.Equal(chunks, s_events.Count(e => e == "chunk 400"));
+    }
+
+    [Fact]
+    public void AdapterDisposedWhileStarted_StopsAndReportsTheLinkDown()
+    {
+        // The SDK's factory builds the plug-in's adapter, as the device manager has it built.
+        IBleAdapter adapter = BleAdapterFactory.Instance.CreateBleAdapter();
+        var seen = new List<string>();
+        adapter.ConnectionStateChanged += (sender, e) => seen.Add($"connected {e.IsConnected}");
+        adapter.Stopped += (sender, e) => seen.Add("stopped");
+        adapter.Start();
+
+        adapter.Dispose();
+
+        Assert.Equal(BleAdapterStatus.Stopped, adapter.Status);
+        Assert.Equal(new[] { "connected True", "connected False", "stopped" }, seen);
     }
 
     [Fact]
