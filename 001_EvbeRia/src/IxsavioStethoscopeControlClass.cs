@@ -177,7 +177,7 @@ namespace EvbeRia
             // The connectable id is cleared so a device detected during an earlier scan is not
             // treated as available for this attempt.
             m_connectableId = "";
-            m_stethoscopeId = id;
+            m_stethoscopeId = id ?? "";
 
             // First, try to connect to the stethoscope without scanning. This is much more
             // likely to succeed
@@ -632,7 +632,7 @@ namespace EvbeRia
                     // Skips null entries and devices that are neither connectable nor the one last
                     // reported connectable by the add/update event. When a non-empty id was
                     // requested, it also skips every device with a different id.
-                    if (device is null || (!device.IsConnectable && device.Id != m_connectableId) || (id.Length > 0 && device.Id != id))
+                    if (device is null || (!device.IsConnectable && device.Id != m_connectableId) || (!string.IsNullOrEmpty(id) && device.Id != id))
                     {
                         continue;
                     }

@@ -83,6 +83,17 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     }
 
     [Fact]
+    public void E2_ConnectWithNullIdThroughTheDongle_ConnectsToTheFirstFound()
+    {
+        SimulatedRadio.Default.DonglePresent = true;
+        string id = null!;
+
+        Assert.True(m_control.Connect(1, ref id));
+
+        Assert.Equal(Id, id);
+    }
+
+    [Fact]
     public void E2_ConnectThatSucceedsOnItsSecondAttempt_ReportsEachBatteryLevelOnce()
     {
         m_stethoscope.BatteryLevel = 87;
