@@ -365,9 +365,10 @@ namespace EvbeRia
 
         public Task EnableNotificationAsync(bool withAcknowledge = false)
         {
-            // _notifying is never set to true in the code shown, so this early return does not
-            // fire, and each call adds another handler.
+            // A second call while notifying adds no handler. A handler left by a call whose
+            // descriptor write failed is replaced, not added to.
             if (_notifying) return Task.CompletedTask;
+            if (_winrtHandler != null) _characteristic.ValueChanged -= _winrtHandler;
             _winrtHandler = (sender, args) =>
             {
                 var evt = ValueChanged;
@@ -387,14 +388,18 @@ namespace EvbeRia
                     var status = p.Result;
                     if (status != GattCommunicationStatus.Success)
                         throw new Exception(string.Format("EnableNotificationAsync failed: {0}", status));
+                    _notifying = true;
                 }, TaskContinuationOptions.OnlyOnRanToCompletion);
         }
 
         public Task DisableNotificationAsync(bool withAcknowledge = false)
         {
-            // Because _notifying stays false, this returns at once and no descriptor write is
-            // made.
+            // Returns at once unless notifications were enabled; otherwise the handler is removed
+            // and the descriptor is written back to None.
             if (!_notifying) return Task.CompletedTask;
+            _notifying = false;
+            _characteristic.ValueChanged -= _winrtHandler;
+            _winrtHandler = null;
             return _characteristic.WriteClientCharacteristicConfigurationDescriptorAsync(
                     GattClientCharacteristicConfigurationDescriptorValue.None).AsTask()
                 .ContinueWith(q => { });

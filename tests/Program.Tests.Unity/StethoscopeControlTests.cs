@@ -163,6 +163,20 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     }
 
     [Fact]
+    public void E4_StoppingCapture_EndsTheStethoscopesSubscriptionAndAStartAfterItDeliversEachPacketOnce()
+    {
+        StartStreaming(gain: 1);
+        Assert.True(m_control.StartOrStopAudioCapture(false));
+
+        Assert.False(m_stethoscope.Peripheral.Services.SelectMany(s => s.Characteristics)
+            .Single(c => c.Uuid == IxsavioGattCharacteristicUuids.DataCharacteristicUuid).IsSubscribed);
+
+        Assert.True(m_control.StartOrStopAudioCapture(true));
+        PeakOfNext(SimulatedStethoscope.SampleRate);
+        Assert.DoesNotContain(s_events, e => e.StartsWith("log Sequence Error: ") && e != "log Sequence Error: 0");
+    }
+
+    [Fact]
     public void E5_Streaming_ReportsBatteryAndSampleRate()
     {
         m_stethoscope.BatteryLevel = 64;
