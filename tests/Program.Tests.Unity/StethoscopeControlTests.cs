@@ -19,6 +19,7 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
 
     private static readonly ConcurrentQueue<string> s_events = new();
     private static readonly List<short> s_samples = new();
+    private static int s_sampleRateZeroDelayMs;
 
     private readonly SimulatedStethoscope m_stethoscope = new(StethoscopeModel.Core, 0x00A0C8F1E2D4);
     private readonly IxsavioStethoscopeControl m_control;
@@ -26,6 +27,7 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     public StethoscopeControlTests()
     {
         s_events.Clear();
+        s_sampleRateZeroDelayMs = 0;
         lock (s_samples)
         {
             s_samples.Clear();
@@ -160,6 +162,17 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
 
         Assert.Equal(BleAdapterStatus.Stopped, adapter.Status);
         Assert.Equal(new[] { "connected True", "connected False", "stopped" }, seen);
+    }
+
+    [Fact]
+    public void E4_AudioThatArrivesWhileTheHostHandlesTheFirstSampleRate_IsDroppedAndCaptureRuns()
+    {
+        // The host takes a while over the zero sample rate that starting the stream reports, so
+        // audio arrives before the capture thread is created.
+        s_sampleRateZeroDelayMs = 500;
+        StartStreaming(gain: 1);
+
+        WaitFor(() => s_events.Contains("chunk 400"), TimeSpan.FromSeconds(5));
     }
 
     [Fact]
@@ -326,7 +339,14 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     private static void OnSignalLevelSupported(int supported) => s_events.Enqueue($"signal level supported {supported}");
 
     [UnmanagedCallersOnly]
-    private static void OnSampleRate(int rate) => s_events.Enqueue($"sample rate {rate}");
+    private static void OnSampleRate(int rate)
+    {
+        s_events.Enqueue($"sample rate {rate}");
+        if (rate == 0)
+        {
+            Thread.Sleep(s_sampleRateZeroDelayMs);
+        }
+    }
 
     [UnmanagedCallersOnly]
     private static void OnUpdateName(byte* name, int length) => s_events.Enqueue("name " + Text(name));
