@@ -113,17 +113,16 @@ namespace EvbeRia
             // coming back as a faulted task.
             ulong addr = RobotBleConfig.ParseAddress(deviceId);
             RobotBleConfig.Log("RobotBleAdapter: CreateBleDeviceAsync(" + deviceId + ") -> FromBluetoothAddressAsync");
-            // OnlyOnRanToCompletion makes the returned task cancelled, not faulted, when the
-            // lookup faults, so the original exception does not reach the caller.
+            // A fault in the lookup faults the returned task with the original exception.
             return BluetoothLEDevice.FromBluetoothAddressAsync(addr).AsTask()
                 .ContinueWith<IBleDevice>(t =>
                 {
-                    var winrtDevice = t.Result;
+                    var winrtDevice = t.GetAwaiter().GetResult();
                     // FromBluetoothAddressAsync completes with null when the system cannot reach
                     // the address; that case is reported as the SDK's not-found exception.
                     if (winrtDevice == null) throw new BleDeviceNotFoundException(deviceId);
                     return (IBleDevice)new RobotBleDevice(winrtDevice);
-                }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                });
         }
 
         public void Dispose()
@@ -220,15 +219,15 @@ namespace EvbeRia
         public Task<IReadOnlyList<IGattService>> GetGattServicesAsync()
         {
             // Any status other than Success faults the task with that status in the message. As in
-            // the other lookups, a fault in the WinRT call itself ends as a cancelled task.
+            // the other lookups, a fault in the WinRT call itself faults the task with its exception.
             return _device.GetGattServicesAsync(BluetoothCacheMode.Uncached).AsTask()
                 .ContinueWith<IReadOnlyList<IGattService>>(t =>
                 {
-                    var r = t.Result;
+                    var r = t.GetAwaiter().GetResult();
                     if (r.Status != GattCommunicationStatus.Success)
                         throw new Exception(string.Format("GetGattServicesAsync failed: {0}", r.Status));
                     return r.Services.Select(s => (IGattService)new RobotGattService(s)).ToList();
-                }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                });
         }
 
         public Task<IGattService> GetGattServiceAsync(Guid uuid)
@@ -236,12 +235,12 @@ namespace EvbeRia
             return _device.GetGattServicesForUuidAsync(uuid, BluetoothCacheMode.Uncached).AsTask()
                 .ContinueWith<IGattService>(t =>
                 {
-                    var r = t.Result;
+                    var r = t.GetAwaiter().GetResult();
                     // A failed lookup and a missing service both come back as null rather than as
                     // an exception. With several matches, only the first is used.
                     if (r.Status != GattCommunicationStatus.Success || r.Services.Count == 0) return null;
                     return (IGattService)new RobotGattService(r.Services[0]);
-                }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                });
         }
 
         public void Dispose()
@@ -287,11 +286,11 @@ namespace EvbeRia
             return _service.GetCharacteristicsAsync(BluetoothCacheMode.Uncached).AsTask()
                 .ContinueWith<IReadOnlyList<IGattCharacteristic>>(t =>
                 {
-                    var r = t.Result;
+                    var r = t.GetAwaiter().GetResult();
                     if (r.Status != GattCommunicationStatus.Success)
                         throw new Exception(string.Format("GetCharacteristicsAsync failed: {0}", r.Status));
                     return r.Characteristics.Select(c => (IGattCharacteristic)new RobotGattCharacteristic(c)).ToList();
-                }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                });
         }
 
         public Task<IGattCharacteristic> GetGattCharacteristicAsync(Guid uuid)
@@ -299,10 +298,10 @@ namespace EvbeRia
             return _service.GetCharacteristicsForUuidAsync(uuid, BluetoothCacheMode.Uncached).AsTask()
                 .ContinueWith<IGattCharacteristic>(t =>
                 {
-                    var r = t.Result;
+                    var r = t.GetAwaiter().GetResult();
                     if (r.Status != GattCommunicationStatus.Success || r.Characteristics.Count == 0) return null;
                     return (IGattCharacteristic)new RobotGattCharacteristic(r.Characteristics[0]);
-                }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                });
         }
 
         public void Dispose()
@@ -342,11 +341,11 @@ namespace EvbeRia
             return _characteristic.ReadValueAsync(BluetoothCacheMode.Uncached).AsTask()
                 .ContinueWith<byte[]>(t =>
                 {
-                    var r = t.Result;
+                    var r = t.GetAwaiter().GetResult();
                     if (r.Status != GattCommunicationStatus.Success)
                         throw new Exception(string.Format("ReadValueAsync failed: {0}", r.Status));
                     return BufferToBytes(r.Value);
-                }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                });
         }
 
         public Task WriteValueAsync(byte[] buffer, bool writeWithoutResponse)
@@ -357,10 +356,10 @@ namespace EvbeRia
             return _characteristic.WriteValueAsync(writer.DetachBuffer(), option).AsTask()
                 .ContinueWith(t =>
                 {
-                    var status = t.Result;
+                    var status = t.GetAwaiter().GetResult();
                     if (status != GattCommunicationStatus.Success)
                         throw new Exception(string.Format("WriteValueAsync failed: {0}", status));
-                }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                });
         }
 
         public Task EnableNotificationAsync(bool withAcknowledge = false)
@@ -385,11 +384,11 @@ namespace EvbeRia
             return _characteristic.WriteClientCharacteristicConfigurationDescriptorAsync(cccd).AsTask()
                 .ContinueWith(p =>
                 {
-                    var status = p.Result;
+                    var status = p.GetAwaiter().GetResult();
                     if (status != GattCommunicationStatus.Success)
                         throw new Exception(string.Format("EnableNotificationAsync failed: {0}", status));
                     _notifying = true;
-                }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                });
         }
 
         public Task DisableNotificationAsync(bool withAcknowledge = false)
