@@ -575,6 +575,7 @@ namespace EvbeRia
             {
                 FatalError($"Exception occurred while creating an Ixsavio device manager: {e}");
                 m_ixsavioDeviceManager = null;
+                return false;
             }
 
             return true;
