@@ -74,7 +74,9 @@ namespace EvbeRia
 
             if (m_threadRunningMutex.WaitOne(2000))
             {
-                isRunning = m_isThreadRunning;
+                // A started thread that has not yet set its running flag is joined and
+                // interrupted too, so it cannot go on capturing after this stop.
+                isRunning = m_isThreadRunning || m_audioCaptureThread.IsAlive;
                 m_isThreadRunning = false;
                 m_threadRunningMutex.ReleaseMutex();
             }
