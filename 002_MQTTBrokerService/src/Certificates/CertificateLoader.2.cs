@@ -113,6 +113,19 @@ public static partial class CertificateLoader
 
         var value = subject[(idx + marker.Length)..];
 
+        // A value holding a separator or a quote, such as a JSON object, is presented quoted with
+        // its inner quotes doubled. The text up to the closing quote, undoubled, is the value.
+        if (value.Length > 0 && value[0] == '"')
+        {
+            var quote = 1;
+            while ((quote = value.IndexOf('"', quote)) >= 0 && quote + 1 < value.Length && value[quote + 1] == '"')
+            {
+                quote += 2;
+            }
+            // An unclosed quote or an empty quoted value returns null.
+            return quote > 1 ? value[1..quote].Replace("\"\"", "\"") : null;
+        }
+
         // If the value begins with a JSON object (legacy ACC311-style certs
         // embed {"reg_namespace":"cipp_cairn_mqtt",...} as the CN), trust the
         // brace-balanced substring and return it verbatim. This also keeps

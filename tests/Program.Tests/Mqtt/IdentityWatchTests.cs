@@ -34,4 +34,17 @@ public class IdentityWatchTests
         Assert.Equal(0, refused.Count("Configuration change detected"));
         Assert.False(allowed.HasExited || refused.HasExited);
     }
+
+    // A device certificate whose CN is a JSON object, which the subject shows quoted with its
+    // quotes doubled, gives the whole object as the client id.
+    [Fact]
+    public async Task Json_common_name_is_the_client_id_whole()
+    {
+        const string json = "{\"device_id\":\"m12-json\",\"reg_status\":\"registered\"}";
+        using var certificate = new DeviceCertificate("\"" + json.Replace("\"", "\"\"") + "\"");
+        certificate.Store();
+        using var service = new BrokerProcess(null, false, $"--Dev:CertThumbprint={certificate.Thumbprint}", "--Auth:StoreLocation=CurrentUser");
+
+        await service.WaitForAsync("Extracted Client ID from certificate CN: " + json);
+    }
 }
