@@ -120,6 +120,12 @@ public static class JwtAccessTokenClient
             // TLS problems show their real reason in the Inner Exception line above.
             return null;
         }
+        catch (TaskCanceledException) when (!cancellationToken.IsCancellationRequested)
+        {
+            // HttpClient.Timeout elapsed; a cancellation by the caller still reaches the caller.
+            log?.Invoke($"[JwtAccessTokenClient] Token endpoint did not answer within {request.TimeoutSeconds} s.");
+            return null;
+        }
 
         string body = await resp.Content.ReadAsStringAsync(cancellationToken);
 

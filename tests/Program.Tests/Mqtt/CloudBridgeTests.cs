@@ -1,6 +1,9 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using CloudBroker;
+using MQTTBrokerService.GatewayOnboarding;
 using MQTTnet;
 using MQTTnet.Protocol;
 using Xunit;
@@ -149,6 +152,30 @@ public class CloudBridgeTests
         await cloud.WaitForMessageAsync(m => m.Topic == "remote/device/device-1/up/idp");
         Assert.Equal(new[] { "CUSTOM-JWT" }, cloud.Logins);
         Assert.True(cloud.TokensIssued >= 1);
+    }
+
+    // M7: a token endpoint that does not answer within Auth:TimeoutSeconds gives no token (null,
+    // logged), as any other failed request does.
+    [Fact]
+    public async Task Token_endpoint_that_does_not_answer_in_time_gives_no_token()
+    {
+        await using var cloud = await CloudBrokerStandIn.StartAsync(new CloudBrokerOptions());
+        cloud.InstallClientCertificate();
+        using var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        var log = new ConcurrentQueue<string>();
+
+        var token = await JwtAccessTokenClient.RequestAccessTokenAsync(new JwtAccessTokenRequest
+        {
+            Url = $"https://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}/connect/mtls/token",
+            ClientId = cloud.ClientId,
+            Thumbprint = cloud.ClientCertificate.Thumbprint,
+            StoreLocation = "CurrentUser",
+            TimeoutSeconds = 1
+        }, log.Enqueue);
+
+        Assert.Null(token);
+        Assert.Contains(log, line => line.Contains("did not answer within 1 s"));
     }
 
     // M8: a token near its expiry is renewed by re-authentication on the same session; when the
