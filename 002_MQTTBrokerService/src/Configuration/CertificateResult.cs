@@ -8,8 +8,7 @@ namespace MQTTBrokerService.Configuration;
 public sealed class CertificateResult
 {
     /// <summary>
-    /// The certificate is kept only in a private field with a write-only init, so callers cannot
-    /// read it back from this type.
+    /// The certificate behind <see cref="Certificate"/>.
     /// </summary>
     private readonly X509Certificate2? _certificate;
 
@@ -21,7 +20,7 @@ public sealed class CertificateResult
     /// <summary>
     /// The loaded X.509 certificate (set when <see cref="Success"/> is true).
     /// </summary>
-    public X509Certificate2? Certificate { init => _certificate = value; }
+    public X509Certificate2? Certificate { get => _certificate; init => _certificate = value; }
 
     /// <summary>
     /// The extracted Common Name (Client ID) from the certificate subject, or an empty string if extraction failed.
