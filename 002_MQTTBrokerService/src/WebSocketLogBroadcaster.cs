@@ -224,13 +224,15 @@ public sealed class WebSocketLogBroadcaster : IDisposable
                     }
                 });
             }
-            else
+            else if (ws.State is WebSocketState.Closed or WebSocketState.Aborted)
             {
                 // Cleanup dead clients
                 if (_clients.TryRemove(clientId, out var removed))
                 {
-                    // A socket that is not Open is removed here. HandleClientAsync will also try
-                    // to remove and dispose it, and TryRemove there simply finds nothing.
+                    // A closed or aborted socket is removed here; one still closing is left to
+                    // HandleClientAsync, which answers the close before it disposes the socket.
+                    // HandleClientAsync will also try to remove and dispose it, and TryRemove
+                    // there simply finds nothing.
                     removed.SendLock.Dispose();
                     removed.Ws.Dispose();
                 }
@@ -278,9 +280,18 @@ public sealed class WebSocketLogBroadcaster : IDisposable
     private async Task HandleClientAsync(HttpListenerContext context)
     {
         var clientId = Guid.NewGuid();
-        // This runs before the try, so a request that is not a WebSocket upgrade throws into a
-        // discarded task and is never registered or logged.
-        var wsContext = await context.AcceptWebSocketAsync(null);
+        // A request that is not a WebSocket upgrade is answered 400 and its connection closed.
+        HttpListenerWebSocketContext wsContext;
+        try
+        {
+            wsContext = await context.AcceptWebSocketAsync(null);
+        }
+        catch (WebSocketException)
+        {
+            context.Response.StatusCode = 400;
+            context.Response.Close();
+            return;
+        }
         var ws = wsContext.WebSocket;
         SemaphoreSlim? sendLock = null;
 
@@ -301,9 +312,16 @@ public sealed class WebSocketLogBroadcaster : IDisposable
 
                 var json = JsonSerializer.Serialize(entry, LogJsonContext.Default.LogEntry);
                 var bytes = Encoding.UTF8.GetBytes(json);
-                // These replay sends do not take sendLock, so they can overlap a live broadcast
-                // send to the same socket.
-                await ws.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, CancellationToken.None);
+                // Each replay send takes sendLock, like a live broadcast send to the same socket.
+                await sendLock.WaitAsync();
+                try
+                {
+                    await ws.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, CancellationToken.None);
+                }
+                finally
+                {
+                    sendLock.Release();
+                }
             }
 
             // Keep connection alive and handle close
