@@ -38,11 +38,14 @@ public static class ServiceRestarter
         try
         {
             // A service cannot restart itself from within its own process, so spawn a detached
-            // helper that WAITS for the service to stop, then starts it again.
+            // helper that WAITS for the service to stop, then starts it again. The helper starts
+            // before the caller stops the service, so only a service seen running again after it
+            // left the running state ends the wait.
             var script =
-                $"$n='{ServiceName}'; for ($i = 0; $i -lt 60; $i++) {{ " +
+                $"$n='{ServiceName}'; $left = $false; for ($i = 0; $i -lt 60; $i++) {{ " +
                 "  $s = Get-Service -Name $n -ErrorAction SilentlyContinue; " +
-                "  if ($s -and $s.Status -eq 'Running') { break } " +
+                "  if ($s -and $s.Status -ne 'Running') { $left = $true } " +
+                "  if ($left -and $s -and $s.Status -eq 'Running') { break } " +
                 "  if ($s -and $s.Status -eq 'Stopped') { " +
                 "    try { Start-Service -Name $n -ErrorAction Stop; break } catch { } " +
                 "  } " +
@@ -63,7 +66,7 @@ public static class ServiceRestarter
             startInfo.ArgumentList.Add("-Command");
             startInfo.ArgumentList.Add(script);
 
-            var helper = Process.Start(startInfo);
+            using var helper = Process.Start(startInfo);
             if (helper is null)
             {
                 logger.Log("Could not start the restart helper; the service will not restart itself.", "ERROR");
