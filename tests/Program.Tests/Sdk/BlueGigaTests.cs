@@ -1,5 +1,7 @@
 using Ixsavio.Sdk;
+using Ixsavio.Sdk.Ble.BlueGiga;
 using Ixsavio.Sdk.Ble.Core;
+using IxsavioDevices.BLE.BGAPI;
 using SimulatedBluetooth;
 using Xunit;
 
@@ -40,6 +42,32 @@ public class BlueGigaTests
             Assert.False(await adapterLost.Task.WaitAsync(TimeSpan.FromSeconds(5)));
             await disconnected.Task.WaitAsync(TimeSpan.FromSeconds(5));
             Assert.False(stethoscope.Peripheral.IsConnected);
+        }
+        finally
+        {
+            SimulatedRadio.Default.DonglePresent = false;
+            SimulatedRadio.Default.Remove(stethoscope.Peripheral);
+        }
+    }
+
+    [Fact]
+    public async Task StethoscopeGoneBeforeConnecting_ServiceLookupEndsInTheBgapiError()
+    {
+        using var stethoscope = new SimulatedStethoscope(StethoscopeModel.Core2, 0x00A1B2C3D4EB);
+        SimulatedRadio.Default.Add(stethoscope.Peripheral);
+        SimulatedRadio.Default.DonglePresent = true;
+        try
+        {
+            using var adapter = new BlueGigaBleAdapter();
+            var added = new TaskCompletionSource<string>();
+            adapter.Added += (_, e) => added.TrySetResult(e.DeviceAdvertisement.Id);
+            adapter.Start();
+            using var device = await adapter.CreateBleDeviceAsync(await added.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+
+            SimulatedRadio.Default.Remove(stethoscope.Peripheral);
+            await Assert.ThrowsAsync<BGAPIException>(() => device.ConnectAsync(false));
+
+            await Assert.ThrowsAsync<BGAPIException>(() => device.GetGattServiceAsync(BluetoothGattServiceUuids.BatteryServiceUuid).WaitAsync(TimeSpan.FromSeconds(5)));
         }
         finally
         {

@@ -18,6 +18,12 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
     {
         private const string OperationSource = nameof(BlueGigaBleDevice);
 
+        /// <summary>
+        /// How many times a service or characteristic lookup is tried, 100 ms apart, before its
+        /// last failure goes to the caller.
+        /// </summary>
+        internal const int DiscoveryAttempts = 10;
+
         private Peripheral peripheral;
         private System.Timers.Timer rssiMonitorTimer;
         private bool isConnected;
@@ -151,7 +157,7 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
         /// <summary>
         /// Blocks until the peripheral's service table can be read. A NullReferenceException or
         /// BGAPIException is taken as discovery still in progress, and the read is retried every
-        /// 100 ms with no upper limit, so this never returns while the error persists.
+        /// 100 ms, up to DiscoveryAttempts tries in all; then the last exception is thrown.
         /// </summary>
         private List<IGattService> GetGattServices()
         {
@@ -160,22 +166,24 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
             OperationExceptionHandler.ExecuteOperation(OperationSource,
                 () =>
                 {
+                    var attempts = 0;
                     while (true)
                     {
                         try
                         {
-                            // A retry keeps whatever was added before the failure, so an exception
-                            // part way through the table can leave entries in gattServices twice.
+                            // Each try starts from an empty list, so entries added before a
+                            // failure part way through the table are not listed twice.
+                            gattServices.Clear();
                             foreach (var pair in this.peripheral.Services)
                                 gattServices.Add(new BlueGigaGattService(pair.Key, pair.Value));
                         }
-                        catch (NullReferenceException)
+                        catch (NullReferenceException) when (++attempts < DiscoveryAttempts)
                         {
                             Log.Warning("Could not get gattservices due to nullreference. This is caused by the Peripheral  not being discoveredyet.Rediscovering.");
                             Thread.Sleep(100);
                             continue;
                         }
-                        catch (BGAPIException ex)
+                        catch (BGAPIException ex) when (++attempts < DiscoveryAttempts)
                         {
                             Log.Warning($" Could not get gattservice due to BGAPIException {ex.ErrorCode}. Rediscovering.");
                             Thread.Sleep(100);
@@ -198,7 +206,7 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
         }
 
         /// <summary>
-        /// Same unbounded 100 ms retry as GetGattServices. When no service matches, the result is
+        /// Same bounded 100 ms retry as GetGattServices. When no service matches, the result is
         /// null rather than an exception.
         /// </summary>
         private IGattService GetGattService(Guid uuid)
@@ -208,7 +216,7 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
             OperationExceptionHandler.ExecuteOperation(OperationSource,
                 () =>
                 {
-
+                    var attempts = 0;
                     while (true)
                     {
                         try
@@ -221,13 +229,13 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
                                 gattService = new BlueGigaGattService(uuid.ToString("D").ToUpper(), service);
                             }
                         }
-                        catch (NullReferenceException)
+                        catch (NullReferenceException) when (++attempts < DiscoveryAttempts)
                         {
                             Log.Warning("Could not get gattservices due to nullreference. This is caused by the Peripheral  not being discoveredyet.Rediscovering.");
                             Thread.Sleep(100);
                             continue;
                         }
-                        catch (BGAPIException ex)
+                        catch (BGAPIException ex) when (++attempts < DiscoveryAttempts)
                         {
                             Log.Warning($" Could not get gattservice due to BGAPIException {ex.ErrorCode}. Rediscovering.");
                             Thread.Sleep(100);

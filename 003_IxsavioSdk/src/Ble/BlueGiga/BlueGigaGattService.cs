@@ -45,22 +45,27 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
             OperationExceptionHandler.ExecuteOperation(OperationSource,
                 () =>
                 {
+                    var attempts = 0;
                     while (true)
                     {
                         try
                         {
+                            // Each try starts from an empty list; wrappers from a failed try are
+                            // disposed, which detaches them from their characteristics.
+                            gattCharacteristics.ForEach(c => c.Dispose());
+                            gattCharacteristics.Clear();
                             foreach (var pair in this.service.Characteristics)
                             {
                                 gattCharacteristics.Add(new BlueGigaGattCharacteristic(pair.Key, pair.Value));
                             }
                         }
-                        catch (NullReferenceException)
+                        catch (NullReferenceException) when (++attempts < BlueGigaBleDevice.DiscoveryAttempts)
                         {
                             Log.Warning("Could not get gattservice due to nullreference. This is caused by the Peripheral  not being discoveredyet.Rediscovering.");
                             Thread.Sleep(100);
                             continue;
                         }
-                        catch (BGAPIException ex)
+                        catch (BGAPIException ex) when (++attempts < BlueGigaBleDevice.DiscoveryAttempts)
                         {
                             Log.Warning($" Could not get gattservice due to BGAPIException {ex.ErrorCode}. Rediscovering.");
                             Thread.Sleep(100);
@@ -87,6 +92,7 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
             OperationExceptionHandler.ExecuteOperation(OperationSource,
                 () =>
                 {
+                    var attempts = 0;
                     while (true)
                     {
                         try
@@ -98,13 +104,13 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
                             }
 
                         }
-                        catch (NullReferenceException)
+                        catch (NullReferenceException) when (++attempts < BlueGigaBleDevice.DiscoveryAttempts)
                         {
                             Log.Warning("Could not get gattservice due to nullreference. This is caused by the Peripheral  not being discoveredyet.Rediscovering.");
                             Thread.Sleep(100);
                             continue;
                         }
-                        catch (BGAPIException ex)
+                        catch (BGAPIException ex) when (++attempts < BlueGigaBleDevice.DiscoveryAttempts)
                         {
                             Log.Warning($" Could not get gattservice due to BGAPIException {ex.ErrorCode}. Rediscovering.");
                             Thread.Sleep(100);
