@@ -143,6 +143,10 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
 
                     return bleDevice;
                 }
+                catch (BleDeviceNotFoundException)
+                {
+                    throw;
+                }
                 catch (Exception e)
                 {
                     throw new BleDeviceUnhandledException(deviceId, "CreateBleDevice", e);
@@ -182,13 +186,16 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
                 _bleApi.ConnectionLost -= new CentralAdapterConnectionStateChangEventHandler(OnManagerConnectionLostHandler);
                 _bleApi.ConnectionRestored -= new CentralAdapterConnectionStateChangEventHandler(OnManagerConnectionRestoredHandler);
 
-                // This loop runs without the lock that the event handlers take on the list.
-                foreach (var peripheral in _peripherals)
+                // The loop runs under the lock that the event handlers take on the list.
+                lock (_peripherals)
                 {
-                    peripheral.Disconnect();
-                }
+                    foreach (var peripheral in _peripherals)
+                    {
+                        peripheral.Disconnect();
+                    }
 
-                _peripherals.Clear();
+                    _peripherals.Clear();
+                }
 
                 _bleApi.Close();
                 _bleApi.Dispose();
