@@ -92,9 +92,9 @@ namespace Ixsavio.Sdk.Ble.Windows
                 logComponent: ApiConstants.Components.Bluetooth,
                 operation: () =>
                 {
-                    // Stopping an already stopped watcher is skipped, so Stop can be called
-                    // repeatedly.
-                    if (_watcher.Status != DeviceWatcherStatus.Stopped)
+                    // Only a started watcher is stopped, so Stop can be called before Start and
+                    // repeatedly, also while the watcher is still stopping.
+                    if (_watcher.Status == DeviceWatcherStatus.Started || _watcher.Status == DeviceWatcherStatus.EnumerationCompleted)
                     {
                         // Reset before Stop so that only a Stopped event raised after this call
                         // can release the wait below. Watcher_Stopped sets this event.
@@ -130,8 +130,15 @@ namespace Ixsavio.Sdk.Ble.Windows
                         try
                         {
                             // The enumeration list is consulted only when checkEnumerated is true.
-                            // With false, any parsable address is tried directly.
-                            if (_devices.FirstOrDefault(e => e.Id == deviceId) == null && checkEnumerated)
+                            // With false, any parsable address is tried directly. The list is read
+                            // under the lock the watcher callbacks take to change it.
+                            bool isEnumerated;
+                            lock (_devices)
+                            {
+                                isEnumerated = _devices.Any(e => e.Id == deviceId);
+                            }
+
+                            if (!isEnumerated && checkEnumerated)
                             {
                                 throw new BleDeviceNotFoundException(deviceId);
                             }
@@ -428,10 +435,9 @@ namespace Ixsavio.Sdk.Ble.Windows
 
             try
             {
-                // Cancellation, whether from the token or from the monitoring task itself,
-                // surfaces here as one of the two caught exceptions. Both are ignored during
-                // teardown.
-                _task.Wait(_token);
+                // Waits for the monitoring task to end; its cancellation surfaces here as one of
+                // the two caught exceptions. Both are ignored during teardown.
+                _task.Wait();
             }
             catch (AggregateException)
             {
@@ -443,7 +449,7 @@ namespace Ixsavio.Sdk.Ble.Windows
             }
             finally
             {
-                // The token source is disposed only after cancellation and the wait, whether or
+                // The token source is disposed only after the monitoring task has ended, whether or
                 // not the wait threw.
                 _tokenSource.Dispose();
             }

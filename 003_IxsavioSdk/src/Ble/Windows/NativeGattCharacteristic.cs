@@ -168,8 +168,10 @@ namespace Ixsavio.Sdk.Ble.Windows
 
             if (gattCommunicationStatus == GattCommunicationStatus.Success)
             {
-                // The handler is attached only after the descriptor write succeeds; on any other
-                // status nothing is attached and a GattCharacteristicException is raised.
+                // The handler is attached only after the descriptor write succeeds, and at most
+                // once; on any other status nothing is attached and a GattCharacteristicException
+                // is raised.
+                _gattCharacteristic.ValueChanged -= gattValueHandler;
                 _gattCharacteristic.ValueChanged += gattValueHandler;
             }
             else
