@@ -135,8 +135,9 @@ namespace Ixsavio.Sdk.Ble.Windows
                 IGattService result = null;
                 try
                 {
-                    // Uses the default cache mode, unlike GetGattServicesAsync.
-                    var data = await _bluetoothLeDevice.GetGattServicesForUuidAsync(uuid);
+                    // Uncached, like GetGattServicesAsync, so the request reaches the device and
+                    // ConnectAsync, which relies on it, opens the connection.
+                    var data = await _bluetoothLeDevice.GetGattServicesForUuidAsync(uuid, BluetoothCacheMode.Uncached);
                     if (data.Status == GattCommunicationStatus.Success)
                     {
                         if (Log.IsEnabled(LogEventLevel.Debug))
@@ -217,12 +218,15 @@ namespace Ixsavio.Sdk.Ble.Windows
         {
             var deviceInformation = _bluetoothLeDevice.DeviceInformation;
             DeviceInformationCustomPairing customPairing = deviceInformation.Pairing.Custom;
-            // No ceremony kinds and no protection level are requested.
-            DevicePairingResult pairingResult = await customPairing.PairAsync(DevicePairingKinds.None, DevicePairingProtectionLevel.None);
+            // A confirmation the device asks for is accepted by Handle_Pairing; no protection
+            // level is requested.
+            customPairing.PairingRequested += Handle_Pairing;
+            DevicePairingResult pairingResult = await customPairing.PairAsync(DevicePairingKinds.ConfirmOnly, DevicePairingProtectionLevel.None);
+            customPairing.PairingRequested -= Handle_Pairing;
 
-            // Only Paired counts as success; every other status, including AlreadyPaired, ends in
-            // a BleDeviceException.
-            if (pairingResult.Status == DevicePairingResultStatus.Paired)
+            // Paired and AlreadyPaired count as success; every other status ends in a
+            // BleDeviceException.
+            if (pairingResult.Status == DevicePairingResultStatus.Paired || pairingResult.Status == DevicePairingResultStatus.AlreadyPaired)
             {
                 Log.Information($"Successfully paired BLE device '{pairingResult.Status}'...");
                 return;
