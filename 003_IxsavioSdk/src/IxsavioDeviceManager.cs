@@ -306,11 +306,12 @@ namespace Ixsavio.Sdk
                 if (this.IsServiceDevice(e.DeviceAdvertisement))
                 {
                     Log.Information("[IxsavioDeviceManager.DeviceUpdatedHandler] -> {0}. [{1}]", "Notifying for device update!", e.DeviceAdvertisement);
+                    BaseIxsavioDevice existingDevice;
                     lock (this.devices)
                     {
                         // Runs inside the lock on the device list. GetDevice takes the same lock
                         // again, which a Monitor allows for the thread that already holds it.
-                        var existingDevice = this.GetDevice(e.DeviceAdvertisement.Id);
+                        existingDevice = this.GetDevice(e.DeviceAdvertisement.Id);
 
                         if (existingDevice != null)
                         {
@@ -324,11 +325,10 @@ namespace Ixsavio.Sdk
                             existingDevice = InitializeIxsavioDevice(e.DeviceAdvertisement);
                             this.devices.Add(existingDevice);
                         }
-
-                        // Raised while the device list is still locked, so handlers run with the
-                        // lock held.
-                        OnIxsavioDeviceUpdated(new DevicesChangedEventArgs(existingDevice));
                     }
+                    // Raised after the lock is released, so handlers can read Devices without
+                    // holding it.
+                    OnIxsavioDeviceUpdated(new DevicesChangedEventArgs(existingDevice));
                 }
             }, true, "Update Dievice Operation Failed!");
         }

@@ -39,6 +39,33 @@ public class DeviceManagerTests
         }
     }
 
+    // A subscriber that hands the update to another thread which reads Devices, and waits for it.
+    [Fact]
+    public async Task IxsavioDeviceUpdated_AnotherThreadCanReadDevicesMeanwhile()
+    {
+        var peripheral = new SimulatedPeripheral(0x00A1B2C3D4F2, "Ixsavio Core");
+        SimulatedRadio.Default.Add(peripheral);
+        try
+        {
+            using var manager = new IxsavioDeviceManager();
+            var added = new TaskCompletionSource();
+            manager.IxsavioDeviceAdded += (_, _) => added.TrySetResult();
+            var read = new TaskCompletionSource<bool>();
+            manager.IxsavioDeviceUpdated += (_, _) => read.TrySetResult(Task.Run(() => manager.Devices.Count).Wait(TimeSpan.FromSeconds(2)));
+            manager.StartBleScan();
+            await added.Task.WaitAsync(TimeSpan.FromSeconds(5));
+
+            peripheral.Rssi = -50;
+
+            Assert.True(await read.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+            manager.StopBleScan();
+        }
+        finally
+        {
+            SimulatedRadio.Default.Remove(peripheral);
+        }
+    }
+
     // The native adapter learns of the host's radio through the Windows Bluetooth API: none while
     // it is off, and one before Bluetooth 4.0 counts as none.
     [Fact]
