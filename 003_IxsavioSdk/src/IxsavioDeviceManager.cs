@@ -48,13 +48,13 @@ namespace Ixsavio.Sdk
         /// </summary>
         public IReadOnlyList<IIxsavioDevice> Devices
         {
-            // The lock is held only while the reference is read. Callers get the same list the
-            // adapter handlers add to and remove from, not a copy.
+            // Callers get a copy taken under the lock, so adapter handlers adding or removing
+            // devices later do not change it.
             get
             {
                 lock (this.devices)
                 {
-                    return this.devices;
+                    return this.devices.ToArray();
                 }
             }
         }

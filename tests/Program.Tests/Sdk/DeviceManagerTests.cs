@@ -39,6 +39,36 @@ public class DeviceManagerTests
         }
     }
 
+    [Fact]
+    public async Task Devices_AnEnumerationStartedBeforeADeviceIsAddedGoesOn()
+    {
+        var first = new SimulatedPeripheral(0x00A1B2C3D4F0, "Ixsavio Core");
+        var second = new SimulatedPeripheral(0x00A1B2C3D4F1, "Ixsavio Core");
+        SimulatedRadio.Default.Add(first);
+        try
+        {
+            using var manager = new IxsavioDeviceManager();
+            var added = Channel.CreateUnbounded<IIxsavioDevice>();
+            manager.IxsavioDeviceAdded += (_, e) => added.Writer.TryWrite(e.IxsavioDevice);
+            manager.StartBleScan();
+            await added.Reader.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(5));
+
+            using var devices = manager.Devices.GetEnumerator();
+            Assert.True(devices.MoveNext());
+            SimulatedRadio.Default.Add(second);
+            await added.Reader.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(5));
+
+            Assert.False(devices.MoveNext());
+            Assert.Equal(2, manager.Devices.Count);
+            manager.StopBleScan();
+        }
+        finally
+        {
+            SimulatedRadio.Default.Remove(first);
+            SimulatedRadio.Default.Remove(second);
+        }
+    }
+
     // A subscriber that hands the update to another thread which reads Devices, and waits for it.
     [Fact]
     public async Task IxsavioDeviceUpdated_AnotherThreadCanReadDevicesMeanwhile()
