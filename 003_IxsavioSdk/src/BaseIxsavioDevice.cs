@@ -212,11 +212,11 @@ namespace Ixsavio.Sdk
                     {
                         await CreateBleDeviceAsync();
                         await BleDevice.ConnectAsync(encryptConnection);
-                        // Connected is set before the services are looked up; if that lookup
-                        // throws, the flag stays set and the error is wrapped as a connect
+                        await SetUpMonitoringAsync();
+                        // Connected is set only once the services are found; if that lookup
+                        // throws, the flag stays clear and the error is wrapped as a connect
                         // exception.
                         State = State | DeviceState.Connected;
-                        await SetUpMonitoringAsync();
 
                     }
                     catch (Exception ex)

@@ -1,4 +1,5 @@
 using Ixsavio.Sdk;
+using Ixsavio.Sdk.Core.Exceptions;
 using SimulatedBluetooth;
 using Xunit;
 
@@ -134,6 +135,28 @@ public class StreamingTests
         finally
         {
             SimulatedRadio.Default.Remove(stethoscope.Peripheral);
+        }
+    }
+
+    [Fact]
+    public async Task ConnectAsync_DataServiceMissing_FailsAndLeavesTheDeviceNotConnected()
+    {
+        var peripheral = new SimulatedPeripheral(0x00A1B2C3D4F3, "Ixsavio Core");
+        SimulatedRadio.Default.Add(peripheral);
+        try
+        {
+            using var manager = new IxsavioDeviceManager();
+            var device = manager.CreateIxsavioDevice("00A1B2C3D4F3", IxsavioDeviceType.Core);
+
+            await Assert.ThrowsAsync<IxsavioDeviceConnectException>(() => device.ConnectAsync());
+
+            Assert.False(device.State.HasFlag(DeviceState.Connected));
+            await device.StartStreamDataAsync();
+            Assert.False(device.State.HasFlag(DeviceState.Subscribed));
+        }
+        finally
+        {
+            SimulatedRadio.Default.Remove(peripheral);
         }
     }
 }
