@@ -259,9 +259,17 @@ namespace Ixsavio.Sdk
                     _packetDispatcher.Start();
 
                     // The handler is attached before indications are enabled, so the first packets
-                    // are not missed.
+                    // are not missed; it is detached again if enabling them throws.
                     GattCharacteristic.ValueChanged += GattCharacteristicValueChanged;
-                    await EnableGattIndications();
+                    try
+                    {
+                        await EnableGattIndications();
+                    }
+                    catch
+                    {
+                        GattCharacteristic.ValueChanged -= GattCharacteristicValueChanged;
+                        throw;
+                    }
 
                     State = State | DeviceState.Subscribed;
                 }

@@ -159,4 +159,43 @@ public class StreamingTests
             SimulatedRadio.Default.Remove(peripheral);
         }
     }
+
+    [Fact]
+    public async Task StartStreamDataAsync_RetriedAfterEnablingFailed_HandlesEachPacketOnce()
+    {
+        using var stethoscope = new SimulatedStethoscope(StethoscopeModel.Core, 0x00A1B2C3D4F4);
+        stethoscope.Audio = Tone(200, 8000, SimulatedStethoscope.SampleRate, 1);
+        SimulatedRadio.Default.Add(stethoscope.Peripheral);
+        try
+        {
+            using var manager = new IxsavioDeviceManager();
+            var device = manager.CreateIxsavioDevice("00A1B2C3D4F4", IxsavioDeviceType.Core);
+            await device.ConnectAsync();
+            var errors = 0;
+            device.SequenceNumberError += (_, e) => { if (e.TotalSequenceNumberErrors > 0) { Interlocked.Increment(ref errors); } };
+            var packets = 0;
+            var enough = new TaskCompletionSource();
+            device.DeviceDataReceived += (_, _) => { if (Interlocked.Increment(ref packets) >= 50) { enough.TrySetResult(); } };
+
+            SimulatedRadio.Default.IsOn = false;
+            try
+            {
+                await Assert.ThrowsAnyAsync<Exception>(() => device.StartStreamDataAsync());
+            }
+            finally
+            {
+                SimulatedRadio.Default.IsOn = true;
+            }
+            await device.StartStreamDataAsync();
+            await enough.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            await device.StopStreamingDataAsync();
+
+            Assert.Equal(0, errors);
+            Assert.Equal(0, stethoscope.CodecResets);
+        }
+        finally
+        {
+            SimulatedRadio.Default.Remove(stethoscope.Peripheral);
+        }
+    }
 }
