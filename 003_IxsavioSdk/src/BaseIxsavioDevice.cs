@@ -393,6 +393,8 @@ namespace Ixsavio.Sdk
                 // Clears the dispatch callback first so queued packets are not delivered to a
                 // disposed object.
                 _packetDispatcher.DispatchAction = null;
+                // A recording still open is flushed and closed, as stopping it would.
+                DisconnectRecording();
                 if (GattCharacteristic != null)
                 {
                     GattCharacteristic.ValueChanged -= GattCharacteristicValueChanged;

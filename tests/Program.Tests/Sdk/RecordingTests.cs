@@ -58,4 +58,36 @@ public class RecordingTests
             File.Delete(path);
         }
     }
+
+    [Fact]
+    public async Task Dispose_WhileRecording_ClosesTheWavFileWithWhatWasRecorded()
+    {
+        var path = Path.Combine(Path.GetTempPath(), $"ixsavio-{Guid.NewGuid():N}.wav");
+        using var stethoscope = new SimulatedStethoscope(StethoscopeModel.Core, 0x00A1B2C3D4F5);
+        stethoscope.Audio = StreamingTests.Tone(250, 8000, SimulatedStethoscope.SampleRate, 1);
+        SimulatedRadio.Default.Add(stethoscope.Peripheral);
+        try
+        {
+            using var manager = new IxsavioDeviceManager();
+            var device = manager.CreateIxsavioDevice("00A1B2C3D4F5", IxsavioDeviceType.Core);
+            var progress = new TaskCompletionSource();
+            device.RecordingProgress += (_, e) => { if (e.Progress >= 10) { progress.TrySetResult(); } };
+            await device.ConnectAsync();
+            await device.StartStreamDataAsync();
+            Assert.True(device.StartRecording(path, 10));
+            await progress.Task.WaitAsync(TimeSpan.FromSeconds(5));
+
+            device.Dispose();
+
+            var wav = File.ReadAllBytes(path);
+            Assert.True(wav.Length > 44 + 7000);
+            Assert.Equal(wav.Length - 8, BitConverter.ToInt32(wav, 4));
+            Assert.Equal(wav.Length - 44, BitConverter.ToInt32(wav, 40));
+        }
+        finally
+        {
+            SimulatedRadio.Default.Remove(stethoscope.Peripheral);
+            File.Delete(path);
+        }
+    }
 }
