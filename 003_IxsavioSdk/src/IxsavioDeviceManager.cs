@@ -274,10 +274,11 @@ namespace Ixsavio.Sdk
 
         private BaseIxsavioDevice InitializeIxsavioDevice(BleDeviceAdvertisement deviceAdvertisement)
         {
-            // This check is case-sensitive. A name containing "core" in any case becomes
-            // IxsavioCore, and every other name with this prefix becomes IxsavioCore2. Only the
-            // "duo" branch builds a Filter, using the line frequency current at that moment.
-            if (deviceAdvertisement.Name.StartsWith("Ixsavio"))
+            // The prefix check ignores case, as IsServiceDevice does. A name containing "duo" in
+            // any case becomes IxsavioDuo; otherwise a name containing "core" becomes IxsavioCore,
+            // and every other name with this prefix becomes IxsavioCore2. Only the Duo branch
+            // builds a Filter, using the line frequency current at that moment.
+            if (deviceAdvertisement.Name.StartsWith(IxsavioDevicePrefix, StringComparison.OrdinalIgnoreCase) && deviceAdvertisement.Name.IndexOf(IxsavioDeviceDuo, StringComparison.OrdinalIgnoreCase) < 0)
             {
                 if (deviceAdvertisement.Name.ToLower().Contains("core"))
                 {
@@ -288,13 +289,13 @@ namespace Ixsavio.Sdk
                     return new IxsavioCore2(this.ActiveAdapter, GetNewPacketDispatcher(), this, deviceAdvertisement, true);
                 }
             }
-            else if (deviceAdvertisement.Name.StartsWith("duo", StringComparison.CurrentCultureIgnoreCase))
+            else if (deviceAdvertisement.Name.IndexOf(IxsavioDeviceDuo, StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 return new IxsavioDuo(new Filter(this.nativeFilterFactory, LineFrequency), this.ActiveAdapter, GetNewPacketDispatcher(), this, deviceAdvertisement, true);
             }
             else
             {
-                // Thrown for a name matching neither prefix. The handlers run inside
+                // Thrown for a name with neither the prefix nor "duo". The handlers run inside
                 // ExecuteOperation, which decides what happens to this exception.
                 throw new DeviceCannotBeDeterminedException(deviceAdvertisement.Name);
             }

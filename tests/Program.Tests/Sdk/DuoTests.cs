@@ -64,4 +64,28 @@ public class DuoTests
             SimulatedRadio.Default.Remove(stethoscope.Peripheral);
         }
     }
+
+    [Fact]
+    public async Task StartBleScan_ADuoInRange_IsAddedAsADuo()
+    {
+        using var stethoscope = new SimulatedStethoscope(StethoscopeModel.Duo, 0x00A1B2C3D4F6);
+        SimulatedRadio.Default.Add(stethoscope.Peripheral);
+        try
+        {
+            using var manager = new IxsavioDeviceManager();
+            var added = new TaskCompletionSource<IIxsavioDevice>();
+            manager.IxsavioDeviceAdded += (_, e) => added.TrySetResult(e.IxsavioDevice);
+
+            manager.StartBleScan();
+
+            var device = await added.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Equal("Ixsavio Duo", device.Name);
+            Assert.Equal(IxsavioDeviceType.Duo, device.DeviceType);
+            manager.StopBleScan();
+        }
+        finally
+        {
+            SimulatedRadio.Default.Remove(stethoscope.Peripheral);
+        }
+    }
 }
