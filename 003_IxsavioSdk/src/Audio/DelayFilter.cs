@@ -22,11 +22,11 @@ namespace Ixsavio.Sdk.Audio
         {
             T val = default(T);
             sampleCount++;
-            buffer.Add(sample);
             if (sampleCount > buffer.Capacity && buffer.Count > 0)
             {
                 val = buffer.Read();
             }
+            buffer.Add(sample);
             return val;
         }
 

@@ -1,4 +1,5 @@
 using Ixsavio.Sdk;
+using Ixsavio.Sdk.Audio;
 using Ixsavio.Sdk.Core.Exceptions;
 using SimulatedBluetooth;
 using Xunit;
@@ -136,6 +137,16 @@ public class StreamingTests
         {
             SimulatedRadio.Default.Remove(stethoscope.Peripheral);
         }
+    }
+
+    [Fact]
+    public void DelayFilter_ReturnsEachSampleFrameSizeCallsLater()
+    {
+        var delay = new DelayFilter<short>(3);
+
+        var output = new short[] { 1, 2, 3, 4, 5, 6 }.Select(delay.FilterSample).ToArray();
+
+        Assert.Equal(new short[] { 0, 0, 0, 1, 2, 3 }, output);
     }
 
     [Fact]
