@@ -342,13 +342,21 @@ namespace Ixsavio.Sdk
                 {
                     Log.Information("[IxsavioDeviceManager.NewDeviceAdvertisementDetectedHandler] -> {0}. [{1}]", "Notifying for NEW device Advertisement! ", e.DeviceAdvertisement);
 
-                    // Every advertisement that passes the name check builds a new device. There is
-                    // no lookup here for an entry that already has the same Id.
-                    var existingDevice = InitializeIxsavioDevice(e.DeviceAdvertisement);
-
+                    // An advertisement for an Id already in the list, as a scan started again
+                    // reports it, updates that device; any other builds a new device.
+                    BaseIxsavioDevice existingDevice;
                     lock (this.devices)
                     {
-                        this.devices.Add(existingDevice);
+                        existingDevice = this.GetDevice(e.DeviceAdvertisement.Id);
+                        if (existingDevice != null)
+                        {
+                            existingDevice.UpdateAdvertisement(e.DeviceAdvertisement);
+                        }
+                        else
+                        {
+                            existingDevice = InitializeIxsavioDevice(e.DeviceAdvertisement);
+                            this.devices.Add(existingDevice);
+                        }
                     }
                     // Raised after the lock is released, so handlers can read Devices without
                     // holding it.

@@ -69,6 +69,33 @@ public class DeviceManagerTests
         }
     }
 
+    [Fact]
+    public async Task StartBleScan_StartedAgain_ListsTheStethoscopeOnce()
+    {
+        var peripheral = new SimulatedPeripheral(0x00A1B2C3D4F7, "Ixsavio Core");
+        SimulatedRadio.Default.Add(peripheral);
+        try
+        {
+            using var manager = new IxsavioDeviceManager();
+            var added = Channel.CreateUnbounded<IIxsavioDevice>();
+            manager.IxsavioDeviceAdded += (_, e) => added.Writer.TryWrite(e.IxsavioDevice);
+            manager.StartBleScan();
+            var first = await added.Reader.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(5));
+            manager.StopBleScan();
+
+            manager.StartBleScan();
+            var again = await added.Reader.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(5));
+            manager.StopBleScan();
+
+            Assert.Same(first, again);
+            Assert.Same(first, Assert.Single(manager.Devices));
+        }
+        finally
+        {
+            SimulatedRadio.Default.Remove(peripheral);
+        }
+    }
+
     // A subscriber that hands the update to another thread which reads Devices, and waits for it.
     [Fact]
     public async Task IxsavioDeviceUpdated_AnotherThreadCanReadDevicesMeanwhile()
