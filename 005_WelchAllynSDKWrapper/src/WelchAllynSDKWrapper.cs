@@ -129,6 +129,13 @@ namespace WelchAllynSDKWrapper
             // starts the timer through StartDataCaptureIfActive.
             if (m_deviceData != null)
             {
+                // A timer from an earlier call is stopped and disposed, so a second call replaces
+                // it instead of adding another poll.
+                if (m_refreshTimer != null)
+                {
+                    m_refreshTimer.Stop();
+                    m_refreshTimer.Dispose();
+                }
                 // At 1000 ms with AutoReset, Elapsed fires every second on a thread-pool thread.
                 // If a poll takes longer than a second, the next one can start while the previous
                 // is still running.

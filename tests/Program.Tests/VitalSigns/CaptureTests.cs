@@ -33,4 +33,21 @@ public class CaptureTests
         Assert.True(host.WaitFor("SpO2 95"));
         host.Plugin.StopDataCapture();
     }
+
+    [Fact]
+    public void Capture_started_twice_stops_with_one_StopDataCapture()
+    {
+        var host = new Host();
+        host.Plugin.Initialize();
+        var device = new Device("dev-1");
+        host.Sdk.Devices.Plug(device);
+
+        host.Plugin.StartDataCapture();
+        host.Plugin.StartDataCapture();
+        host.Plugin.StopDataCapture();
+        host.Take();
+        device.AddNIBP(130, 85, 75);
+        Thread.Sleep(1300);
+        Assert.DoesNotContain(host.Take(), l => l.StartsWith("NIBP"));
+    }
 }
