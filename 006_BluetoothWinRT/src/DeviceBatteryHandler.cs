@@ -110,11 +110,16 @@ namespace BluetoothWinRT
 										break; // found characteristic, done
 									}
 								}
-								// Reached whether or not a BatteryLevel characteristic was
-								// present, so a Battery service without one ends silently with no
-								// event.
+								if (!batteryChrs.Characteristics.Any(c => c != null && c.Uuid.Equals(GattCharacteristicUuids.BatteryLevel)))
+								{
+									BatteryUpdateFailed(string.Format("ERROR: No battery level characteristic on Bluetooth LE device: {0}", id));
+								}
 								break; // found service, done
 							}
+						}
+						if (!deviceServices.Services.Any(s => s != null && s.Uuid.Equals(GattServiceUuids.Battery)))
+						{
+							BatteryUpdateFailed(string.Format("ERROR: No Battery service on Bluetooth LE device: {0}", id));
 						}
 					}
 				}

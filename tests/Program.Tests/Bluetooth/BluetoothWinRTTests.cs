@@ -157,6 +157,33 @@ public class BluetoothWinRTTests
         }
     }
 
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void B3_ReadBatteryLevelOfADeviceWithoutABatteryLevelReportsAFailure(bool batteryService)
+    {
+        SimulatedPeripheral device = new SimulatedPeripheral(0xB30000000003, "No level");
+        if (batteryService)
+        {
+            device.AddService(BatteryService);
+        }
+        DeviceBatteryHandler handler = new DeviceBatteryHandler();
+        TaskCompletionSource<string> failed = new TaskCompletionSource<string>();
+        handler.BatteryUpdateEvent += (id, level) => failed.TrySetException(new Exception("a level was reported"));
+        handler.BatteryUpdateFailedEvent += message => failed.TrySetResult(message);
+        SimulatedRadio.Default.Add(device);
+        try
+        {
+            handler.ReadBatteryLevel(device.Id);
+            Assert.True(failed.Task.Wait(5000));
+            Assert.StartsWith("ERROR: No ", failed.Task.Result);
+        }
+        finally
+        {
+            SimulatedRadio.Default.Remove(device);
+        }
+    }
+
     /// <summary>
     /// The listed devices this class put on the radio; tests of other parts may add their own.
     /// </summary>
