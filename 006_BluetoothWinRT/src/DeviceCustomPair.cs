@@ -58,10 +58,15 @@ namespace BluetoothWinRT
 				deviceInformationPairing.PairingRequested += PairingRequestedHandler;
 				// Only ConfirmOnly and ProvidePin are offered, so PairingRequestedHandler handles
 				// just those two kinds.
-				DevicePairingResult pairingResult = await deviceInfo.Pairing.Custom.PairAsync(GetSelectedCeremonies());
-				// Skipped when PairAsync throws, leaving the handler attached to this pairing
-				// object.
-				deviceInformationPairing.PairingRequested -= PairingRequestedHandler;
+				DevicePairingResult pairingResult;
+				try
+				{
+					pairingResult = await deviceInfo.Pairing.Custom.PairAsync(GetSelectedCeremonies());
+				}
+				finally
+				{
+					deviceInformationPairing.PairingRequested -= PairingRequestedHandler;
+				}
 
 				bool paired = false;
 				if (pairingResult.Status == DevicePairingResultStatus.Paired ||
