@@ -48,6 +48,9 @@ namespace BluetoothWinRT
 		/// </summary>
 		public void StartWatcher()
 		{
+			// A watcher still running from an earlier call is stopped before it is replaced.
+			this.StopWatcher();
+
 			try
 			{
 				// AcquireWriterLock throws ApplicationException on timeout. The release sits in
