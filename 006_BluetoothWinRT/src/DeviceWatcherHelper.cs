@@ -336,10 +336,11 @@ namespace BluetoothWinRT
 			string base64String = "";
 			try
 			{
-				DeviceThumbnail deviceThumbnail = await deviceInfo.GetGlyphThumbnailAsync();
-
-				// Convert the thumbnail to a .NET image.
-				using (Image image = Image.FromStream(deviceThumbnail.GetInputStreamAt(0).AsStreamForRead()))
+				// Convert the thumbnail to a .NET image; the thumbnail and its stream are disposed
+				// with it.
+				using (DeviceThumbnail deviceThumbnail = await deviceInfo.GetGlyphThumbnailAsync())
+				using (Stream thumbnailStream = deviceThumbnail.GetInputStreamAt(0).AsStreamForRead())
+				using (Image image = Image.FromStream(thumbnailStream))
 				{
 					using (MemoryStream memoryStream = new MemoryStream())
 					{

@@ -129,9 +129,10 @@ public sealed class DeviceInformationUpdate
 }
 
 /// <summary>
-/// The device's glyph image.
+/// The device's glyph image. Disposable like the Windows stream it stands for; it holds only
+/// a copy of the glyph's bytes, so disposing releases nothing.
 /// </summary>
-public sealed class DeviceThumbnail
+public sealed class DeviceThumbnail : IDisposable
 {
     private readonly byte[] m_bytes;
 
@@ -143,6 +144,10 @@ public sealed class DeviceThumbnail
     public IInputStream GetInputStreamAt(ulong position)
     {
         return new ByteInputStream(m_bytes, position);
+    }
+
+    public void Dispose()
+    {
     }
 }
 
