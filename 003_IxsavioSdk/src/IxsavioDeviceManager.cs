@@ -300,6 +300,32 @@ namespace Ixsavio.Sdk
                 throw new DeviceCannotBeDeterminedException(deviceAdvertisement.Name);
             }
         }
+        /// <summary>
+        /// Under the lock on the device list, updates the listed device with the advertisement's
+        /// Id, or builds and lists a new one; returns that device.
+        /// </summary>
+        private BaseIxsavioDevice UpdateOrAddDevice(BleDeviceAdvertisement deviceAdvertisement)
+        {
+            lock (this.devices)
+            {
+                // GetDevice takes the same lock again, which a Monitor allows for the thread that
+                // already holds it.
+                var existingDevice = this.GetDevice(deviceAdvertisement.Id);
+
+                if (existingDevice != null)
+                {
+                    existingDevice.UpdateAdvertisement(deviceAdvertisement);
+                }
+                else
+                {
+                    existingDevice = InitializeIxsavioDevice(deviceAdvertisement);
+                    this.devices.Add(existingDevice);
+                }
+
+                return existingDevice;
+            }
+        }
+
         private void DeviceUpdatedHandler(object sender, BleDeviceAddedEventArgs e)
         {
             OperationExceptionHandler.ExecuteOperation("IxsavioDeviceManager", delegate
@@ -307,26 +333,9 @@ namespace Ixsavio.Sdk
                 if (this.IsServiceDevice(e.DeviceAdvertisement))
                 {
                     Log.Information("[IxsavioDeviceManager.DeviceUpdatedHandler] -> {0}. [{1}]", "Notifying for device update!", e.DeviceAdvertisement);
-                    BaseIxsavioDevice existingDevice;
-                    lock (this.devices)
-                    {
-                        // Runs inside the lock on the device list. GetDevice takes the same lock
-                        // again, which a Monitor allows for the thread that already holds it.
-                        existingDevice = this.GetDevice(e.DeviceAdvertisement.Id);
-
-                        if (existingDevice != null)
-                        {
-                            existingDevice.UpdateAdvertisement(e.DeviceAdvertisement);
-                        }
-                        else
-                        {
-                            // An update for an Id not yet in the list creates and stores the
-                            // device here. It is then reported through IxsavioDeviceUpdated, not
-                            // IxsavioDeviceAdded.
-                            existingDevice = InitializeIxsavioDevice(e.DeviceAdvertisement);
-                            this.devices.Add(existingDevice);
-                        }
-                    }
+                    // An update for an Id not yet in the list creates and stores the device. It is
+                    // then reported through IxsavioDeviceUpdated, not IxsavioDeviceAdded.
+                    var existingDevice = UpdateOrAddDevice(e.DeviceAdvertisement);
                     // Raised after the lock is released, so handlers can read Devices without
                     // holding it.
                     OnIxsavioDeviceUpdated(new DevicesChangedEventArgs(existingDevice));
@@ -344,20 +353,7 @@ namespace Ixsavio.Sdk
 
                     // An advertisement for an Id already in the list, as a scan started again
                     // reports it, updates that device; any other builds a new device.
-                    BaseIxsavioDevice existingDevice;
-                    lock (this.devices)
-                    {
-                        existingDevice = this.GetDevice(e.DeviceAdvertisement.Id);
-                        if (existingDevice != null)
-                        {
-                            existingDevice.UpdateAdvertisement(e.DeviceAdvertisement);
-                        }
-                        else
-                        {
-                            existingDevice = InitializeIxsavioDevice(e.DeviceAdvertisement);
-                            this.devices.Add(existingDevice);
-                        }
-                    }
+                    var existingDevice = UpdateOrAddDevice(e.DeviceAdvertisement);
                     // Raised after the lock is released, so handlers can read Devices without
                     // holding it.
                     OnIxsavioDeviceAdded(new DevicesChangedEventArgs(existingDevice));
