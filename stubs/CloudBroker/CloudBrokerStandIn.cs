@@ -462,13 +462,27 @@ public sealed class CloudBrokerStandIn : IAsyncDisposable
 
     private void Log(string message) => _options.Log?.Invoke("[cloudbroker] " + message);
 
-    private static int FreePort()
+    // Ports are handed out in turn from below the usual ephemeral range (32768 up), so neither
+    // another pick in this process nor an outgoing connection's local port takes one before it is bound.
+    private static int s_lastPort = 20000 + Random.Shared.Next(10000);
+
+    /// <summary>A free port on 127.0.0.1 that no other call in this process has handed out.</summary>
+    public static int FreePort()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
+        while (true)
+        {
+            var port = Interlocked.Increment(ref s_lastPort);
+            var listener = new TcpListener(IPAddress.Loopback, port);
+            try
+            {
+                listener.Start();
+                listener.Stop();
+                return port;
+            }
+            catch (SocketException)
+            {
+            }
+        }
     }
 
     public async ValueTask DisposeAsync()

@@ -1,7 +1,5 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Xunit;
@@ -91,14 +89,7 @@ internal sealed class BrokerProcess : IDisposable
 
     public Task ChangeNetworkAsync() => _process.StandardInput.WriteLineAsync("change");
 
-    public static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
+    public static int FreePort() => CloudBroker.CloudBrokerStandIn.FreePort();
 
     public void Dispose()
     {
