@@ -1110,7 +1110,7 @@ namespace MQTTBrokerService
             _logger.Log("    Subject CN   : " + details.SubjectCN, "INFO");
             _logger.Log("    Thumbprint   : " + details.Thumbprint, "INFO");
             _logger.Log("    Issuer       : " + details.Issuer, "INFO");
-            _logger.Log($"    Validity     : {details.NotBefore:u}  ->  {details.NotAfter:u}", "INFO");
+            _logger.Log($"    Validity     : {details.NotBefore.ToUniversalTime():u}  ->  {details.NotAfter.ToUniversalTime():u}", "INFO");
             _logger.Log($"    Has key?     : {details.HasPrivateKey}   Exportable? {details.IsExportable}", "INFO");
 
             if (details.HasPrivateKey)

@@ -193,7 +193,7 @@ public static partial class CertificateLoader
 
             // A certificate counts as usable only if it has a private key and has not expired. The
             // first usable match is returned.
-            if (cert.HasPrivateKey && cert.NotAfter > DateTime.UtcNow)
+            if (cert.HasPrivateKey && cert.NotAfter.ToUniversalTime() > DateTime.UtcNow)
             {
                 return cert;
             }
@@ -216,9 +216,9 @@ public static partial class CertificateLoader
                 {
                     Console.Error.WriteLine($"[CertificateLoader] WARNING: Found certificate '{thumbprintRaw}' in {store.Name} but it has no associated private key.");
                 }
-                else if (expiredCert.NotAfter <= DateTime.UtcNow)
+                else if (expiredCert.NotAfter.ToUniversalTime() <= DateTime.UtcNow)
                 {
-                    Console.Error.WriteLine($"[CertificateLoader] WARNING: Found certificate '{thumbprintRaw}' in {store.Name} but it expired on {expiredCert.NotAfter:u}.");
+                    Console.Error.WriteLine($"[CertificateLoader] WARNING: Found certificate '{thumbprintRaw}' in {store.Name} but it expired on {expiredCert.NotAfter.ToUniversalTime():u}.");
                 }
 
                 // Return the expired cert (or the one without private key) so the caller

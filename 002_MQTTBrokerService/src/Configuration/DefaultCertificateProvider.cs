@@ -23,9 +23,9 @@ public sealed class DefaultCertificateProvider : ICertificateProvider
         {
             return CertificateResult.CreateError($"Could not load certificate with thumbprint {thumbprint}");
         }
-        // The null-forgiving operator hides a possible null when the subject has no usable CN. In
-        // that case ClientId can be null despite the result reporting success.
-        var clientId = CertificateLoader.ExtractCNFromSubject(cert.Subject)!;
+        // A subject with no usable CN gives an empty ClientId; the certificate is still loaded,
+        // as X.509 mode can take its client id from Dev:ClientId.
+        var clientId = CertificateLoader.ExtractCNFromSubject(cert.Subject) ?? string.Empty;
         return CertificateResult.CreateSuccess(cert, clientId);
     }
 }

@@ -23,6 +23,8 @@ internal sealed class BrokerProcess : IDisposable
     public string DataFolder => Path.Combine(Folder, "ValviRel Health");
     public string LogFolder => Path.Combine(Folder, "logs");
     public int Port { get; } = FreePort();
+    /// <summary>Environment variables for the service, set by <c>prepare</c>.</summary>
+    public Dictionary<string, string> EnvironmentVariables { get; } = new();
 
     public BrokerProcess(Action<BrokerProcess>? prepare = null, bool isolatedNetwork = false, params string[] settings)
     {
@@ -58,6 +60,10 @@ internal sealed class BrokerProcess : IDisposable
             start.ArgumentList.Add(arg);
         }
         start.Environment["ProgramData"] = Folder;
+        foreach (var (name, value) in EnvironmentVariables)
+        {
+            start.Environment[name] = value;
+        }
 
         _process = Process.Start(start)!;
         _process.OutputDataReceived += (_, e) => _output.Enqueue(e.Data ?? "");
@@ -108,11 +114,11 @@ internal sealed class DeviceCertificate : IDisposable
 {
     private readonly X509Certificate2 _certificate;
 
-    public DeviceCertificate(string cn)
+    public DeviceCertificate(string cn, DateTimeOffset? notAfter = null)
     {
         using var rsa = RSA.Create(2048);
         var request = new CertificateRequest("CN=" + cn, rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-        using var created = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+        using var created = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), notAfter ?? DateTimeOffset.UtcNow.AddDays(1));
         _certificate = X509CertificateLoader.LoadPkcs12(created.Export(X509ContentType.Pfx), null,
             X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
     }

@@ -47,4 +47,19 @@ public class IdentityWatchTests
 
         await service.WaitForAsync("Extracted Client ID from certificate CN: " + json);
     }
+
+    // On a host ten hours east of UTC, a certificate that expired two hours ago is reported as
+    // expired, with its end time in UTC.
+    [Fact]
+    public async Task Certificate_expiry_is_judged_in_UTC_whatever_the_host_time_zone()
+    {
+        var notAfter = DateTimeOffset.UtcNow.AddHours(-2);
+        notAfter = notAfter.AddTicks(-(notAfter.Ticks % TimeSpan.TicksPerSecond));
+        using var certificate = new DeviceCertificate("m12-expired", notAfter);
+        certificate.Store();
+        using var service = new BrokerProcess(s => s.EnvironmentVariables["TZ"] = "Australia/Brisbane", false,
+            $"--Dev:CertThumbprint={certificate.Thumbprint}", "--Auth:StoreLocation=CurrentUser");
+
+        await service.WaitForAsync($"but it expired on {notAfter.UtcDateTime:u}.");
+    }
 }
