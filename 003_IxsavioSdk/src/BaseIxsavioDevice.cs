@@ -57,6 +57,9 @@ namespace Ixsavio.Sdk
         private readonly SequenceCounter _sequenceCounter;
         private readonly BatteryLevel _batteryLevel;
         private readonly AsyncLock _recordingLock;
+        // Held while a packet is written and while the recording is closed, so a stop on another
+        // thread cannot close the stream between the Recording check and the write.
+        private readonly object _wavFileStreamLock = new object();
         private readonly Stopwatch _runtime;
 
         private double _previousElapsedTime, _previousPercentage;
@@ -601,34 +604,37 @@ namespace Ixsavio.Sdk
 
         private void SaveData(IDeviceData data)
         {
-            // Empty packets are skipped so they do not count toward the recording.
-            if (State.IsInState(DeviceState.Recording) && data.StethoscopeData.Count > 0)
+            lock (_wavFileStreamLock)
             {
-                var bytes = data.StethoscopeData.ToArray();
-                WavFileStream.Write(bytes.ToArray(), 0, bytes.Length);
-                // Percent of the target size written so far, for example 40,000 of 80,000 bytes
-                // gives 50.
-                var percentage = (double)WavFileStream.BytesRecorded / WavFileStream.Settings.MaxBytesToRecord * 100;
-                // Progress is raised only once it has moved more than one percent since the last
-                // event, which limits how often subscribers are called.
-                if (percentage - _previousPercentage > 1)
+                // Empty packets are skipped so they do not count toward the recording.
+                if (State.IsInState(DeviceState.Recording) && data.StethoscopeData.Count > 0)
                 {
-                    if (Log.IsEnabled(LogEventLevel.Debug))
+                    var bytes = data.StethoscopeData.ToArray();
+                    WavFileStream.Write(bytes.ToArray(), 0, bytes.Length);
+                    // Percent of the target size written so far, for example 40,000 of 80,000 bytes
+                    // gives 50.
+                    var percentage = (double)WavFileStream.BytesRecorded / WavFileStream.Settings.MaxBytesToRecord * 100;
+                    // Progress is raised only once it has moved more than one percent since the last
+                    // event, which limits how often subscribers are called.
+                    if (percentage - _previousPercentage > 1)
                     {
-                        Log.Debug(string.Format(Constants.PercentageComplete, percentage));
+                        if (Log.IsEnabled(LogEventLevel.Debug))
+                        {
+                            Log.Debug(string.Format(Constants.PercentageComplete, percentage));
+                        }
+
+                        _previousPercentage = percentage;
+                        RecordingProgress?.Invoke(this, new RecordingProgressEventArgs(Math.Round(percentage)));
                     }
 
-                    _previousPercentage = percentage;
-                    RecordingProgress?.Invoke(this, new RecordingProgressEventArgs(Math.Round(percentage)));
-                }
-
-                // Once the byte budget is used up, the recording is closed before
-                // RecordingCompleted fires, so handlers see a finished file and no Recording
-                // state.
-                if (WavFileStream.BytesToRecord <= 0)
-                {
-                    DisconnectRecording();
-                    RecordingCompleted?.Invoke(this, EventArgs.Empty);
+                    // Once the byte budget is used up, the recording is closed before
+                    // RecordingCompleted fires, so handlers see a finished file and no Recording
+                    // state.
+                    if (WavFileStream.BytesToRecord <= 0)
+                    {
+                        DisconnectRecording();
+                        RecordingCompleted?.Invoke(this, EventArgs.Empty);
+                    }
                 }
             }
         }
@@ -723,11 +729,14 @@ namespace Ixsavio.Sdk
 
         private void CleanUpRecording()
         {
-            // Flushes before closing so buffered audio reaches the file.
-            WavFileStream?.Flush();
-            WavFileStream?.Close();
-            WavFileStream?.Dispose();
-            WavFileStream = null;
+            lock (_wavFileStreamLock)
+            {
+                // Flushes before closing so buffered audio reaches the file.
+                WavFileStream?.Flush();
+                WavFileStream?.Close();
+                WavFileStream?.Dispose();
+                WavFileStream = null;
+            }
         }
 
         /// <summary>
