@@ -140,21 +140,7 @@ public class BluetoothWinRTTests
     {
         SimulatedPeripheral device = new SimulatedPeripheral(0xB30000000002, "Unreachable") { IsConnectable = false };
         device.AddService(BatteryService).AddCharacteristic(BatteryLevel, CharacteristicProperties.Read, new byte[] { 42 });
-        DeviceBatteryHandler handler = new DeviceBatteryHandler();
-        TaskCompletionSource<string> failed = new TaskCompletionSource<string>();
-        handler.BatteryUpdateEvent += (id, level) => failed.TrySetException(new Exception("a level was reported"));
-        handler.BatteryUpdateFailedEvent += message => failed.TrySetResult(message);
-        SimulatedRadio.Default.Add(device);
-        try
-        {
-            handler.ReadBatteryLevel(device.Id);
-            Assert.True(failed.Task.Wait(5000));
-            Assert.StartsWith("ERROR: Failed to connect", failed.Task.Result);
-        }
-        finally
-        {
-            SimulatedRadio.Default.Remove(device);
-        }
+        Assert.StartsWith("ERROR: Failed to connect", ReadBatteryFailure(device));
     }
 
     [Theory]
@@ -167,6 +153,14 @@ public class BluetoothWinRTTests
         {
             device.AddService(BatteryService);
         }
+        Assert.StartsWith("ERROR: No ", ReadBatteryFailure(device));
+    }
+
+    /// <summary>
+    /// Puts the device on the radio, reads its battery level and returns the failure reported.
+    /// </summary>
+    static string ReadBatteryFailure(SimulatedPeripheral device)
+    {
         DeviceBatteryHandler handler = new DeviceBatteryHandler();
         TaskCompletionSource<string> failed = new TaskCompletionSource<string>();
         handler.BatteryUpdateEvent += (id, level) => failed.TrySetException(new Exception("a level was reported"));
@@ -176,7 +170,7 @@ public class BluetoothWinRTTests
         {
             handler.ReadBatteryLevel(device.Id);
             Assert.True(failed.Task.Wait(5000));
-            Assert.StartsWith("ERROR: No ", failed.Task.Result);
+            return failed.Task.Result;
         }
         finally
         {
