@@ -1,5 +1,5 @@
 // Command line of the cloud broker stand-in (see CloudBrokerStandIn.cs): starts it and prints the
-// settings that point 002_MQTTBrokerService at it, then runs until Ctrl+C, SIGTERM or --minutes have passed.
+// settings that point MQTTBrokerService at it, then runs until Ctrl+C, SIGTERM or --minutes have passed.
 //   dotnet run --project stubs/CloudBroker -- [--mode SelfSigned|Idp|X509] [--client-id ID]
 //     [--host NAME] [--mqtt-port N] [--token-port N] [--crl-port N] [--token-lifetime SECONDS]
 //     [--minutes N]
@@ -36,7 +36,7 @@ public static class CloudBrokerProgram
         var settings = standIn.ServiceSettings(mode);
         Console.WriteLine();
         Console.WriteLine($"Start the service against this stand-in ({mode}):");
-        Console.WriteLine("  dotnet run --project 002_MQTTBrokerService -- " +
+        Console.WriteLine("  dotnet run --project MQTTBrokerService -- " +
                           string.Join(" ", settings.Select(s => $"--{s.Key}={s.Value}")));
         Console.WriteLine("Commands on standard input: pub TOPIC PAYLOAD | stop | start | drop CLIENTID | retained TOPIC | refuse-reauth on|off");
         Console.WriteLine();

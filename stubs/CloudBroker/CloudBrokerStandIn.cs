@@ -1,4 +1,4 @@
-// Stand-in for the cloud MQTT broker and its identity provider, used by 002_MQTTBrokerService.
+// Stand-in for the cloud MQTT broker and its identity provider, used by MQTTBrokerService.
 // - An MQTT 5 broker over TLS (MQTTnet's server) on 127.0.0.1. It admits a client that logs in
 //   with the CUSTOM-JWT enhanced authentication (a JWT checked for signature, issuer, audience,
 //   lifetime and sub = client id) or with a client certificate issued by its CA (CN = client id),

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the native filter library Ixsavio.Sdk.NativeFilters.dll: the five functions that
  * NativeFilterInterop declares, doing direct-form I IIR filtering in double precision.
- * Built by 003_IxsavioSdk/IxsavioSdk.csproj with gcc into a file of that name.
+ * Built by IxsavioSdk/IxsavioSdk.csproj with gcc into a file of that name.
  */
 #include <stdlib.h>
 #include <string.h>

@@ -1,4 +1,4 @@
-// Stand-in for the Vitals SDK's COM server (VitalsClass in 004_AlbeVex): a managed Vitals over the
+// Stand-in for the Vitals SDK's COM server (VitalsClass in AlbeVex): a managed Vitals over the
 // devices its caller lists as plugged in. ScanDevices compares that list with the devices found
 // before and raises OnDeviceArrival for each new one, OnDeviceRemoval for each one gone, then
 // OnDeviceScanComplete. Failures are COMExceptions whose HResult is an ObdeLiaErrCode.
