@@ -11,23 +11,23 @@ namespace MQTTBrokerService.Configuration;
 public static class BrokerConfigurationLoader
 {
     /// <summary>
-    /// The e callback receives (message, level) and may be null, in which case logging is skipped.
-    /// The i and p parameters default to the disk-backed and certificate-store-backed providers
-    /// when not supplied.
+    /// The logCallback receives (message, level) and may be null, in which case logging is skipped.
+    /// The environmentProvider and certificateProvider parameters default to the disk-backed and
+    /// certificate-store-backed providers when not supplied.
     /// </summary>
     public static BrokerConfiguration Load(
-        IConfiguration c,
-        Action<string, string>? e = null,
-        INetworkEnvironmentProvider? i = null,
-        ICertificateProvider? p = null)
+        IConfiguration configuration,
+        Action<string, string>? logCallback = null,
+        INetworkEnvironmentProvider? environmentProvider = null,
+        ICertificateProvider? certificateProvider = null)
     {
-        void log(string m, string l = "INFO") => e?.Invoke(m, l);
+        void log(string message, string level = "INFO") => logCallback?.Invoke(message, level);
 
         // Use dependency injection with defaults for backward compatibility
-        i ??= new DefaultNetworkEnvironmentProvider();
-        p ??= new DefaultCertificateProvider();
+        environmentProvider ??= new DefaultNetworkEnvironmentProvider();
+        certificateProvider ??= new DefaultCertificateProvider();
 
-        var env = i.GetEnvironment();
+        var env = environmentProvider.GetEnvironment();
         // When the environment read fails, the name falls back to "Production", while the
         // fingerprint and IdP host become empty. The Idp branch therefore treats the device as
         // unprovisioned unless Dev:CertThumbprint is set.
@@ -35,32 +35,32 @@ public static class BrokerConfigurationLoader
         var environmentFingerprint = env.Success ? env.CertificateFingerprint : string.Empty;
         var idpHost = env.Success ? env.IdpHost : string.Empty;
 
-        var apiVersion = GetString(c, "Cloud:ApiVersion", "2023-12-15-preview");
+        var apiVersion = GetString(configuration, "Cloud:ApiVersion", "2023-12-15-preview");
 
         // Azure Event Grid MQTT standard port (constant across all environments)
-        var port = GetString(c, "Cloud:Port", "8883");
+        var port = GetString(configuration, "Cloud:Port", "8883");
 
         // GetInt clamps parsed values into range instead of rejecting them. For example, 70000
         // becomes 65535 and 0 becomes 1, while non-numeric text falls back to the default.
-        var localBrokerPort = GetInt(c, "LocalBroker:Port", 1883, 1, 65535);
-        var localBrokerWebSocketPort = GetInt(c, "LocalBroker:WebSocketPort", 9001, 1, 65535);
+        var localBrokerPort = GetInt(configuration, "LocalBroker:Port", 1883, 1, 65535);
+        var localBrokerWebSocketPort = GetInt(configuration, "LocalBroker:WebSocketPort", 9001, 1, 65535);
 
-        var maxRetries = GetInt(c, "Connection:MaxRetries", 3, 1, 100);
-        var retryDelaySeconds = GetInt(c, "Connection:RetryDelaySeconds", 5, 1, 600);
-        var connectTimeoutSeconds = GetInt(c, "Connection:ConnectTimeoutSeconds", 30, 5, 300);
-        var connectionMonitorInterval = GetInt(c, "Connection:MonitorIntervalSeconds", 30, 1, 3600);
-        var tokenRefreshMargin = GetInt(c, "Connection:TokenRefreshMarginSeconds", 300, 30, 1800);
+        var maxRetries = GetInt(configuration, "Connection:MaxRetries", 3, 1, 100);
+        var retryDelaySeconds = GetInt(configuration, "Connection:RetryDelaySeconds", 5, 1, 600);
+        var connectTimeoutSeconds = GetInt(configuration, "Connection:ConnectTimeoutSeconds", 30, 5, 300);
+        var connectionMonitorInterval = GetInt(configuration, "Connection:MonitorIntervalSeconds", 30, 1, 3600);
+        var tokenRefreshMargin = GetInt(configuration, "Connection:TokenRefreshMarginSeconds", 300, 30, 1800);
         // The minimum of 5 matches the threshold in Validate, so a loaded keep-alive never
         // triggers that warning.
-        var keepAliveSeconds = GetInt(c, "Connection:KeepAliveSeconds", 5, 5, 600);
-        var cleanSession = GetBool(c, "Connection:CleanSession", false);
+        var keepAliveSeconds = GetInt(configuration, "Connection:KeepAliveSeconds", 5, 5, 600);
+        var cleanSession = GetBool(configuration, "Connection:CleanSession", false);
         // Values are clamped to 3600, so the over-limit warning in Validate only fires for
         // configurations built outside this loader.
-        var sessionExpirySeconds = GetInt(c, "Connection:SessionExpirySeconds", 3600, 0, 3600);
-        var maxBufferedMessages = GetInt(c, "Connection:MaxBufferedMessages", 1000, 1, 10000);
+        var sessionExpirySeconds = GetInt(configuration, "Connection:SessionExpirySeconds", 3600, 0, 3600);
+        var maxBufferedMessages = GetInt(configuration, "Connection:MaxBufferedMessages", 1000, 1, 10000);
 
         // MQTT Protocol Version: V311 = MQTT 3.1.1, V500 = MQTT 5.0
-        var mqttProtocolVersionRaw = GetString(c, "Mqtt:ProtocolVersion", "V500");
+        var mqttProtocolVersionRaw = GetString(configuration, "Mqtt:ProtocolVersion", "V500");
         // The comparison is exact and case-sensitive, so "v311" falls back to V500.
         var mqttProtocolVersion = mqttProtocolVersionRaw switch
         {
@@ -70,31 +70,31 @@ public static class BrokerConfigurationLoader
 
         // File Logging Configuration
         // Default path matches Go Main
-        var fileLogPath = GetString(c, "FileLogging:LogPath", @"C:\ProgramData\ValviRel Health\MQTT\logs\")
+        var fileLogPath = GetString(configuration, "FileLogging:LogPath", @"C:\ProgramData\ValviRel Health\MQTT\logs\")
             + $"edgebroker_{DateTime.UtcNow:yyyyMMdd_HHmmss}.log";
         // The log file name carries the UTC start time (for example
         // edgebroker_20240101_120000.log), so each load writes a new file. The configured path
         // must end with a separator, because the file name is appended without one.
-        var fileLoggingEnabled = GetBool(c, "FileLogging:Enabled", true);
-        var fileLogLevel = GetString(c, "FileLogging:LogLevel", "Information");
+        var fileLoggingEnabled = GetBool(configuration, "FileLogging:Enabled", true);
+        var fileLogLevel = GetString(configuration, "FileLogging:LogLevel", "Information");
 
         // WebSocket Logging Configuration
-        var webSocketLoggingEnabled = GetBool(c, "WebSocketLogging:Enabled", false);
+        var webSocketLoggingEnabled = GetBool(configuration, "WebSocketLogging:Enabled", false);
         // The minimum of 1024 keeps this listener off privileged ports, unlike the broker ports
         // above, which allow a minimum of 1.
-        var webSocketPort = GetInt(c, "WebSocketLogging:Port", 5000, 1024, 65535);
-        var webSocketMaxRecentLogs = GetInt(c, "WebSocketLogging:MaxRecentLogs", 100, 10, 1000);
+        var webSocketPort = GetInt(configuration, "WebSocketLogging:Port", 5000, 1024, 65535);
+        var webSocketMaxRecentLogs = GetInt(configuration, "WebSocketLogging:MaxRecentLogs", 100, 10, 1000);
 
         // Development Authentication Configuration
-        var useAccessToken = GetBool(c, "Dev:UseAccessToken", true);
-        var jwtModeRaw = GetString(c, "Dev:Jwt:Mode", "Idp");
+        var useAccessToken = GetBool(configuration, "Dev:UseAccessToken", true);
+        var jwtModeRaw = GetString(configuration, "Dev:Jwt:Mode", "Idp");
         // Coerce to canonical 'Idp' or 'SelfSigned' (case-insensitive input)
         var jwtMode = jwtModeRaw.Equals("SelfSigned", StringComparison.OrdinalIgnoreCase) ? "SelfSigned" : "Idp";
-        var tokenScope = GetString(c, "Auth:Scope", "eventgrid:*.read");
+        var tokenScope = GetString(configuration, "Auth:Scope", "eventgrid:*.read");
         var tokenCertThumbprint = string.Empty;
-        var tokenCertStoreLocation = GetString(c, "Auth:StoreLocation", "LocalMachine");
-        var tokenTimeoutSeconds = GetInt(c, "Auth:TimeoutSeconds", 60, 1, 600);
-        var tokenInsecure = GetBool(c, "Auth:InsecureSkipTls", false);
+        var tokenCertStoreLocation = GetString(configuration, "Auth:StoreLocation", "LocalMachine");
+        var tokenTimeoutSeconds = GetInt(configuration, "Auth:TimeoutSeconds", 60, 1, 600);
+        var tokenInsecure = GetBool(configuration, "Auth:InsecureSkipTls", false);
         var tokenUrl = string.Empty;
         var deviceProvisioned = true;
         string namespaceHost;
@@ -110,7 +110,7 @@ public static class BrokerConfigurationLoader
             if (jwtMode == "SelfSigned")
             {
                 // SelfSigned mode: Use local JWT generation (no certificate loading)
-                namespaceHost = GetString(c, "Dev:NamespaceHost", "");
+                namespaceHost = GetString(configuration, "Dev:NamespaceHost", "");
                 if (string.IsNullOrWhiteSpace(namespaceHost))
                 {
                     throw new InvalidOperationException("Dev:NamespaceHost is required when Dev:UseAccessToken=true and Dev:Jwt:Mode=SelfSigned");
@@ -120,7 +120,7 @@ public static class BrokerConfigurationLoader
                 //   1. Dev:ClientId override (dev-only, wins when set).
                 //   2. System:Name from Companion.ini (exposed via
                 //      NetworkEnvironmentResult.DeviceId).
-                var devClientIdOverride = GetString(c, "Dev:ClientId", "");
+                var devClientIdOverride = GetString(configuration, "Dev:ClientId", "");
                 // A set Dev:ClientId takes priority over the environment device id, even when that
                 // id is present.
                 if (!string.IsNullOrWhiteSpace(devClientIdOverride))
@@ -151,7 +151,7 @@ public static class BrokerConfigurationLoader
                     ? $"https://{idpHost}/connect/mtls/token"
                     : "https://idp.broker-stage.example/connect/mtls/token";
 
-                var tokenUrlOverride = GetString(c, "Dev:TokenUrl", "");
+                var tokenUrlOverride = GetString(configuration, "Dev:TokenUrl", "");
                 if (!string.IsNullOrWhiteSpace(tokenUrlOverride))
                 {
                     tokenUrl = tokenUrlOverride;
@@ -166,7 +166,7 @@ public static class BrokerConfigurationLoader
                 // when set.
                 tokenCertThumbprint = environmentFingerprint;
 
-                var tokenThumbprintOverride = GetString(c, "Dev:CertThumbprint", "");
+                var tokenThumbprintOverride = GetString(configuration, "Dev:CertThumbprint", "");
                 if (!string.IsNullOrWhiteSpace(tokenThumbprintOverride))
                 {
                     tokenCertThumbprint = tokenThumbprintOverride;
@@ -176,7 +176,7 @@ public static class BrokerConfigurationLoader
                 if (!string.IsNullOrWhiteSpace(tokenCertThumbprint))
                 {
                     // Load certificate using DI dependency
-                    var certResult = p.LoadCertificate(tokenCertThumbprint, tokenCertStoreLocation);
+                    var certResult = certificateProvider.LoadCertificate(tokenCertThumbprint, tokenCertStoreLocation);
                     if (certResult.Success)
                     {
                         clientId = certResult.ClientId;
@@ -212,13 +212,13 @@ public static class BrokerConfigurationLoader
         else
         {
             // X.509 Development Mode - direct certificate authentication
-            namespaceHost = GetString(c, "Dev:NamespaceHost", "");
+            namespaceHost = GetString(configuration, "Dev:NamespaceHost", "");
             if (string.IsNullOrWhiteSpace(namespaceHost))
             {
                 throw new InvalidOperationException("Dev:NamespaceHost is required when Dev:UseAccessToken=false (X.509 development mode)");
             }
 
-            var specificCertThumbprint = GetString(c, "Dev:CertThumbprint", "");
+            var specificCertThumbprint = GetString(configuration, "Dev:CertThumbprint", "");
             // This is assigned before the emptiness check so the definite-assignment rules are
             // met. The value is only used after the check passes.
             certThumbprint = specificCertThumbprint;
@@ -229,7 +229,7 @@ public static class BrokerConfigurationLoader
             }
 
             // Load certificate using DI dependency
-            var certResult = p.LoadCertificate(specificCertThumbprint, tokenCertStoreLocation);
+            var certResult = certificateProvider.LoadCertificate(specificCertThumbprint, tokenCertStoreLocation);
             // Unlike Idp mode, a missing or unloadable certificate here stops startup.
             if (!certResult.Success)
             {
@@ -239,7 +239,7 @@ public static class BrokerConfigurationLoader
             var clientIdFromCertCN = certResult.ClientId;
 
             // Prefer Dev:ClientId override, but if missing fallback to cert CN.
-            var devClientIdOverride = GetString(c, "Dev:ClientId", "");
+            var devClientIdOverride = GetString(configuration, "Dev:ClientId", "");
             if (!string.IsNullOrWhiteSpace(devClientIdOverride))
             {
                 clientId = devClientIdOverride;
@@ -256,7 +256,7 @@ public static class BrokerConfigurationLoader
         }
 
         // Load topics from the Subscriptions:Topics:{index} entries
-        var topics = LoadTopics(c);
+        var topics = LoadTopics(configuration);
 
         // TokenCertThumbprint and CertThumbprint are mutually exclusive by mode: at most one is
         // non-empty. DeviceIdentity.From relies on this.
@@ -312,11 +312,11 @@ public static class BrokerConfigurationLoader
             EnvironmentReadSucceeded = env.Success,
 
             // Standardized Dev JWT Configuration (empty string means unused in no-IdP mode)
-            DevJwtIssuer = GetString(c, "Dev:Jwt:Issuer", ""),
-            DevJwtKid = GetString(c, "Dev:Jwt:Kid", ""),
-            DevJwtPrivateKeyPath = GetString(c, "Dev:Jwt:PrivateKeyPath", ""),
-            DevJwtTokenLifetimeSeconds = GetInt(c, "Dev:Jwt:TokenLifetimeSeconds", 3600, 60, 86400),
-            DevJwtAudienceIncludeTrailingSlash = GetBool(c, "Dev:Jwt:AudienceIncludeTrailingSlash", true),
+            DevJwtIssuer = GetString(configuration, "Dev:Jwt:Issuer", ""),
+            DevJwtKid = GetString(configuration, "Dev:Jwt:Kid", ""),
+            DevJwtPrivateKeyPath = GetString(configuration, "Dev:Jwt:PrivateKeyPath", ""),
+            DevJwtTokenLifetimeSeconds = GetInt(configuration, "Dev:Jwt:TokenLifetimeSeconds", 3600, 60, 86400),
+            DevJwtAudienceIncludeTrailingSlash = GetBool(configuration, "Dev:Jwt:AudienceIncludeTrailingSlash", true),
 
             // Certificate thumbprint (X.509 development mode only)
             CertThumbprint = certThumbprint,
