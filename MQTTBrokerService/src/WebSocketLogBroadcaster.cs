@@ -169,7 +169,6 @@ public sealed class WebSocketLogBroadcaster : IDisposable
             if (ws.State == WebSocketState.Open)
             {
                 // Process asynchronously per client with per-client lock
-                var messageBytes = bytes;
                 // Each send runs on its own task so the caller never waits on a slow socket. The
                 // order in which clients receive separate broadcasts is therefore not guaranteed.
                 _ = Task.Run(async () =>
@@ -184,7 +183,7 @@ public sealed class WebSocketLogBroadcaster : IDisposable
                             if (ws.State == WebSocketState.Open)
                             {
                                 await ws.SendAsync(
-                                    new ArraySegment<byte>(messageBytes),
+                                    new ArraySegment<byte>(bytes),
                                     WebSocketMessageType.Text,
                                     true,
                                     CancellationToken.None);

@@ -128,11 +128,10 @@ public sealed class CloudBrokerStandIn : IAsyncDisposable
     public static async Task<CloudBrokerStandIn> StartAsync(CloudBrokerOptions options)
     {
         var standIn = new CloudBrokerStandIn(options);
-        X509Certificate2 ca = standIn._ca;
         using (var root = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
         {
             root.Open(OpenFlags.ReadWrite);
-            root.Add(X509CertificateLoader.LoadCertificate(ca.RawData));
+            root.Add(X509CertificateLoader.LoadCertificate(standIn._ca.RawData));
         }
         await standIn.StartHttpAsync();
         await standIn.StartBrokerAsync();

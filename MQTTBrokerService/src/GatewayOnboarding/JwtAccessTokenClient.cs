@@ -253,7 +253,7 @@ public static class JwtAccessTokenClient
         else if (!string.IsNullOrWhiteSpace(request.SubjectContains))
         {
             string match = request.SubjectContains!;
-            var col = store.Certificates.Cast<X509Certificate2>()
+            var col = store.Certificates
                 .Where(c => c.Subject.IndexOf(match, StringComparison.OrdinalIgnoreCase) >= 0);
             found = new X509Certificate2Collection(col.ToArray());
         }
@@ -267,7 +267,7 @@ public static class JwtAccessTokenClient
         //  - actually have the private key
         //  - include Client Authentication EKU (1.3.6.1.5.5.7.3.2)
         // The one that expires last wins.
-        var best = found.Cast<X509Certificate2>()
+        var best = found
             .Where(ct => SafeHasPrivateKey(ct) && HasClientAuthEku(ct))
             .OrderByDescending(c => c.NotAfter)
             .FirstOrDefault();
