@@ -10,14 +10,14 @@ using Xunit;
 
 namespace Program.Tests.Mqtt;
 
-// M2-M9: the service, started as its program, bridges its local broker to the cloud broker
+// The service, started as its program, bridges its local broker to the cloud broker
 // stand-in (stubs/CloudBroker), pointed at it by settings only.
 public class CloudBridgeTests
 {
     private const string StatusTopic = "remote/device/device-1/up/bridge/status";
     private const string RemoteStatusTopic = "broker/down/system/remoteStatus";
 
-    // M2: remote/up/x reaches the cloud as remote/device/{id}/up/x; local/ and broker/ stay local.
+    // remote/up/x reaches the cloud as remote/device/{id}/up/x; local/ and broker/ stay local.
     [Fact]
     public async Task Uplink_rewrites_remote_topics_and_keeps_local_ones_local()
     {
@@ -34,7 +34,7 @@ public class CloudBridgeTests
         Assert.DoesNotContain(cloud.Received, m => m.Payload == "stays");
     }
 
-    // M3: a cloud publish on a subscribed topic arrives locally rewritten and marked x-origin=cloud,
+    // A cloud publish on a subscribed topic arrives locally rewritten and marked x-origin=cloud,
     // and is not sent back, even on a topic that a local publish would forward.
     [Fact]
     public async Task Downlink_is_rewritten_marked_and_not_echoed()
@@ -65,7 +65,7 @@ public class CloudBridgeTests
         Assert.DoesNotContain(cloud.Received, m => m.ClientId == "device-1" && m.Payload is "c1" or "d1");
     }
 
-    // M4: with the cloud away, QoS1 uplinks are buffered up to Connection:MaxBufferedMessages and
+    // With the cloud away, QoS1 uplinks are buffered up to Connection:MaxBufferedMessages and
     // sent in order once it is back; QoS0 ones are dropped.
     [Fact]
     public async Task Qos1_uplinks_are_buffered_while_the_cloud_is_away_and_flushed_in_order()
@@ -95,7 +95,7 @@ public class CloudBridgeTests
         Assert.Equal(new[] { "n1", "n2", "n3" }, cloud.Received.Where(m => m.Topic.EndsWith("/up/seq")).Select(m => m.Payload));
     }
 
-    // M5: the cloud holds the retained online status and, when the link breaks, the will
+    // The cloud holds the retained online status and, when the link breaks, the will
     // (retained, offline); local clients follow on broker/down/system/remoteStatus.
     [Fact]
     public async Task Bridge_status_is_retained_with_a_last_will_and_mirrored_locally()
@@ -122,7 +122,7 @@ public class CloudBridgeTests
         await Until(async () => (await cloud.RetainedAsync(StatusTopic))?.Contains("\"online\":true") == true);
     }
 
-    // M6: the self-signed JWT (key from Dev:Jwt:PrivateKeyPath) logs in at start and at each reconnect.
+    // The self-signed JWT (key from Dev:Jwt:PrivateKeyPath) logs in at start and at each reconnect.
     [Fact]
     public async Task Self_signed_jwt_logs_in_at_start_and_on_every_reconnect()
     {
@@ -138,7 +138,7 @@ public class CloudBridgeTests
         Assert.DoesNotContain(service.Output, line => line.Contains("Error in connection monitor"));
     }
 
-    // M7: the token comes from the IdP over mTLS with the certificate from CurrentUser\My, and the
+    // The token comes from the IdP over mTLS with the certificate from CurrentUser\My, and the
     // broker host from its aud (no Dev:NamespaceHost is set).
     [Fact]
     public async Task Idp_token_over_mtls_gives_the_login_and_the_broker_host()
@@ -154,7 +154,7 @@ public class CloudBridgeTests
         Assert.True(cloud.TokensIssued >= 1);
     }
 
-    // M7: a token endpoint that does not answer within Auth:TimeoutSeconds gives no token (null,
+    // A token endpoint that does not answer within Auth:TimeoutSeconds gives no token (null,
     // logged), as any other failed request does.
     [Fact]
     public async Task Token_endpoint_that_does_not_answer_in_time_gives_no_token()
@@ -178,7 +178,7 @@ public class CloudBridgeTests
         Assert.Contains(log, line => line.Contains("did not answer within 1 s"));
     }
 
-    // M8: a token near its expiry is renewed by re-authentication on the same session; when the
+    // A token near its expiry is renewed by re-authentication on the same session; when the
     // broker refuses that, the service logs in again with a fresh token.
     [Fact]
     public async Task Expiring_token_is_renewed_by_reauthentication_or_else_by_reconnecting()
@@ -195,7 +195,7 @@ public class CloudBridgeTests
         await Until(() => cloud.Logins.Count == 2);
     }
 
-    // M9: with Dev:UseAccessToken=false the service logs in with the client certificate found in
+    // With Dev:UseAccessToken=false the service logs in with the client certificate found in
     // the store that Auth:StoreLocation names.
     [Fact]
     public async Task X509_client_certificate_from_the_configured_store_logs_in()

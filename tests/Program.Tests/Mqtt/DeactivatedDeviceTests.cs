@@ -9,17 +9,17 @@ namespace Program.Tests.Mqtt;
 
 public class DeactivatedDeviceTests
 {
-    // M11: a provisioned device in Idp mode whose Companion.ini says Deactivated=true asks the
+    // A provisioned device in Idp mode whose Companion.ini says Deactivated=true asks the
     // token endpoint for nothing and still serves local clients.
     [Fact]
     public async Task Deactivated_device_requests_no_token_and_keeps_its_local_broker()
     {
         var tokenEndpoint = new TcpListener(IPAddress.Loopback, 0);
         tokenEndpoint.Start();
-        using var certificate = new DeviceCertificate("m11-device");
+        using var certificate = new DeviceCertificate("deactivated-device");
         certificate.Store();
         using var service = new BrokerProcess(
-            s => File.WriteAllText(Path.Combine(s.DataFolder, "Companion.ini"), "[System]\nName=m11-device\nDeactivated=true\n"),
+            s => File.WriteAllText(Path.Combine(s.DataFolder, "Companion.ini"), "[System]\nName=deactivated-device\nDeactivated=true\n"),
             false,
             $"--Dev:CertThumbprint={certificate.Thumbprint}", "--Auth:StoreLocation=CurrentUser",
             $"--Dev:TokenUrl=https://127.0.0.1:{((IPEndPoint)tokenEndpoint.LocalEndpoint).Port}/connect/mtls/token");
@@ -29,15 +29,15 @@ public class DeactivatedDeviceTests
 
             using var client = new MqttClientFactory().CreateMqttClient();
             await service.WaitForAsync("Now listening on");
-            await client.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", service.Port).WithClientId("m11").Build());
+            await client.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", service.Port).WithClientId("local-client").Build());
             var received = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
             client.ApplicationMessageReceivedAsync += e =>
             {
                 received.TrySetResult(e.ApplicationMessage.ConvertPayloadToString());
                 return Task.CompletedTask;
             };
-            await client.SubscribeAsync("m11/local", MqttQualityOfServiceLevel.AtLeastOnce);
-            await client.PublishStringAsync("m11/local", "still here", MqttQualityOfServiceLevel.AtLeastOnce);
+            await client.SubscribeAsync("deactivated/local", MqttQualityOfServiceLevel.AtLeastOnce);
+            await client.PublishStringAsync("deactivated/local", "still here", MqttQualityOfServiceLevel.AtLeastOnce);
 
             Assert.Equal("still here", await received.Task.WaitAsync(TimeSpan.FromSeconds(10)));
             Assert.False(tokenEndpoint.Pending(), "the token endpoint was called");
@@ -54,7 +54,7 @@ public class DeactivatedDeviceTests
     [Fact]
     public async Task Deactivation_while_online_holds_the_cloud_link_down_until_reactivated()
     {
-        await using var cloud = await CloudBrokerStandIn.StartAsync(new CloudBrokerOptions { ClientId = "m11-online" });
+        await using var cloud = await CloudBrokerStandIn.StartAsync(new CloudBrokerOptions { ClientId = "online-device" });
         cloud.InstallClientCertificate();
         using var service = new BrokerProcess(null, false, cloud.ServiceSettings("Idp")
             .Select(s => $"--{s.Key}={s.Value}").Append("--Connection:MonitorIntervalSeconds=1").ToArray());

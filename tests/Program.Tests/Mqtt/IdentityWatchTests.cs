@@ -5,14 +5,14 @@ namespace Program.Tests.Mqtt;
 
 public class IdentityWatchTests
 {
-    // M12: two services wait unprovisioned for the certificate Dev:CertThumbprint names; once it
+    // Two services wait unprovisioned for the certificate Dev:CertThumbprint names; once it
     // is stored, each sees its identity change within the watch's 15 s. The one with no restart
     // history records a restart, finds it cannot restart itself off Windows and keeps running;
     // the one with five restarts in the last hour is refused and records nothing.
     [Fact]
     public async Task Identity_change_restarts_as_the_history_allows()
     {
-        using var certificate = new DeviceCertificate("m12-device");
+        using var certificate = new DeviceCertificate("watched-device");
         string[] settings = [$"--Dev:CertThumbprint={certificate.Thumbprint}", "--Auth:StoreLocation=CurrentUser"];
         var stamps = Enumerable.Range(1, 5).Select(i => DateTimeOffset.UtcNow.AddMinutes(-i).ToString("o", CultureInfo.InvariantCulture)).ToArray();
         using var allowed = new BrokerProcess(null, false, settings);
@@ -24,7 +24,7 @@ public class IdentityWatchTests
 
         certificate.Store();
         await Task.WhenAll(
-            allowed.WaitForAsync("Device identity changed: device identity Production/unprovisioned -> Production/m12-device", 25),
+            allowed.WaitForAsync("Device identity changed: device identity Production/unprovisioned -> Production/watched-device", 25),
             refused.WaitForAsync("Device identity changed", 25));
         await allowed.WaitForAsync("but this is not running as a Windows service, so it cannot restart itself");
         await refused.WaitForAsync("Restart refused: too many restarts in the last hour");
@@ -40,7 +40,7 @@ public class IdentityWatchTests
     [Fact]
     public async Task Json_common_name_is_the_client_id_whole()
     {
-        const string json = "{\"device_id\":\"m12-json\",\"reg_status\":\"registered\"}";
+        const string json = "{\"device_id\":\"json-device\",\"reg_status\":\"registered\"}";
         using var certificate = new DeviceCertificate("\"" + json.Replace("\"", "\"\"") + "\"");
         certificate.Store();
         using var service = new BrokerProcess(null, false, $"--Dev:CertThumbprint={certificate.Thumbprint}", "--Auth:StoreLocation=CurrentUser");
@@ -55,7 +55,7 @@ public class IdentityWatchTests
     {
         var notAfter = DateTimeOffset.UtcNow.AddHours(-2);
         notAfter = notAfter.AddTicks(-(notAfter.Ticks % TimeSpan.TicksPerSecond));
-        using var certificate = new DeviceCertificate("m12-expired", notAfter);
+        using var certificate = new DeviceCertificate("expired-device", notAfter);
         certificate.Store();
         using var service = new BrokerProcess(s => s.EnvironmentVariables["TZ"] = "Australia/Brisbane", false,
             $"--Dev:CertThumbprint={certificate.Thumbprint}", "--Auth:StoreLocation=CurrentUser");

@@ -8,14 +8,14 @@ namespace Program.Tests.Mqtt;
 
 public class LocalBrokerTests
 {
-    // M1: the service, started as its program, carries messages between a TCP client on
+    // The service, started as its program, carries messages between a TCP client on
     // LocalBroker:Port and a WebSocket client on /mqtt at LocalBroker:WebSocketPort.
     [Fact]
     public async Task Broker_carries_messages_between_tcp_and_websocket_clients()
     {
         var tcpPort = BrokerProcess.FreePort();
         var wsPort = BrokerProcess.FreePort();
-        var logDir = Path.Combine(Path.GetTempPath(), "m1-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        var logDir = Path.Combine(Path.GetTempPath(), "broker-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
         var output = new ConcurrentQueue<string>();
 
         // timeout ends the service by itself should the test host die before it is killed.
@@ -42,12 +42,12 @@ public class LocalBrokerTests
             using var tcp = factory.CreateMqttClient();
             using var ws = factory.CreateMqttClient();
             await ConnectAsync(service, output, tcp, new MqttClientOptionsBuilder()
-                .WithTcpServer("127.0.0.1", tcpPort).WithClientId("m1-tcp").Build());
+                .WithTcpServer("127.0.0.1", tcpPort).WithClientId("tcp-client").Build());
             await ConnectAsync(service, output, ws, new MqttClientOptionsBuilder()
-                .WithWebSocketServer(o => o.WithUri($"ws://127.0.0.1:{wsPort}/mqtt")).WithClientId("m1-ws").Build());
+                .WithWebSocketServer(o => o.WithUri($"ws://127.0.0.1:{wsPort}/mqtt")).WithClientId("ws-client").Build());
 
-            Assert.Equal("from tcp", await RoundTripAsync(tcp, ws, "m1/tcp-to-ws", "from tcp"));
-            Assert.Equal("from ws", await RoundTripAsync(ws, tcp, "m1/ws-to-tcp", "from ws"));
+            Assert.Equal("from tcp", await RoundTripAsync(tcp, ws, "roundtrip/tcp-to-ws", "from tcp"));
+            Assert.Equal("from ws", await RoundTripAsync(ws, tcp, "roundtrip/ws-to-tcp", "from ws"));
         }
         finally
         {

@@ -8,13 +8,13 @@ namespace Program.Tests.Mqtt;
 
 public class LogStreamingTests
 {
-    // M13: a viewer on the WebSocket log port gets the entries logged before it joined, then new
+    // A viewer on the WebSocket log port gets the entries logged before it joined, then new
     // ones as they happen, each as JSON; the same entries, with the payload of a cloud message as
     // PayloadFormatter shows it (cut at 500 characters), go to the file under FileLogging:LogPath.
     [Fact]
     public async Task Log_entries_are_replayed_streamed_and_written_to_the_file()
     {
-        await using var cloud = await CloudBrokerStandIn.StartAsync(new CloudBrokerOptions { ClientId = "m13-device" });
+        await using var cloud = await CloudBrokerStandIn.StartAsync(new CloudBrokerOptions { ClientId = "logging-device" });
         var logPort = BrokerProcess.FreePort();
         using var service = new BrokerProcess(null, false, cloud.ServiceSettings("SelfSigned")
             .Select(s => $"--{s.Key}={s.Value}")
@@ -24,7 +24,7 @@ public class LogStreamingTests
         using var viewer = new ClientWebSocket();
         await viewer.ConnectAsync(new Uri($"ws://127.0.0.1:{logPort}/"), CancellationToken.None);
         var replayed = await ReceiveUntilAsync(viewer, "Logger initialized");
-        await cloud.PublishAsync("remote/device/m13-device/down/m13", new string('a', 600));
+        await cloud.PublishAsync("remote/device/logging-device/down/long-payload", new string('a', 600));
         var streamed = await ReceiveUntilAsync(viewer, "         Payload: ");
 
         var payload = "         Payload: " + new string('a', 500) + "... (600 bytes total)";

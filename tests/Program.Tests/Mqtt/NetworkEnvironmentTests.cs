@@ -9,7 +9,7 @@ namespace Program.Tests.Mqtt;
 
 public class NetworkEnvironmentTests
 {
-    // M10 failures: no Config.ini, and an environment file the service cannot read, come back
+    // Failures: no Config.ini, and an environment file the service cannot read, come back
     // as failed results of their error type. The file is in the decryptor's format (V1- and
     // base64 of IV and AES-256-CFB ciphertext) made with a key of this test's.
     [Theory]
@@ -17,7 +17,7 @@ public class NetworkEnvironmentTests
     [InlineData("[File:Network]\nFP=env.dce\n", NetworkEnvironmentErrorType.ReadException)]
     public void Environment_read_reports_each_failure_by_its_type(string? configIni, NetworkEnvironmentErrorType expected)
     {
-        var folder = Directory.CreateTempSubdirectory("m10-").FullName;
+        var folder = Directory.CreateTempSubdirectory("network-environment-").FullName;
         try
         {
             var configPath = Path.Combine(folder, "Config.ini");
@@ -25,7 +25,7 @@ public class NetworkEnvironmentTests
             {
                 File.WriteAllText(configPath, configIni);
             }
-            File.WriteAllText(Path.Combine(folder, "Companion.ini"), "[System]\nName=m10-device\n");
+            File.WriteAllText(Path.Combine(folder, "Companion.ini"), "[System]\nName=environment-device\n");
             using var aes = Aes.Create();
             aes.Key = RandomNumberGenerator.GetBytes(32);
             var iv = RandomNumberGenerator.GetBytes(16);
@@ -46,7 +46,7 @@ public class NetworkEnvironmentTests
         }
     }
 
-    // M10 success: an environment file encrypted with the decryptor's key as the code holds it
+    // Success: an environment file encrypted with the decryptor's key as the code holds it
     // (read here, never changed) decrypts, and the provider hands on the environment, IdP
     // host and endpoint from it, the device id and the thumbprint (spaces dropped) from
     // Companion.ini. A fingerprint that is no SHA-1 thumbprint is a ReadException that still
@@ -54,7 +54,7 @@ public class NetworkEnvironmentTests
     [Fact]
     public void Environment_read_hands_on_the_decrypted_environment_and_rejects_a_bad_fingerprint()
     {
-        var folder = Directory.CreateTempSubdirectory("m10-").FullName;
+        var folder = Directory.CreateTempSubdirectory("network-environment-").FullName;
         var key = (byte[])typeof(NetworkEnvironmentDecryptor)
             .GetField("Key", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
         try
@@ -69,16 +69,16 @@ public class NetworkEnvironmentTests
             File.WriteAllText(configPath, "[File:Network]\nFP=env.dce\n");
             var thumbprint = RandomNumberGenerator.GetBytes(20);
             var companion = Path.Combine(folder, "Companion.ini");
-            File.WriteAllText(companion, $"[System]\nName=m10-device\nFingerprint_QA={BitConverter.ToString(thumbprint).Replace('-', ' ')}\n");
+            File.WriteAllText(companion, $"[System]\nName=environment-device\nFingerprint_QA={BitConverter.ToString(thumbprint).Replace('-', ' ')}\n");
             var provider = new DefaultNetworkEnvironmentProvider(configPath, folder);
 
             var result = provider.GetEnvironment();
 
             Assert.True(result.Success, result.ErrorMessage);
-            Assert.Equal(("QA", "idp.test", "ns.test", "m10-device", Convert.ToHexString(thumbprint)),
+            Assert.Equal(("QA", "idp.test", "ns.test", "environment-device", Convert.ToHexString(thumbprint)),
                 (result.Environment, result.IdpHost, result.Endpoint, result.DeviceId, result.CertificateFingerprint));
 
-            File.WriteAllText(companion, "[System]\nName=m10-device\nFingerprint_QA=not-a-thumbprint\n");
+            File.WriteAllText(companion, "[System]\nName=environment-device\nFingerprint_QA=not-a-thumbprint\n");
             var bad = provider.GetEnvironment();
 
             Assert.False(bad.Success);

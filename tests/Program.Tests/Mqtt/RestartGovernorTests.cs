@@ -14,7 +14,7 @@ public class RestartGovernorTests
     {
         var now = new DateTimeOffset(2026, 1, 5, 10, 30, 0, TimeSpan.Zero);
         string Stamp(int minutes) => now.AddMinutes(minutes).ToString("o", CultureInfo.InvariantCulture);
-        var history = Path.Combine(Directory.CreateTempSubdirectory("m12-").FullName, "restart-history.txt");
+        var history = Path.Combine(Directory.CreateTempSubdirectory("restart-history-").FullName, "restart-history.txt");
         var recent = new[] { Stamp(-1), Stamp(-20), Stamp(-40), Stamp(-59) };
         File.WriteAllLines(history, recent.Concat([Stamp(-60), Stamp(5), "not a time"]));
         var governor = new RestartGovernor(history);
