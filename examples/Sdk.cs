@@ -24,16 +24,16 @@ static class SdkExample
         TaskCompletionSource<IIxsavioDevice> found = new TaskCompletionSource<IIxsavioDevice>();
         manager.IxsavioDeviceAdded += (_, e) =>
         {
-            Console.WriteLine($"S1 found: {e.IxsavioDevice.Name} ({e.IxsavioDevice.Id}), {e.IxsavioDevice.DeviceType}");
+            Console.WriteLine($"Found: {e.IxsavioDevice.Name} ({e.IxsavioDevice.Id}), {e.IxsavioDevice.DeviceType}");
             found.TrySetResult(e.IxsavioDevice);
         };
         manager.StartBleScan();
         IIxsavioDevice device = found.Task.WaitAsync(TimeSpan.FromSeconds(10)).Result;
         manager.StopBleScan();
 
-        device.SampleRateUpdate += (_, e) => { if (e.SamplesPerSecond > 0) { Console.WriteLine($"S4 sample rate: {e.SamplesPerSecond} packets/s, {e.TotalSamples} in all"); } };
-        device.BatteryLevelChanged += (_, e) => Console.WriteLine($"S5 battery: {e.Level}%");
-        device.RecordingProgress += (_, e) => { if (e.Progress % 25 < 1) { Console.WriteLine($"S6 recording: {e.Progress}%"); } };
+        device.SampleRateUpdate += (_, e) => { if (e.SamplesPerSecond > 0) { Console.WriteLine($"Sample rate: {e.SamplesPerSecond} packets/s, {e.TotalSamples} in all"); } };
+        device.BatteryLevelChanged += (_, e) => Console.WriteLine($"Battery: {e.Level}%");
+        device.RecordingProgress += (_, e) => { if (e.Progress % 25 < 1) { Console.WriteLine($"Recording: {e.Progress}%"); } };
         ManualResetEventSlim recorded = new ManualResetEventSlim();
         device.RecordingCompleted += (_, _) => recorded.Set();
         long bytes = 0;
@@ -41,14 +41,14 @@ static class SdkExample
 
         device.PairAsync().Wait();
         device.ConnectAsync().Wait();
-        Console.WriteLine($"S3 paired: {stethoscope.Peripheral.IsPaired}, state: {device.State}");
-        Console.WriteLine($"S5 firmware: {device.FirmwareVersion}");
+        Console.WriteLine($"Paired: {stethoscope.Peripheral.IsPaired}, state: {device.State}");
+        Console.WriteLine($"Firmware: {device.FirmwareVersion}");
 
         device.StartStreamDataAsync().Wait();
         device.StartRecording(output, Seconds);
         bool completed = recorded.Wait(TimeSpan.FromSeconds(Seconds + 5));
         device.StopStreamingDataAsync().Wait();
-        Console.WriteLine($"S4 streamed {Interlocked.Read(ref bytes) / 2} samples; S6 {(completed ? "recorded" : "did not finish")} {output}");
+        Console.WriteLine($"Streamed {Interlocked.Read(ref bytes) / 2} samples; {(completed ? "recorded" : "did not finish")} {output}");
 
         device.DisconnectAsync().Wait();
         Console.WriteLine($"disconnected: {!stethoscope.Peripheral.IsConnected}");
