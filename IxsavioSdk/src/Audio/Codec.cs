@@ -86,7 +86,7 @@ namespace Ixsavio.Sdk.Audio
         {
             byte ln;
             long deltaP;
-            int step, docked;
+            int step, threshold;
 
             step = StepSizeTable[Index];
 
@@ -105,21 +105,21 @@ namespace Ixsavio.Sdk.Audio
 
             // Successive approximation against step, step/2 and step/4. For example, with step 16
             // and delta 13: 13<16, 13>=8 (5 left), 5>=4, giving ln=3.
-            docked = step;
+            threshold = step;
 
-            if (deltaP >= docked)
+            if (deltaP >= threshold)
             {
                 ln |= 4;
-                deltaP -= docked;
+                deltaP -= threshold;
             }
-            docked >>= 1;
-            if (deltaP >= docked)
+            threshold >>= 1;
+            if (deltaP >= threshold)
             {
                 ln |= 2;
-                deltaP -= docked;
+                deltaP -= threshold;
             }
-            docked >>= 1;
-            if (deltaP >= docked)
+            threshold >>= 1;
+            if (deltaP >= threshold)
             {
                 ln |= 1;
             }
@@ -191,7 +191,7 @@ namespace Ixsavio.Sdk.Audio
         /// first.
         /// </summary>
         private byte[] Decode (byte ln) {
-            byte[] returnediv = new byte[4];
+            byte[] samples = new byte[4];
             int n, d;
             byte l;
             short step;
@@ -269,11 +269,11 @@ namespace Ixsavio.Sdk.Audio
 
                 int pcm_ptr = d * (sizeof(short) / sizeof(byte));
 
-                returnediv[pcm_ptr + 1] = (byte)(PreviousSample >> 8);
-                returnediv[pcm_ptr] = (byte)(PreviousSample);
+                samples[pcm_ptr + 1] = (byte)(PreviousSample >> 8);
+                samples[pcm_ptr] = (byte)(PreviousSample);
 
             }
-            return returnediv;
+            return samples;
         }
     }
 }
