@@ -12,13 +12,13 @@ namespace Ixsavio.Sdk.Audio
         /// </summary>
         private readonly SecondOrderHighPassButtersworthFilter[] cascadeFilters = new SecondOrderHighPassButtersworthFilter[4];
 
-        public EighthOrderHighPassButterworthFilter(float frequency, float sampleFrequency)
+        public EighthOrderHighPassButterworthFilter(float sampleFrequency, float frequency)
         {
 
             for (int i = 0; i < 4; i++)
             {
 
-                cascadeFilters[i] = new SecondOrderHighPassButtersworthFilter(frequency, sampleFrequency);
+                cascadeFilters[i] = new SecondOrderHighPassButtersworthFilter(sampleFrequency, frequency);
 
             }
         }

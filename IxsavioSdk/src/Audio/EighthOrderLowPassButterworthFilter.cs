@@ -12,12 +12,12 @@ namespace Ixsavio.Sdk.Audio
         /// </summary>
         private readonly SecondOrderLowPassButtersworthFilter[] cascadeFilters = new SecondOrderLowPassButtersworthFilter[4];
 
-        public EighthOrderLowPassButterworthFilter(float frequency, float sampleFrequency)
+        public EighthOrderLowPassButterworthFilter(float sampleFrequency, float frequency)
         {
             for (int i = 0; i < 4; i++)
             {
 
-                cascadeFilters[i] = new SecondOrderLowPassButtersworthFilter(frequency, sampleFrequency);
+                cascadeFilters[i] = new SecondOrderLowPassButtersworthFilter(sampleFrequency, frequency);
 
             }
         }
