@@ -610,7 +610,7 @@ namespace Ixsavio.Sdk
                 if (State.IsInState(DeviceState.Recording) && data.StethoscopeData.Count > 0)
                 {
                     var bytes = data.StethoscopeData.ToArray();
-                    WavFileStream.Write(bytes.ToArray(), 0, bytes.Length);
+                    WavFileStream.Write(bytes, 0, bytes.Length);
                     // Percent of the target size written so far, for example 40,000 of 80,000 bytes
                     // gives 50.
                     var percentage = (double)WavFileStream.BytesRecorded / WavFileStream.Settings.MaxBytesToRecord * 100;

@@ -45,7 +45,7 @@ namespace Ixsavio.Sdk.Audio
             foreach (SecondOrderHighPassButtersworthFilter filter in cascadeFilters)
             {
 
-                sample = (float)filter.FilterSample(sample);
+                sample = filter.FilterSample(sample);
 
             }
 

@@ -44,7 +44,7 @@ namespace Ixsavio.Sdk.Audio
             foreach (SecondOrderLowPassButtersworthFilter filter in cascadeFilters)
             {
 
-                sample = (float)filter.FilterSample(sample);
+                sample = filter.FilterSample(sample);
 
             }
 
