@@ -805,8 +805,7 @@ namespace Ixsavio.Sdk
         {
             if (batteryLevel != null)
             {
-                var responseVal = ProcessBatteryLevelValue(batteryLevel.Value);
-                if (_batteryLevel.UpdateAndCheck(responseVal))
+                if (_batteryLevel.UpdateAndCheck(ProcessBatteryLevelValue(batteryLevel.Value)))
                 {
                     if (Log.IsEnabled(LogEventLevel.Debug))
                     {

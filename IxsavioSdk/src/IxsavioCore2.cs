@@ -32,8 +32,7 @@ namespace Ixsavio.Sdk
 
 					if (value == null)
 					{
-						const string errorMessage = "No value returned from Device Software Characteristics";
-						Log.Warning(errorMessage);
+						Log.Warning("No value returned from Device Software Characteristics");
 					}
 					else
 					{
@@ -45,8 +44,7 @@ namespace Ixsavio.Sdk
 				}
 				else
 				{
-					const string errorMessage = "Firmware revision GATT Characteristic not found";
-					Log.Warning(errorMessage);
+					Log.Warning("Firmware revision GATT Characteristic not found");
 				}
 			}
 			else
@@ -163,8 +161,7 @@ namespace Ixsavio.Sdk
 			AncCharacteristic = await service.GetGattCharacteristicAsync(IxsavioGattCharacteristicUuids.AncCharacteristicsUuid);
 			if (AncCharacteristic == null)
 			{
-				const string errorMessage = "ANC GATT Characteristics not found {0}";
-				Log.Warning(string.Format(errorMessage, IxsavioGattCharacteristicUuids.AncCharacteristicsUuid));
+				Log.Warning(string.Format("ANC GATT Characteristics not found {0}", IxsavioGattCharacteristicUuids.AncCharacteristicsUuid));
 			}
 		}
 

@@ -111,8 +111,6 @@ namespace Ixsavio.Sdk
         /// <returns>The newly created instance (concrete instance) of the <see cref="IIxsavioDevice"/> interface.</returns>
         public IIxsavioDevice CreateIxsavioDevice(string deviceId, IxsavioDeviceType deviceType)
         {
-            var ixsavioDeviceId = deviceId;
-            var ixsavioDeviceType = deviceType;
             IIxsavioDevice createdIxsavioDevice = null;
             OperationExceptionHandler.ExecuteOperation("IxsavioDeviceManager", delegate
             {
@@ -128,7 +126,7 @@ namespace Ixsavio.Sdk
 
                     // LineFrequency is read once, here. Changing it later does not reach a filter
                     // that already exists.
-                    createdIxsavioDevice = CreateIxsavioDevice(ixsavioDeviceId, ixsavioDeviceType, LineFrequency);
+                    createdIxsavioDevice = CreateIxsavioDevice(deviceId, deviceType, LineFrequency);
                 }
             }, true, "Create Device Failed!");
 

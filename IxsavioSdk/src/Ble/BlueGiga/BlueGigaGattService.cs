@@ -86,7 +86,6 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
         /// <returns>IGattCharacteristic.</returns>
         public Task<IGattCharacteristic> GetGattCharacteristicAsync(Guid uuid)
         {
-            var guid = uuid;
             IGattCharacteristic gattCharacteristic = null;
 
             OperationExceptionHandler.ExecuteOperation(OperationSource,
@@ -97,10 +96,10 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
                     {
                         try
                         {
-                            var characteristic = this.service.FindCharacteristicByUUID(guid.ToString("D").ToUpper());
+                            var characteristic = this.service.FindCharacteristicByUUID(uuid.ToString("D").ToUpper());
                             if (characteristic != null)
                             {
-                                gattCharacteristic = new BlueGigaGattCharacteristic(guid.ToString(), characteristic);
+                                gattCharacteristic = new BlueGigaGattCharacteristic(uuid.ToString(), characteristic);
                             }
 
                         }

@@ -81,7 +81,7 @@ namespace Ixsavio.Sdk.Ble.Windows
         /// <returns>Primary GATT services of device.</returns>
         public async Task<IReadOnlyList<IGattService>> GetGattServicesAsync()
         {
-            var gattServices = await OperationExceptionHandler.ExecuteOperationAsync(nameof(GetGattServicesAsync), async () =>
+            return await OperationExceptionHandler.ExecuteOperationAsync(nameof(GetGattServicesAsync), async () =>
             {
                 var list = new List<IGattService>();
 
@@ -119,8 +119,6 @@ namespace Ixsavio.Sdk.Ble.Windows
 
                 return list;
             }, rethrow: true, operationName: "Failed to gather GATT services...");
-
-            return gattServices;
         }
 
         /// <summary>
@@ -130,7 +128,7 @@ namespace Ixsavio.Sdk.Ble.Windows
         /// <returns>GATT service.</returns>
         public async Task<IGattService> GetGattServiceAsync(Guid uuid)
         {
-            var gattService = await OperationExceptionHandler.ExecuteOperationAsync(nameof(GetGattServiceAsync), async () =>
+            return await OperationExceptionHandler.ExecuteOperationAsync(nameof(GetGattServiceAsync), async () =>
             {
                 IGattService result = null;
                 try
@@ -164,8 +162,6 @@ namespace Ixsavio.Sdk.Ble.Windows
 
                 return result;
             }, rethrow: true, operationName: "Failed to gather GATT service...");
-
-            return gattService;
         }
         
         /// <summary>
