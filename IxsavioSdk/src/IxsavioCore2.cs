@@ -180,8 +180,8 @@ namespace Ixsavio.Sdk
 		{
 			// Bit 7 of the header byte is read as the finEC flag and the low nibble as the packet
 			// count, so counts run 0 to 15; the remaining bytes are the payload.
-			var finEC = (packetData[0] & 0x80) > 0;
-			var packetCount = (byte)(packetData[0] & 0x0f);
+			var finEC = (packetData[0] & CodecResetFlagMask) > 0;
+			var packetCount = (byte)(packetData[0] & SequenceNumberMask);
 
 			byte? battery = null;
 			// Battery is polled at most once every two minutes. Packets in between carry a null
