@@ -92,9 +92,9 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
                 do
                 {
                     connectionStateChangedHandler = eventHandler;
-                    EventHandler<ConnectionStatusEventArgs> eventHandler1 = (EventHandler<ConnectionStatusEventArgs>)Delegate.Combine(connectionStateChangedHandler, value);
+                    EventHandler<ConnectionStatusEventArgs> combined = (EventHandler<ConnectionStatusEventArgs>)Delegate.Combine(connectionStateChangedHandler, value);
                     eventHandler =
-                        Interlocked.CompareExchange(ref this.connectionStatusChanged, eventHandler1, connectionStateChangedHandler);
+                        Interlocked.CompareExchange(ref this.connectionStatusChanged, combined, connectionStateChangedHandler);
                 }
                 while (eventHandler != connectionStateChangedHandler);
             }
@@ -105,9 +105,9 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
                 do
                 {
                     connectionStateChangedHandler = eventHandler;
-                    EventHandler<ConnectionStatusEventArgs> eventHandler1 = (EventHandler<ConnectionStatusEventArgs>)Delegate.Remove(connectionStateChangedHandler, value);
+                    EventHandler<ConnectionStatusEventArgs> remaining = (EventHandler<ConnectionStatusEventArgs>)Delegate.Remove(connectionStateChangedHandler, value);
                     eventHandler =
-                        Interlocked.CompareExchange(ref this.connectionStatusChanged, eventHandler1, connectionStateChangedHandler);
+                        Interlocked.CompareExchange(ref this.connectionStatusChanged, remaining, connectionStateChangedHandler);
                 }
                 while (eventHandler != connectionStateChangedHandler);
             }
@@ -122,29 +122,29 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
             add
             {
                 EventHandler<SignalLevelChangedEventArgs> eventHandler = this.signalLevelChanged;
-                EventHandler<SignalLevelChangedEventArgs> connectionStateChangedHandler;
+                EventHandler<SignalLevelChangedEventArgs> signalLevelChangedHandler;
                 do
                 {
-                    connectionStateChangedHandler = eventHandler;
-                    EventHandler<SignalLevelChangedEventArgs> eventHandler1 = (EventHandler<SignalLevelChangedEventArgs>)Delegate.Combine(connectionStateChangedHandler, value);
+                    signalLevelChangedHandler = eventHandler;
+                    EventHandler<SignalLevelChangedEventArgs> combined = (EventHandler<SignalLevelChangedEventArgs>)Delegate.Combine(signalLevelChangedHandler, value);
                     eventHandler =
-                        Interlocked.CompareExchange(ref this.signalLevelChanged, eventHandler1, connectionStateChangedHandler);
+                        Interlocked.CompareExchange(ref this.signalLevelChanged, combined, signalLevelChangedHandler);
                 }
-                while (eventHandler != connectionStateChangedHandler);
+                while (eventHandler != signalLevelChangedHandler);
             }
             remove
             {
                 EventHandler<SignalLevelChangedEventArgs> eventHandler = this.signalLevelChanged;
-                EventHandler<SignalLevelChangedEventArgs> connectionStateChangedHandler;
+                EventHandler<SignalLevelChangedEventArgs> signalLevelChangedHandler;
                 do
                 {
-                    connectionStateChangedHandler = eventHandler;
-                    EventHandler<SignalLevelChangedEventArgs> eventHandler1 =
-                        (EventHandler<SignalLevelChangedEventArgs>)Delegate.Remove(connectionStateChangedHandler, value);
+                    signalLevelChangedHandler = eventHandler;
+                    EventHandler<SignalLevelChangedEventArgs> remaining =
+                        (EventHandler<SignalLevelChangedEventArgs>)Delegate.Remove(signalLevelChangedHandler, value);
                     eventHandler =
-                        Interlocked.CompareExchange(ref this.signalLevelChanged, eventHandler1, connectionStateChangedHandler);
+                        Interlocked.CompareExchange(ref this.signalLevelChanged, remaining, signalLevelChangedHandler);
                 }
-                while (eventHandler != connectionStateChangedHandler);
+                while (eventHandler != signalLevelChangedHandler);
             }
         }
         public async Task<IReadOnlyList<IGattService>> GetGattServicesAsync()

@@ -121,24 +121,24 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
             add
             {
                 EventHandler<GattValueChangedEventArgs> valueChanged = this.valueChanged;
-                EventHandler<GattValueChangedEventArgs> efaultHandler;
+                EventHandler<GattValueChangedEventArgs> previousValueChanged;
                 do
                 {
-                    efaultHandler = valueChanged;
-                    EventHandler<GattValueChangedEventArgs> combined = (EventHandler<GattValueChangedEventArgs>)Delegate.Combine(efaultHandler, value);
-                    valueChanged = Interlocked.CompareExchange(ref this.valueChanged, combined, efaultHandler);
-                } while (valueChanged != efaultHandler);
+                    previousValueChanged = valueChanged;
+                    EventHandler<GattValueChangedEventArgs> combined = (EventHandler<GattValueChangedEventArgs>)Delegate.Combine(previousValueChanged, value);
+                    valueChanged = Interlocked.CompareExchange(ref this.valueChanged, combined, previousValueChanged);
+                } while (valueChanged != previousValueChanged);
             }
             remove
             {
-                EventHandler<GattValueChangedEventArgs> defaultValueChanged = this.valueChanged;
-                EventHandler<GattValueChangedEventArgs> dValueChanged;
+                EventHandler<GattValueChangedEventArgs> valueChanged = this.valueChanged;
+                EventHandler<GattValueChangedEventArgs> previousValueChanged;
                 do
                 {
-                    dValueChanged = defaultValueChanged;
-                    EventHandler<GattValueChangedEventArgs> combined = (EventHandler<GattValueChangedEventArgs>)Delegate.Remove(dValueChanged, value);
-                    defaultValueChanged = Interlocked.CompareExchange(ref this.valueChanged, combined, dValueChanged);
-                } while (defaultValueChanged != dValueChanged);
+                    previousValueChanged = valueChanged;
+                    EventHandler<GattValueChangedEventArgs> combined = (EventHandler<GattValueChangedEventArgs>)Delegate.Remove(previousValueChanged, value);
+                    valueChanged = Interlocked.CompareExchange(ref this.valueChanged, combined, previousValueChanged);
+                } while (valueChanged != previousValueChanged);
             }
         }
 
