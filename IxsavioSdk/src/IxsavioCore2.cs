@@ -178,9 +178,9 @@ namespace Ixsavio.Sdk
 		private protected override byte SequenceFromCount(byte count) => count;
 		private protected override IProtocolPacket CreateIxsavioPacket(byte[] packetData)
 		{
-			// Bit 7 of the header byte is read as the finEC flag and the low nibble as the packet
+			// Bit 7 of the header byte is read as the codec-reset flag and the low nibble as the packet
 			// count, so counts run 0 to 15; the remaining bytes are the payload.
-			var finEC = (packetData[0] & CodecResetFlagMask) > 0;
+			var codecReset = (packetData[0] & CodecResetFlagMask) > 0;
 			var packetCount = (byte)(packetData[0] & SequenceNumberMask);
 
 			byte? battery = null;
@@ -199,7 +199,7 @@ namespace Ixsavio.Sdk
 				Log.Debug("Read battery time [ms]: " + Sw.Elapsed.TotalMilliseconds);
 			}
 
-			return new IxsavioDevicePacket(finEC, packetCount, battery, packetData.Skip(1).ToList());
+			return new IxsavioDevicePacket(codecReset, packetCount, battery, packetData.Skip(1).ToList());
 		}
 
 		private async Task<byte?> ReadBatteryAsync()

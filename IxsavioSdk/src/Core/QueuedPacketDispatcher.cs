@@ -115,10 +115,10 @@ namespace Ixsavio.Sdk.Core
 					// hold fewer packets and null entries are skipped.
 					for (packetsDrained = 0; packetsDrained < amountToDrain; packetsDrained++)
 					{
-						_packetQueue.TryDequeue(out var bigPacket);
-						if (bigPacket != null)
+						_packetQueue.TryDequeue(out var packet);
+						if (packet != null)
 						{
-							drainedPackets.Add(bigPacket);
+							drainedPackets.Add(packet);
 						}
 					}
 

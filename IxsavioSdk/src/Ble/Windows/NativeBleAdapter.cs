@@ -332,10 +332,10 @@ namespace Ixsavio.Sdk.Ble.Windows
                     lock (_devices)
                     {
                         Log.Verbose($"{nameof(Watcher_Added)}  {deviceInfo.Id}  {deviceInfo.IsDefault}  {deviceInfo.Kind}  {PropertyString(deviceInfo.Properties, "\t")}");
-                        NativeBleDeviceInformation nbdi = new NativeBleDeviceInformation(deviceInfo);
+                        NativeBleDeviceInformation nativeDeviceInfo = new NativeBleDeviceInformation(deviceInfo);
                         // No duplicate check is made. Each Added callback appends one entry.
-                        _devices.Add(nbdi);
-                        Added?.Invoke(this, new BleDeviceAddedEventArgs(nbdi.DeviceAdvertisement));
+                        _devices.Add(nativeDeviceInfo);
+                        Added?.Invoke(this, new BleDeviceAddedEventArgs(nativeDeviceInfo.DeviceAdvertisement));
                     }
                 },
                 rethrow: true,
