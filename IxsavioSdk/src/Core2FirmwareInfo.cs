@@ -14,26 +14,26 @@ namespace Ixsavio.Sdk
 			Version = versionString;
 
 			// For example, "2.10.7b" gives 2, 10 and 7.
-			var regex = Regex.Matches(versionString, "[0-9]+");
+			var matches = Regex.Matches(versionString, "[0-9]+");
 
-			if (regex.Count >= 1)
+			if (matches.Count >= 1)
 			{
 				// A run too large for int fails TryParse, and the part becomes 0.
-				int.TryParse(regex[0].Value, out var firmwareInt);
+				int.TryParse(matches[0].Value, out var firmwareInt);
 
 				Major = firmwareInt;
 			}
 
-			if (regex.Count >= 2)
+			if (matches.Count >= 2)
 			{
-				int.TryParse(regex[1].Value, out var firmwareInt);
+				int.TryParse(matches[1].Value, out var firmwareInt);
 
 				Minor = firmwareInt;
 			}
 
-			if (regex.Count >= 3)
+			if (matches.Count >= 3)
 			{
-				int.TryParse(regex[2].Value, out var firmwareInt);
+				int.TryParse(matches[2].Value, out var firmwareInt);
 
 				Revision = firmwareInt;
 			}

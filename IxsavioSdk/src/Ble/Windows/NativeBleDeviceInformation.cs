@@ -21,10 +21,10 @@ namespace Ixsavio.Sdk.Ble.Windows
             string name = deviceInformation.Name;
             var isPaired = deviceInformation.Pairing.IsPaired;
             // A missing or null property value becomes a null bool? and counts as false.
-            var isLowEnergyDevice = (bool?)deviceInformation.Properties["System.Devices.Aep.Bluetooth.Le.IsConnectable"] == true;
-            var parentIsPaired = (bool?)deviceInformation.Properties["System.Devices.Aep.Bluetooth.Le.IsConnected"] == true;
+            var isConnectable = (bool?)deviceInformation.Properties["System.Devices.Aep.Bluetooth.Le.IsConnectable"] == true;
+            var isConnected = (bool?)deviceInformation.Properties["System.Devices.Aep.Bluetooth.Le.IsConnected"] == true;
                         
-            _deviceAdvertisement = new BleDeviceAdvertisement(id, name, isPaired, parentIsPaired, isLowEnergyDevice);
+            _deviceAdvertisement = new BleDeviceAdvertisement(id, name, isPaired, isConnected, isConnectable);
         }
 
         /// <summary>
@@ -53,11 +53,11 @@ namespace Ixsavio.Sdk.Ble.Windows
             var id = GetIdFromDeviceInformationId(deviceInformationUpdate.Id);
             var name = DeviceInformation.Name;
             var isPaired = DeviceInformation.Pairing.IsPaired;
-            var isLowEnergyDevice = (bool?)DeviceInformation.Properties["System.Devices.Aep.Bluetooth.Le.IsConnectable"] == true;
-            var parentIsPaired = (bool?)DeviceInformation.Properties["System.Devices.Aep.Bluetooth.Le.IsConnected"] == true;
+            var isConnectable = (bool?)DeviceInformation.Properties["System.Devices.Aep.Bluetooth.Le.IsConnectable"] == true;
+            var isConnected = (bool?)DeviceInformation.Properties["System.Devices.Aep.Bluetooth.Le.IsConnected"] == true;
             // The existing advertisement is updated in place rather than replaced, so anyone
             // holding DeviceAdvertisement sees the new values.
-            deviceAdvertisement.Update(id, name, isPaired, parentIsPaired, isLowEnergyDevice);
+            deviceAdvertisement.Update(id, name, isPaired, isConnected, isConnectable);
         }
 
         private string GetIdFromDeviceInformationId(string id)
