@@ -835,7 +835,7 @@ namespace Ixsavio.Sdk
                 if (IsPaired || !IsPairingRequired)
                 {
                     Log.Warning(Constants.UnableToPairDevice + Name + Constants.SpacedParenthesis + Id +
-                                Constants.DevicePairingIsRequired + string.Format(Constants.Colon, Constants.IsPairingRequired, IsPairingRequired) +
+                                Constants.PairingIsSkipped + string.Format(Constants.Colon, Constants.IsPairingRequired, IsPairingRequired) +
                                 string.Format(Constants.CommaSpacedFormatDual, Constants.IsPaired, IsPaired));
                 }
                 else
@@ -863,7 +863,7 @@ namespace Ixsavio.Sdk
 
                 // BleDevice is used without a null check; Connected is assumed to mean a device
                 // exists.
-                Log.Debug(Constants.DeviceIsConnected + BleDevice.Id + Constants.EndParenthesisWithDot);
+                Log.Debug(Constants.DisconnectingDevice + BleDevice.Id + Constants.EndParenthesisWithDot);
                 if (State.IsInState(DeviceState.Subscribed))
                 {
                     await TerminateMonitoringAsync();

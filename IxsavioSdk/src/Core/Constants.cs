@@ -22,13 +22,13 @@ namespace Ixsavio.Sdk.Core
         internal const string CleanupRecordingFiles = "Closing the file of the previous recording.";
         internal const string ErrorConnectingToDevice = "Error connecting to the device.";
         internal const string UnableToPairDevice = "Unable to pair device ";
-        internal const string DevicePairingIsRequired = "): pairing is skipped,";
+        internal const string PairingIsSkipped = "): pairing is skipped,";
         internal const string IsPairingRequired = "IsPairingRequired";
         internal const string IsPaired = "IsPaired";
 
         internal const string ConnectingDevice = "Connecting device (";
         internal const string ClossingDevice = "Closing device (";
-        internal const string DeviceIsConnected = "Disconnecting device (";
+        internal const string DisconnectingDevice = "Disconnecting device (";
         internal const string EndParenthesisWithDot = ").";
         internal const string SpacedParenthesis = " (";
         internal const string Colon = " {0}: {1}";

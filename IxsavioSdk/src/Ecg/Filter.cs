@@ -24,7 +24,7 @@ namespace Ixsavio.Sdk.Ecg
 			BaseLineFilter.SetCoefficients(FilterParameters.BaseLineWanderAndSmoothingFilterCoeffA, FilterParameters.BaseLineWanderAndSmoothingFilterCoeffB);
 
 			// Must follow the creation of MainsFilter, because it sets that filter's coefficients.
-			SetSpkAndFrequencyCoefficients();
+			SetLineFrequencyCoefficients();
 
 			Reset();
 		}
@@ -39,7 +39,7 @@ namespace Ixsavio.Sdk.Ecg
 			set
 			{
 				_lineFrequency = value;
-				SetSpkAndFrequencyCoefficients();
+				SetLineFrequencyCoefficients();
 				Reset();
 			}
 		}
@@ -88,7 +88,7 @@ namespace Ixsavio.Sdk.Ecg
 		/// <summary>
 		/// Any value other than FiftyHertz uses the 60 Hz coefficients.
 		/// </summary>
-		private void SetSpkAndFrequencyCoefficients()
+		private void SetLineFrequencyCoefficients()
 		{
 			if (_lineFrequency == LineFrequency.FiftyHertz)
 			{

@@ -274,7 +274,7 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
                         _peripherals.Add(e.Peripheral);
                     }
 
-                    AddedHandler?.Invoke(this, BuildBleDeviceEventHandler(e.Peripheral));
+                    AddedHandler?.Invoke(this, BuildBleDeviceEventArgs(e.Peripheral));
                 }
             }, true, nameof(OnManagerPeripheralFoundHandler));
         }
@@ -292,7 +292,7 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
                             e.Peripheral.Name);
                     }
 
-                    UpdatedHandler?.Invoke(this, BuildBleDeviceEventHandler(e.Peripheral));
+                    UpdatedHandler?.Invoke(this, BuildBleDeviceEventArgs(e.Peripheral));
                 }
             }, false, nameof(OnManagerPeripheralChangedHandler));
         }
@@ -331,7 +331,7 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
                         }
                         
                         // The args are built from the event's peripheral, not from the listed one.
-                        RemovedHandler?.Invoke(this, BuildBleDeviceEventHandler(e.Peripheral));
+                        RemovedHandler?.Invoke(this, BuildBleDeviceEventArgs(e.Peripheral));
                     }
                     else
                     {
@@ -358,7 +358,7 @@ namespace Ixsavio.Sdk.Ble.BlueGiga
             }, true, nameof(OnManagerConnectionLostHandler));
         }
 
-        private static BleDeviceAddedEventArgs BuildBleDeviceEventHandler(Peripheral peripheral)
+        private static BleDeviceAddedEventArgs BuildBleDeviceEventArgs(Peripheral peripheral)
         {
             return new BleDeviceAddedEventArgs(
                 new BleDeviceAdvertisement(
