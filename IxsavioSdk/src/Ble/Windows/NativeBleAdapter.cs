@@ -361,14 +361,14 @@ namespace Ixsavio.Sdk.Ble.Windows
             return watcher;
         }
 
-        private static string PropertyString(IReadOnlyDictionary<string, object> theseProps, string firstLinePrefix)
+        private static string PropertyString(IReadOnlyDictionary<string, object> theseProps, string linePrefix)
         {
             StringBuilder sb = new StringBuilder();
 
             // Each property goes on its own line, each line beginning with the given prefix. An
             // empty dictionary yields an empty string.
             foreach (var prop in theseProps)
-                sb.AppendLine($"{firstLinePrefix}{prop.Key}:  {prop.Value}");
+                sb.AppendLine($"{linePrefix}{prop.Key}:  {prop.Value}");
 
             return sb.ToString();
         }

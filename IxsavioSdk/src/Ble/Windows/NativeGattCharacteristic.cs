@@ -41,7 +41,7 @@ namespace Ixsavio.Sdk.Ble.Windows
             remove => _valueChanged -= value;
         }
 
-        public async Task DisableNotificationAsync(bool useCachedValues = false)
+        public async Task DisableNotificationAsync(bool asIndication = false)
         {
             await OperationExceptionHandler.ExecuteOperationAsync(nameof(NativeGattCharacteristic), async () =>
             {
@@ -49,7 +49,7 @@ namespace Ixsavio.Sdk.Ble.Windows
             }, true, nameof(DisableNotificationAsync));
         }
 
-        public async Task EnableNotificationAsync(bool useCachedValues = false)
+        public async Task EnableNotificationAsync(bool asIndication = false)
         {
             await OperationExceptionHandler.ExecuteOperationAsync(nameof(NativeGattCharacteristic), async () =>
             {
