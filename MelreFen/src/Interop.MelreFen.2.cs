@@ -9,7 +9,7 @@ namespace MelreFen {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("B22D165B-1508-4B01-8D7B-08B7F2F0EA3F")]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4288)))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(4288)]
     public interface IRecordIndexerParams : ISDKParams {
         
         /// <summary>
@@ -19,7 +19,7 @@ namespace MelreFen {
         /// wrong native method.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(20)))]
+        [System.Runtime.InteropServices.DispIdAttribute(20)]
         void Set([System.Runtime.InteropServices.InAttribute()] WASDKParamID id, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object newVal) ;
         
         /// <summary>
@@ -28,7 +28,7 @@ namespace MelreFen {
         /// before casting.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(21)))]
+        [System.Runtime.InteropServices.DispIdAttribute(21)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)]
         object Get([System.Runtime.InteropServices.InAttribute()] WASDKParamID id) ;
     }
@@ -38,11 +38,11 @@ namespace MelreFen {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("20873D1A-6D3D-44FE-8250-6FB14AB065C2")]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4288)))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(4288)]
     public interface IRecords {
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(2)))]
+        [System.Runtime.InteropServices.DispIdAttribute(2)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         WARecordData Item([System.Runtime.InteropServices.InAttribute()] WASDKObjectID id) ;
     }
@@ -52,7 +52,7 @@ namespace MelreFen {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("9806F1D4-F2AA-4B78-A4EE-A00846EC21C9")]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4288)))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(4288)]
     public interface IRespConfig : ISDKConfig {
         
         /// <summary>
@@ -61,7 +61,7 @@ namespace MelreFen {
         /// and dispatch layout in line with the base interface.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(21)))]
+        [System.Runtime.InteropServices.DispIdAttribute(21)]
         void Read([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParamSet) ;
         
         /// <summary>
@@ -70,7 +70,7 @@ namespace MelreFen {
         /// null.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(22)))]
+        [System.Runtime.InteropServices.DispIdAttribute(22)]
         void Execute([System.Runtime.InteropServices.InAttribute()] WASDKCommandID commandID, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParams) ;
     }
     
@@ -79,7 +79,7 @@ namespace MelreFen {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("B1CD5C75-D7CE-4740-8250-6F2230F44B7A")]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4288)))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(4288)]
     public interface IRespData : ISDKData {
         
         /// <summary>
@@ -87,7 +87,7 @@ namespace MelreFen {
         /// in the same slot order, with DispIds 21 through 25. New members belong only after them.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(21)))]
+        [System.Runtime.InteropServices.DispIdAttribute(21)]
         void Request([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParamSet) ;
         
         /// <summary>
@@ -95,7 +95,7 @@ namespace MelreFen {
         /// native object implements it; otherwise the cast throws InvalidCastException.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(22)))]
+        [System.Runtime.InteropServices.DispIdAttribute(22)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         ISDKConfig Properties() ;
         
@@ -104,12 +104,12 @@ namespace MelreFen {
         /// selects the whole set by WASDKParamSetID.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(23)))]
+        [System.Runtime.InteropServices.DispIdAttribute(23)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         ISDKParams GetParams([System.Runtime.InteropServices.InAttribute()] WASDKParamSetID id) ;
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(24)))]
+        [System.Runtime.InteropServices.DispIdAttribute(24)]
         void Execute([System.Runtime.InteropServices.InAttribute()] WASDKCommandID commandID, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParams) ;
         
         /// <summary>
@@ -118,7 +118,7 @@ namespace MelreFen {
         /// any of them.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(25)))]
+        [System.Runtime.InteropServices.DispIdAttribute(25)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         WAErrorData GetErrorData([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParams) ;
     }
@@ -128,7 +128,7 @@ namespace MelreFen {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("3BBFB2F0-6B7D-42E4-8AF5-769912E97631")]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4288)))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(4288)]
     public interface IRespNumericData {
         
         /// <summary>
@@ -137,10 +137,10 @@ namespace MelreFen {
         /// for STime by name.
         /// </summary>
         [System.Runtime.CompilerServices.IndexerNameAttribute("STime")]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(1)))]
+        [System.Runtime.InteropServices.DispIdAttribute(1)]
         System.DateTime this[TimeFormat Format] {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(1)))]
+            [System.Runtime.InteropServices.DispIdAttribute(1)]
             get;
         }
         
@@ -148,38 +148,38 @@ namespace MelreFen {
         /// Status, ExtStatus, Source, Mode and Method are read-only enum properties. The native
         /// side reports values only; there is no setter through which to change them.
         /// </summary>
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(2)))]
+        [System.Runtime.InteropServices.DispIdAttribute(2)]
         DataStatus Status {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(2)))]
+            [System.Runtime.InteropServices.DispIdAttribute(2)]
             get;
         }
         
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(3)))]
+        [System.Runtime.InteropServices.DispIdAttribute(3)]
         RespExtStatus ExtStatus {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(3)))]
+            [System.Runtime.InteropServices.DispIdAttribute(3)]
             get;
         }
         
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(4)))]
+        [System.Runtime.InteropServices.DispIdAttribute(4)]
         RespSource Source {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(4)))]
+            [System.Runtime.InteropServices.DispIdAttribute(4)]
             get;
         }
         
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(5)))]
+        [System.Runtime.InteropServices.DispIdAttribute(5)]
         RespMode Mode {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(5)))]
+            [System.Runtime.InteropServices.DispIdAttribute(5)]
             get;
         }
         
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(6)))]
+        [System.Runtime.InteropServices.DispIdAttribute(6)]
         RespMethod Method {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(6)))]
+            [System.Runtime.InteropServices.DispIdAttribute(6)]
             get;
         }
         
@@ -188,34 +188,34 @@ namespace MelreFen {
         /// runtime callable wrapper. A property may be null if the native side returns a null
         /// pointer.
         /// </summary>
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(7)))]
+        [System.Runtime.InteropServices.DispIdAttribute(7)]
         INumeric Respiration {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(7)))]
+            [System.Runtime.InteropServices.DispIdAttribute(7)]
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
             get;
         }
         
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(8)))]
+        [System.Runtime.InteropServices.DispIdAttribute(8)]
         INumeric Confidence {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(8)))]
+            [System.Runtime.InteropServices.DispIdAttribute(8)]
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
             get;
         }
         
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(9)))]
+        [System.Runtime.InteropServices.DispIdAttribute(9)]
         INumeric BreathToBreathTime {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(9)))]
+            [System.Runtime.InteropServices.DispIdAttribute(9)]
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
             get;
         }
         
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(10)))]
+        [System.Runtime.InteropServices.DispIdAttribute(10)]
         INumeric ElapsedTimeSinceLast {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(10)))]
+            [System.Runtime.InteropServices.DispIdAttribute(10)]
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
             get;
         }
@@ -225,7 +225,7 @@ namespace MelreFen {
         /// after the properties. The DispId 25 matches the one in ISDKData.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(25)))]
+        [System.Runtime.InteropServices.DispIdAttribute(25)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         WAErrorData GetErrorData([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParams) ;
     }
@@ -235,7 +235,7 @@ namespace MelreFen {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("A29B86C6-77FB-4B60-AA90-4DF620178708")]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4288)))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(4288)]
     public interface ISDKConfig {
         
         /// <summary>
@@ -244,7 +244,7 @@ namespace MelreFen {
         /// IDispatch, and adds no members at run time.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(21)))]
+        [System.Runtime.InteropServices.DispIdAttribute(21)]
         void Read([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParamSet) ;
         
         /// <summary>
@@ -252,7 +252,7 @@ namespace MelreFen {
         /// and it may be omitted.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(22)))]
+        [System.Runtime.InteropServices.DispIdAttribute(22)]
         void Execute([System.Runtime.InteropServices.InAttribute()] WASDKCommandID commandID, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParams) ;
     }
     
@@ -261,7 +261,7 @@ namespace MelreFen {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("8009F19B-84DF-425C-AA47-F78179D3487E")]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4288)))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(4288)]
     public interface ISDKData {
         
         /// <summary>
@@ -269,25 +269,25 @@ namespace MelreFen {
         /// the order of its members changes every derived vtable as well.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(21)))]
+        [System.Runtime.InteropServices.DispIdAttribute(21)]
         void Request([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParamSet) ;
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(22)))]
+        [System.Runtime.InteropServices.DispIdAttribute(22)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         ISDKConfig Properties() ;
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(23)))]
+        [System.Runtime.InteropServices.DispIdAttribute(23)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         ISDKParams GetParams([System.Runtime.InteropServices.InAttribute()] WASDKParamSetID id) ;
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(24)))]
+        [System.Runtime.InteropServices.DispIdAttribute(24)]
         void Execute([System.Runtime.InteropServices.InAttribute()] WASDKCommandID commandID, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParams) ;
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(25)))]
+        [System.Runtime.InteropServices.DispIdAttribute(25)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         WAErrorData GetErrorData([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParams) ;
     }
@@ -297,7 +297,7 @@ namespace MelreFen {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("D7FB4314-70A9-409B-A861-95F7136CE3EF")]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4288)))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(4288)]
     public interface ISDKParams {
         
         /// <summary>
@@ -305,11 +305,11 @@ namespace MelreFen {
         /// native side receives. For example, an int box arrives as a 4-byte integer variant.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(20)))]
+        [System.Runtime.InteropServices.DispIdAttribute(20)]
         void Set([System.Runtime.InteropServices.InAttribute()] WASDKParamID id, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object newVal) ;
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(21)))]
+        [System.Runtime.InteropServices.DispIdAttribute(21)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)]
         object Get([System.Runtime.InteropServices.InAttribute()] WASDKParamID id) ;
     }
@@ -319,7 +319,7 @@ namespace MelreFen {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("E6652E34-E342-441A-9EEB-D0B58BAC0A31")]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4288)))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(4288)]
     public interface ISessionData : ISDKData {
         
         /// <summary>
@@ -327,25 +327,25 @@ namespace MelreFen {
         /// GetCount, as in the native vtable.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(21)))]
+        [System.Runtime.InteropServices.DispIdAttribute(21)]
         void Request([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParamSet) ;
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(22)))]
+        [System.Runtime.InteropServices.DispIdAttribute(22)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         ISDKConfig Properties() ;
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(23)))]
+        [System.Runtime.InteropServices.DispIdAttribute(23)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         ISDKParams GetParams([System.Runtime.InteropServices.InAttribute()] WASDKParamSetID id) ;
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(24)))]
+        [System.Runtime.InteropServices.DispIdAttribute(24)]
         void Execute([System.Runtime.InteropServices.InAttribute()] WASDKCommandID commandID, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParams) ;
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(25)))]
+        [System.Runtime.InteropServices.DispIdAttribute(25)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         WAErrorData GetErrorData([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParams) ;
         
@@ -354,7 +354,7 @@ namespace MelreFen {
         /// lower. DispIds affect only late-bound calls, while declaration order fixes the vtable.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(13)))]
+        [System.Runtime.InteropServices.DispIdAttribute(13)]
         int GetCount() ;
     }
     
@@ -363,7 +363,7 @@ namespace MelreFen {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("6768988F-E2AE-4DBB-BBCD-9A1285C50DC4")]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4288)))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(4288)]
     public interface ISessionMemoryParams : ISDKParams {
         
         /// <summary>
@@ -371,11 +371,11 @@ namespace MelreFen {
         /// two slots match the base.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(20)))]
+        [System.Runtime.InteropServices.DispIdAttribute(20)]
         void Set([System.Runtime.InteropServices.InAttribute()] WASDKParamID id, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object newVal) ;
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(21)))]
+        [System.Runtime.InteropServices.DispIdAttribute(21)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)]
         object Get([System.Runtime.InteropServices.InAttribute()] WASDKParamID id) ;
     }
@@ -385,7 +385,7 @@ namespace MelreFen {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("1694DE6D-2568-4DAE-BD38-A22690C1A2C0")]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4288)))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(4288)]
     public interface ISpHBConfig : ISDKConfig {
         
         /// <summary>
@@ -393,21 +393,21 @@ namespace MelreFen {
         /// vtable slots. DisplayUnits, DispId 1, therefore takes the slot after them.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(21)))]
+        [System.Runtime.InteropServices.DispIdAttribute(21)]
         void Read([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParamSet) ;
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(22)))]
+        [System.Runtime.InteropServices.DispIdAttribute(22)]
         void Execute([System.Runtime.InteropServices.InAttribute()] WASDKCommandID commandID, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParams) ;
         
         /// <summary>
         /// DisplayUnits is read-only here. The unit it reports is separate from the fact that
         /// ISpHBNumericData exposes both tHB and tHBmmol_L.
         /// </summary>
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(1)))]
+        [System.Runtime.InteropServices.DispIdAttribute(1)]
         SpHBDisplayUnits DisplayUnits {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(1)))]
+            [System.Runtime.InteropServices.DispIdAttribute(1)]
             get;
         }
     }
@@ -417,7 +417,7 @@ namespace MelreFen {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("FF8EA58A-40F8-4B58-9257-861F32EFF3DE")]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4288)))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(4288)]
     public interface ISpHBNumericData {
         
         /// <summary>
@@ -425,45 +425,45 @@ namespace MelreFen {
         /// 1.
         /// </summary>
         [System.Runtime.CompilerServices.IndexerNameAttribute("STime")]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(1)))]
+        [System.Runtime.InteropServices.DispIdAttribute(1)]
         System.DateTime this[TimeFormat Format] {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(1)))]
+            [System.Runtime.InteropServices.DispIdAttribute(1)]
             get;
         }
         
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(2)))]
+        [System.Runtime.InteropServices.DispIdAttribute(2)]
         DataStatus Status {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(2)))]
+            [System.Runtime.InteropServices.DispIdAttribute(2)]
             get;
         }
         
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(3)))]
+        [System.Runtime.InteropServices.DispIdAttribute(3)]
         SpHBExtStatus ExtStatus {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(3)))]
+            [System.Runtime.InteropServices.DispIdAttribute(3)]
             get;
         }
         
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(4)))]
+        [System.Runtime.InteropServices.DispIdAttribute(4)]
         SpHBSource Source {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(4)))]
+            [System.Runtime.InteropServices.DispIdAttribute(4)]
             get;
         }
         
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(5)))]
+        [System.Runtime.InteropServices.DispIdAttribute(5)]
         SpHBMode Mode {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(5)))]
+            [System.Runtime.InteropServices.DispIdAttribute(5)]
             get;
         }
         
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(6)))]
+        [System.Runtime.InteropServices.DispIdAttribute(6)]
         SpHBMethod Method {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(6)))]
+            [System.Runtime.InteropServices.DispIdAttribute(6)]
             get;
         }
         
@@ -471,26 +471,26 @@ namespace MelreFen {
         /// tHB and tHBmmol_L are separate INumeric objects, and neither is computed from the other
         /// in this code.
         /// </summary>
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(7)))]
+        [System.Runtime.InteropServices.DispIdAttribute(7)]
         INumeric tHB {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(7)))]
+            [System.Runtime.InteropServices.DispIdAttribute(7)]
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
             get;
         }
         
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(8)))]
+        [System.Runtime.InteropServices.DispIdAttribute(8)]
         INumeric tHBmmol_L {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(8)))]
+            [System.Runtime.InteropServices.DispIdAttribute(8)]
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
             get;
         }
         
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(9)))]
+        [System.Runtime.InteropServices.DispIdAttribute(9)]
         INumeric Confidence {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(9)))]
+            [System.Runtime.InteropServices.DispIdAttribute(9)]
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
             get;
         }
@@ -499,7 +499,7 @@ namespace MelreFen {
         /// GetErrorData keeps DispId 25, as on the other data interfaces.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(25)))]
+        [System.Runtime.InteropServices.DispIdAttribute(25)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         WAErrorData GetErrorData([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParams) ;
     }
@@ -509,7 +509,7 @@ namespace MelreFen {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("B4CCD204-C9CA-40B7-9F0C-796980E72220")]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4288)))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(4288)]
     public interface ISpO2Config : ISDKConfig {
         
         /// <summary>
@@ -517,11 +517,11 @@ namespace MelreFen {
         /// interface's own vtable lists them.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(21)))]
+        [System.Runtime.InteropServices.DispIdAttribute(21)]
         void Read([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParamSet) ;
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(22)))]
+        [System.Runtime.InteropServices.DispIdAttribute(22)]
         void Execute([System.Runtime.InteropServices.InAttribute()] WASDKCommandID commandID, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParams) ;
     }
     
@@ -530,7 +530,7 @@ namespace MelreFen {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("2101C8CF-C69D-4E8F-ACDB-12FDB8A600B5")]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4288)))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(4288)]
     public interface ISpO2Data : ISDKData {
         
         /// <summary>
@@ -538,47 +538,47 @@ namespace MelreFen {
         /// vtable aligned.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(21)))]
+        [System.Runtime.InteropServices.DispIdAttribute(21)]
         void Request([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParamSet) ;
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(22)))]
+        [System.Runtime.InteropServices.DispIdAttribute(22)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         ISDKConfig Properties() ;
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(23)))]
+        [System.Runtime.InteropServices.DispIdAttribute(23)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         ISDKParams GetParams([System.Runtime.InteropServices.InAttribute()] WASDKParamSetID id) ;
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(24)))]
+        [System.Runtime.InteropServices.DispIdAttribute(24)]
         void Execute([System.Runtime.InteropServices.InAttribute()] WASDKCommandID commandID, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParams) ;
         
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(25)))]
+        [System.Runtime.InteropServices.DispIdAttribute(25)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         WAErrorData GetErrorData([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParams) ;
         /// <summary>
         /// Status of the reading latched by the last Request, its pulse rate and its saturation in
         /// percent.
         /// </summary>
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(1)))]
+        [System.Runtime.InteropServices.DispIdAttribute(1)]
         DataStatus Status {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(1)))]
+            [System.Runtime.InteropServices.DispIdAttribute(1)]
             get;
         }
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(2)))]
+        [System.Runtime.InteropServices.DispIdAttribute(2)]
         int HR {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(2)))]
+            [System.Runtime.InteropServices.DispIdAttribute(2)]
             get;
         }
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(3)))]
+        [System.Runtime.InteropServices.DispIdAttribute(3)]
         int Sat {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(3)))]
+            [System.Runtime.InteropServices.DispIdAttribute(3)]
             get;
         }
     }
@@ -588,17 +588,17 @@ namespace MelreFen {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("4E88863E-EB7D-472A-A9E9-C85400839D5A")]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4288)))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(4288)]
     public interface ISpO2DataModifiers {
         
         /// <summary>
         /// SpO2Data returns a COM interface pointer, which comes wrapped as a runtime callable
         /// wrapper, or null if the native side returns none.
         /// </summary>
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(1)))]
+        [System.Runtime.InteropServices.DispIdAttribute(1)]
         ISpO2NumericData SpO2Data {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(1)))]
+            [System.Runtime.InteropServices.DispIdAttribute(1)]
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
             get;
         }
@@ -607,17 +607,17 @@ namespace MelreFen {
         /// O2FlowRate and O2Concentration are single unsigned bytes, so each value lies between 0
         /// and 255.
         /// </summary>
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(2)))]
+        [System.Runtime.InteropServices.DispIdAttribute(2)]
         byte O2FlowRate {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(2)))]
+            [System.Runtime.InteropServices.DispIdAttribute(2)]
             get;
         }
         
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(3)))]
+        [System.Runtime.InteropServices.DispIdAttribute(3)]
         byte O2Concentration {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(3)))]
+            [System.Runtime.InteropServices.DispIdAttribute(3)]
             get;
         }
         
@@ -625,17 +625,17 @@ namespace MelreFen {
         /// O2Method and Location are enum values read from the native object and cannot be set
         /// through this interface.
         /// </summary>
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(4)))]
+        [System.Runtime.InteropServices.DispIdAttribute(4)]
         SpO2MethodModifiers O2Method {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(4)))]
+            [System.Runtime.InteropServices.DispIdAttribute(4)]
             get;
         }
         
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(5)))]
+        [System.Runtime.InteropServices.DispIdAttribute(5)]
         SpO2LocationModifiers Location {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [System.Runtime.InteropServices.DispIdAttribute(((int)(5)))]
+            [System.Runtime.InteropServices.DispIdAttribute(5)]
             get;
         }
         
@@ -643,7 +643,7 @@ namespace MelreFen {
         /// The DispId 25 matches GetErrorData on the other interfaces.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [System.Runtime.InteropServices.DispIdAttribute(((int)(25)))]
+        [System.Runtime.InteropServices.DispIdAttribute(25)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         WAErrorData GetErrorData([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object pParams) ;
     }

@@ -182,7 +182,7 @@ namespace MelreFen
     /// </summary>
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("E814006D-095C-4BAA-9F0E-818E15CD0A0D")]
-    [System.Runtime.InteropServices.TypeLibType(((short)(16)))]
+    [System.Runtime.InteropServices.TypeLibType(16)]
     [System.Runtime.InteropServices.ClassInterface(((short)(0)))]
     public class WAPatientDataClass : IPatientData, WAPatientData
     {
@@ -222,7 +222,7 @@ namespace MelreFen
     /// </summary>
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("A61577C9-0741-4BB2-A782-E18E9FA6A955")]
-    [System.Runtime.InteropServices.TypeLibType(((short)(16)))]
+    [System.Runtime.InteropServices.TypeLibType(16)]
     [System.Runtime.InteropServices.ClassInterface(((short)(0)))]
     public class WARecordConfigClass : IRecordConfig, WARecordConfig
     {
@@ -242,7 +242,7 @@ namespace MelreFen
 
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("1EBFD342-9340-4D83-8E56-E14F43F58C7F")]
-    [System.Runtime.InteropServices.TypeLibType(((short)(16)))]
+    [System.Runtime.InteropServices.TypeLibType(16)]
     [System.Runtime.InteropServices.ClassInterface(((short)(0)))]
     public class WARecordDataClass : IRecordData, WARecordData
     {
@@ -277,7 +277,7 @@ namespace MelreFen
     /// </summary>
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("E27360CE-AF12-4C89-9D33-89DE64FA3BAF")]
-    [System.Runtime.InteropServices.TypeLibType(((short)(16)))]
+    [System.Runtime.InteropServices.TypeLibType(16)]
     [System.Runtime.InteropServices.ClassInterface(((short)(0)))]
     public class WARecordIndexerParamsClass : IRecordIndexerParams, WARecordIndexerParams
     {
@@ -302,7 +302,7 @@ namespace MelreFen
     /// </summary>
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("58309A9D-5A59-46E3-9192-96B5A4F2E86C")]
-    [System.Runtime.InteropServices.TypeLibType(((short)(16)))]
+    [System.Runtime.InteropServices.TypeLibType(16)]
     [System.Runtime.InteropServices.ClassInterface(((short)(0)))]
     public class WARecordsClass : IRecords, WARecords
     {
@@ -315,7 +315,7 @@ namespace MelreFen
 
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("07729662-4C72-4681-B4E5-43E75CA2E127")]
-    [System.Runtime.InteropServices.TypeLibType(((short)(16)))]
+    [System.Runtime.InteropServices.TypeLibType(16)]
     [System.Runtime.InteropServices.ClassInterface(((short)(0)))]
     public class WARespConfigClass : IRespConfig, WARespConfig
     {
@@ -331,7 +331,7 @@ namespace MelreFen
     
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("0F52E35F-0219-4B5C-AC26-1D423268AE6B")]
-    [System.Runtime.InteropServices.TypeLibType(((short)(16)))]
+    [System.Runtime.InteropServices.TypeLibType(16)]
     [System.Runtime.InteropServices.ClassInterface(((short)(0)))]
     public class WARespDataClass : IRespData, WARespData
     {
@@ -367,7 +367,7 @@ namespace MelreFen
     /// </summary>
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("AF348526-B789-4F56-B6A4-FC5DC007F272")]
-    [System.Runtime.InteropServices.TypeLibType(((short)(16)))]
+    [System.Runtime.InteropServices.TypeLibType(16)]
     [System.Runtime.InteropServices.ClassInterface(((short)(0)))]
     [System.Runtime.InteropServices.ComSourceInterfaces("MelreFen._ISessionDataEvents\0\0")]
     public class WASessionDataClass : ISessionData, WASessionData, _ISessionDataEvents_Event
@@ -413,7 +413,7 @@ namespace MelreFen
     /// </summary>
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("2180D2F0-D6A0-450B-BA2B-43A7C6A26E4F")]
-    [System.Runtime.InteropServices.TypeLibType(((short)(16)))]
+    [System.Runtime.InteropServices.TypeLibType(16)]
     [System.Runtime.InteropServices.ClassInterface(((short)(0)))]
     public class WASessionMemoryParamsClass : ISessionMemoryParams, WASessionMemoryParams
     {
@@ -429,7 +429,7 @@ namespace MelreFen
 
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("F5DF9EA2-BC07-4681-8994-285BE3CA753C")]
-    [System.Runtime.InteropServices.TypeLibType(((short)(16)))]
+    [System.Runtime.InteropServices.TypeLibType(16)]
     [System.Runtime.InteropServices.ClassInterface(((short)(0)))]
     public class WASpO2ConfigClass : ISpO2Config, WASpO2Config
     {
@@ -445,7 +445,7 @@ namespace MelreFen
     
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("AB12D65E-80B5-4C35-9FB2-A54D984B762D")]
-    [System.Runtime.InteropServices.TypeLibType(((short)(16)))]
+    [System.Runtime.InteropServices.TypeLibType(16)]
     [System.Runtime.InteropServices.ClassInterface(((short)(0)))]
     public class WASpO2DataClass : ISpO2Data, WASpO2Data
     {
@@ -500,7 +500,7 @@ namespace MelreFen
 
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("919D0008-6DF2-420B-864F-A1D37F402E8A")]
-    [System.Runtime.InteropServices.TypeLibType(((short)(16)))]
+    [System.Runtime.InteropServices.TypeLibType(16)]
     [System.Runtime.InteropServices.ClassInterface(((short)(0)))]
     public class WATempConfigClass : ITempConfig, WATempConfig
     {
@@ -516,7 +516,7 @@ namespace MelreFen
 
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("BEB3499B-36C9-4978-951F-E66CEFF3F5AD")]
-    [System.Runtime.InteropServices.TypeLibType(((short)(16)))]
+    [System.Runtime.InteropServices.TypeLibType(16)]
     [System.Runtime.InteropServices.ClassInterface(((short)(0)))]
     public class WATempDataClass : ITempData, WATempData
     {
@@ -563,7 +563,7 @@ namespace MelreFen
 
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("DBE1BD2C-5B41-4FDD-9432-FCE867E63B5F")]
-    [System.Runtime.InteropServices.TypeLibType(((short)(16)))]
+    [System.Runtime.InteropServices.TypeLibType(16)]
     [System.Runtime.InteropServices.ClassInterface(((short)(0)))]
     public class WAWeightConfigClass : IWeightConfig, WAWeightConfig
     {
@@ -579,7 +579,7 @@ namespace MelreFen
     
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("F35D8491-62DA-4B20-B11D-1F7348A452A8")]
-    [System.Runtime.InteropServices.TypeLibType(((short)(16)))]
+    [System.Runtime.InteropServices.TypeLibType(16)]
     [System.Runtime.InteropServices.ClassInterface(((short)(0)))]
     public class WAWeightDataClass : IWeightData, WAWeightData
     {

@@ -10,9 +10,9 @@ namespace MelreFen
     /// through IDispatch by DispId.
     /// </summary>
     [ComImport]
-    [TypeLibType((short) 4096)]
+    [TypeLibType(4096)]
     [Guid("AE591D1A-76A2-41A1-B0EA-D53CADC1C936")]
-    [InterfaceType((short) 2)]
+    [InterfaceType(2)]
     public interface _IDevicesEvents
     {
         /// <summary>
@@ -41,7 +41,7 @@ namespace MelreFen
     /// the server's connection point through the event provider.
     /// </summary>
     [ComEventInterface(typeof(_IDevicesEvents), typeof(_IDevicesEvents_EventProvider))]
-    [TypeLibType((short) 16)]
+    [TypeLibType(16)]
     [ComVisible(false)]
     public interface _IDevicesEvents_Event
     {

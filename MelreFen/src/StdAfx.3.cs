@@ -11,8 +11,8 @@ namespace MelreFen
     /// </summary>
     [ComImport]
     [Guid("620A5692-7B58-4D3C-9531-B09AEC4622F2")]
-    [TypeLibType((short) 4096)]
-    [InterfaceType((short) 2)]
+    [TypeLibType(4096)]
+    [InterfaceType(2)]
     public interface _ISessionDataEvents
     {
         [MethodImpl(MethodImplOptions.InternalCall)]
@@ -31,7 +31,7 @@ namespace MelreFen
     /// the server's connection point through the event provider.
     /// </summary>
     [ComEventInterface(typeof(_ISessionDataEvents), typeof(_ISessionDataEvents_EventProvider))]
-    [TypeLibType((short) 16)]
+    [TypeLibType(16)]
     [ComVisible(false)]
     public interface _ISessionDataEvents_Event
     {
