@@ -34,7 +34,7 @@ namespace WelchAllynSDKWrapper
     [Guid("dd91836f-f0eb-42ea-993d-0d8d503a4aec"),
     ClassInterface(ClassInterfaceType.None),
     ProgId("WelchAllynSDKWrapper.WelchAllynControlClass")]
-    public partial class WelchAllynControlClass : WelchAllynControl
+    public class WelchAllynControlClass : WelchAllynControl
     {
         public WelchAllynControlClass()
         {
