@@ -306,8 +306,7 @@ namespace WelchAllynSDKWrapper
                 // describe that module.
                 sdkParams.Set(WASDKParamID.ModuleIndexerSpeciesParam, ModuleSpecies.DEVICE_FIRMWARE);
                 moduleData.Request(sdkParams);
-                string log = "GetFirmwareVersion(): Module: " + moduleData.Description + ", Version: " + moduleData.Version;
-                PrintLog(log);
+                PrintLog("GetFirmwareVersion(): Module: " + moduleData.Description + ", Version: " + moduleData.Version);
             }
             catch (Exception e)
             {
