@@ -5,13 +5,13 @@ using Xunit;
 namespace Program.Tests.VitalSigns;
 
 /// <summary>
-/// One test a job (W1–W5), through WelchAllynControlClass as a COM host drives it.
+/// One test a job, through WelchAllynControlClass as a COM host drives it.
 /// </summary>
 [Collection("VitalSigns")]
 public class PluginJobsTests
 {
     [Fact]
-    public void W1_Initialize_connects_and_follows_device_arrival_and_removal()
+    public void Initialize_connects_and_follows_device_arrival_and_removal()
     {
         var host = new Host();
         Assert.True(host.Plugin.Initialize());
@@ -27,7 +27,7 @@ public class PluginJobsTests
     }
 
     [Fact]
-    public void W2_Data_capture_polls_once_a_second_until_stopped()
+    public void Data_capture_polls_once_a_second_until_stopped()
     {
         var host = new Host();
         host.Plugin.Initialize();
@@ -46,7 +46,7 @@ public class PluginJobsTests
     }
 
     [Fact]
-    public void W3_Readings_reach_their_callbacks_and_clear_follows_a_poll_without_data()
+    public void Readings_reach_their_callbacks_and_clear_follows_a_poll_without_data()
     {
         var host = new Host();
         host.Plugin.Initialize();
@@ -68,7 +68,7 @@ public class PluginJobsTests
     }
 
     [Fact]
-    public void W4_Firmware_version_and_error_details_go_to_the_log()
+    public void Firmware_version_and_error_details_go_to_the_log()
     {
         var host = new Host();
         host.Plugin.Initialize();
@@ -89,7 +89,7 @@ public class PluginJobsTests
     }
 
     [Fact]
-    public void W5_Uninitialize_disconnects_so_devices_are_no_longer_followed()
+    public void Uninitialize_disconnects_so_devices_are_no_longer_followed()
     {
         var host = new Host();
         host.Plugin.Initialize();
