@@ -15,7 +15,7 @@ namespace EvbeRia
         private IntPtr m_stethoscopeReadDataCallback = IntPtr.Zero;
         private IntPtr m_stethoscopeReadDataStoppedCallback = IntPtr.Zero;
         private byte[] m_audioBytes = new byte[4000];
-        private byte[] m_sendBytes = new byte[400];
+        private byte[] m_sendBytes = new byte[Constants.BytesPerSend];
         private int m_writeOffset = 0, m_readOffset = 0;
         private Thread m_audioCaptureThread;
         private bool m_isThreadRunning = false;
@@ -31,7 +31,7 @@ namespace EvbeRia
         {
             if (m_audioCaptureThread != null)
             {
-                if (!m_audioCaptureThread.Join(1000))
+                if (!m_audioCaptureThread.Join(Constants.JoinThreadTimeout))
                 {
                     m_audioCaptureThread.Interrupt();
                 }
@@ -72,7 +72,7 @@ namespace EvbeRia
             // Defaults to true so a mutex timeout still leads to a join and interrupt.
             bool isRunning = true;
 
-            if (m_threadRunningMutex.WaitOne(2000))
+            if (m_threadRunningMutex.WaitOne(Constants.LockDataTimeout))
             {
                 // A started thread that has not yet set its running flag is joined and
                 // interrupted too, so it cannot go on capturing after this stop.
@@ -91,10 +91,10 @@ namespace EvbeRia
 
                     // Waits up to one second for the loop to notice the cleared flag, then
                     // interrupts the thread's sleep or wait, which ends the loop, and waits for it.
-                    if (!m_audioCaptureThread.Join(1000))
+                    if (!m_audioCaptureThread.Join(Constants.JoinThreadTimeout))
                     {
                         m_audioCaptureThread.Interrupt();
-                        m_audioCaptureThread.Join(1000);
+                        m_audioCaptureThread.Join(Constants.JoinThreadTimeout);
                     }
 
                     if (notify)
@@ -176,7 +176,7 @@ namespace EvbeRia
             {
                 // Taken so Stop sees a consistent running flag; if the wait times out the flag
                 // stays false and the loop below never runs.
-                if (m_threadRunningMutex.WaitOne(2000))
+                if (m_threadRunningMutex.WaitOne(Constants.LockDataTimeout))
                 {
                     m_isThreadRunning = true;
                     m_threadRunningMutex.ReleaseMutex();
@@ -191,13 +191,13 @@ namespace EvbeRia
                     if (((m_writeOffset + m_audioBytes.Length) - m_readOffset) % m_audioBytes.Length < m_sendBytes.Length)
                     {
                         // Wait for the next data to arrive
-                        if (count++ > 100)
+                        if (count++ > Constants.ReadDataMaxConsecutiveFailures)
                         {
-                            ReadDataStopped("STETHOSCOPE_READ_TIMED_OUT");
+                            ReadDataStopped(Constants.TimeOutString);
 
                             // If the mutex cannot be taken the loop still exits, leaving
                             // m_isThreadRunning set.
-                            if (!m_threadRunningMutex.WaitOne(2000))
+                            if (!m_threadRunningMutex.WaitOne(Constants.LockDataTimeout))
                             {
                                 break;
                             }
@@ -206,7 +206,7 @@ namespace EvbeRia
                             break;
                         }
 
-                        Thread.Sleep(50);
+                        Thread.Sleep(Constants.ReadSleepDuration);
                     }
                     else
                     {

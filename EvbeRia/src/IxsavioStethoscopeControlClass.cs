@@ -102,7 +102,7 @@ namespace EvbeRia
                     // the stethoscope/Bluetooth is turned off or a Bluetooth adapter is unplugged or plugged back in
                     // without disconnecting, closing, and disposing of the stethoscope. However, DisconnectAsync() and 
                     // WaitFor() can still get stuck, so wait for limited time
-                    int waitDisconnectTimeoutMs = 5000;
+                    int waitDisconnectTimeoutMs = Constants.DisconnectTimeout;
                     // Bounded to 5 seconds so finalization cannot hang on a stuck disconnect.
                     var disconnectSuccess = m_stethoscope.DisconnectAsync().Wait(waitDisconnectTimeoutMs);
                     if (!disconnectSuccess)
@@ -204,7 +204,7 @@ namespace EvbeRia
             }
 
             // Retry connecting to the first found stethoscope (so long as the user isn't disconnecting)
-            for (int retryIdx = 0; !success && retryIdx < 3; ++retryIdx)
+            for (int retryIdx = 0; !success && retryIdx < Constants.ConnectRetries; ++retryIdx)
             {
                 try 
                 {
@@ -215,22 +215,22 @@ namespace EvbeRia
                         return false;
                     }
                     success = ConnectToFirstAvailable(ref id);
-                    if (!success && retryIdx < (3 - 1))
+                    if (!success && retryIdx < (Constants.ConnectRetries - 1))
                     {
-                        Thread.Sleep(200);
+                        Thread.Sleep(Constants.RetryConnectSleepDuration);
                     }
                 }
                 catch (Exception e)
                 {
                     PrintException($"Exception while connecting to stethoscope: {e}");
-                    if (retryIdx < (3 - 1))
+                    if (retryIdx < (Constants.ConnectRetries - 1))
                     {
                         lock (m_userDisconnectedMutex)
                         {
                             // This waits up to 200 ms on the mutex instead of sleeping.
                             // StopConnecting pulses the same object, so a disconnect request cuts
                             // the delay short.
-                            Monitor.Wait(m_userDisconnectedMutex, 200);
+                            Monitor.Wait(m_userDisconnectedMutex, Constants.RetryConnectSleepDuration);
                         }
                     }
                 }
@@ -285,7 +285,7 @@ namespace EvbeRia
                     // the stethoscope/Bluetooth is turned off or a Bluetooth adapter is unplugged or plugged back in
                     // without disconnecting, closing, and disposing of the stethoscope. However, DisconnectAsync() and 
                     // WaitFor() can still get stuck, so wait for limited time
-                    int waitDisconnectTimeoutMs = 5000;
+                    int waitDisconnectTimeoutMs = Constants.DisconnectTimeout;
                     // Bounded to 5 seconds, so a stuck disconnect is logged and Close/Dispose
                     // still run.
                     var disconnectSuccess = m_stethoscope.DisconnectAsync().Wait(waitDisconnectTimeoutMs);
@@ -345,7 +345,7 @@ namespace EvbeRia
         {
             // Retries up to 3 times, stopping as soon as external scanning is active. Calling it
             // while already scanning returns true without doing anything.
-            for (int retryIdx = 0; retryIdx < 3 && !m_isScanningExternally; ++retryIdx)
+            for (int retryIdx = 0; retryIdx < Constants.StartScanningRetries && !m_isScanningExternally; ++retryIdx)
             {
                 try 
                 {
@@ -361,7 +361,7 @@ namespace EvbeRia
                     PrintLog("Starting scanning for stethoscopes externally");
                     // The scan start is bounded to 5 seconds. Only a completed start sets the
                     // external-scanning flag that gates list updates to the host.
-                    if (Task.Run(() => { m_ixsavioDeviceManager.StartBleScan(); }).Wait(5000))
+                    if (Task.Run(() => { m_ixsavioDeviceManager.StartBleScan(); }).Wait(Constants.StartScanningTimeout))
                     {
                         PrintLog("Started scanning for stethoscopes externally");
                         m_isScanningExternally = true;
@@ -413,7 +413,7 @@ namespace EvbeRia
             {
                 if (m_ixsavioDeviceManager != null)
                 {
-                    success = Task.Run(() => { m_ixsavioDeviceManager.StopBleScan(); }).Wait(5000);
+                    success = Task.Run(() => { m_ixsavioDeviceManager.StopBleScan(); }).Wait(Constants.StopScanningTimeout);
                 }
             }
             catch (Exception e)
@@ -445,16 +445,16 @@ namespace EvbeRia
                 }
                 else
                 {
-                    int defaultGain = 1;
+                    int defaultGain = Constants.IxsavioDefaultGain;
                     if (m_stethoscope is IxsavioDuo)
                     {
                         // Increase gain because default is so low
-                        defaultGain = 2;
+                        defaultGain = Constants.IxsavioDuoGain;
                     }
                     else if (m_stethoscope is IxsavioCore2)
                     {
                         // Increase gain because default is so low
-                        defaultGain = 2;
+                        defaultGain = Constants.IxsavioCore2Gain;
                     }
 
                     // A multiplier of 1 or less (including 0 or negative) keeps the default gain.
@@ -650,7 +650,7 @@ namespace EvbeRia
                     // Connect to the stethoscope
                     PrintLog($"Connecting to the stethoscope: {m_stethoscope.Name} {m_stethoscope.FirmwareVersion?.Version} ({m_stethoscope.Id})");
 
-                    int waitConnectTimeoutMs = 10000;
+                    int waitConnectTimeoutMs = Constants.ConnectTimeout;
                     // The connect is bounded to 10 seconds. On timeout the listeners added above
                     // are removed and the method returns at once, without trying the remaining
                     // devices in the list.
@@ -716,7 +716,7 @@ namespace EvbeRia
             int pairIdx;
             // At most 3 pairing attempts, each bounded to 10 seconds. The loop ends early once the
             // device reports paired or the user disconnects.
-            for (pairIdx = 0; pairIdx < 3 && !device.IsPaired && !m_userDisconnected; ++pairIdx)
+            for (pairIdx = 0; pairIdx < Constants.PairRetries && !device.IsPaired && !m_userDisconnected; ++pairIdx)
             {
                 try
                 {
@@ -738,11 +738,11 @@ namespace EvbeRia
                     if (!hadException)
                     {
                         hadException = true;
-                        PrintException($"Pairing Error: Exception while pairing the stethoscope on attempt {pairIdx + 1}/{3}: {e}");
+                        PrintException($"Pairing Error: Exception while pairing the stethoscope on attempt {pairIdx + 1}/{Constants.PairRetries}: {e}");
                     }
                     else
                     {
-                        PrintLog($"Pairing Error: Subsequent exception while pairing the stethoscope on attempt {pairIdx + 1}/{3}: {e}");
+                        PrintLog($"Pairing Error: Subsequent exception while pairing the stethoscope on attempt {pairIdx + 1}/{Constants.PairRetries}: {e}");
                     }
                 }
             }
@@ -750,12 +750,12 @@ namespace EvbeRia
             // Returns true when the device reports paired, or when the loop left before its third
             // pass. That happens after a successful PairAsync break, or when a user disconnect
             // stopped the retries early.
-            return device.IsPaired || pairIdx < 3;
+            return device.IsPaired || pairIdx < Constants.PairRetries;
         }
 
         private bool ScanForStethoscopes()
         {
-            for (int scanIdx = 0; scanIdx < 3 && !m_userDisconnected; ++scanIdx)
+            for (int scanIdx = 0; scanIdx < Constants.ReinitializeRetries && !m_userDisconnected; ++scanIdx)
             {
                 try 
                 {
@@ -768,7 +768,7 @@ namespace EvbeRia
                     PrintLog("Starting scanning for stethoscope");
                     // A scan start that does not finish within 5 seconds counts as a failed
                     // attempt and moves on to the next one.
-                    if (!Task.Run(() => { m_ixsavioDeviceManager.StartBleScan(); }).Wait(5000))
+                    if (!Task.Run(() => { m_ixsavioDeviceManager.StartBleScan(); }).Wait(Constants.StartScanningTimeout))
                     {
                         continue;
                     }
@@ -788,7 +788,7 @@ namespace EvbeRia
                         {
                             // The scan is stopped before returning, so a cancelled connect does
                             // not leave the manager scanning.
-                            Task.Run(() => { m_ixsavioDeviceManager.StopBleScan(); }).Wait(5000);
+                            Task.Run(() => { m_ixsavioDeviceManager.StopBleScan(); }).Wait(Constants.StopScanningTimeout);
                             return false;
                         }
 
@@ -800,7 +800,7 @@ namespace EvbeRia
                     }
 
                     // Scanning stops before connecting, whether detection succeeded or timed out.
-                    Task.Run(() => { m_ixsavioDeviceManager.StopBleScan(); }).Wait(5000);
+                    Task.Run(() => { m_ixsavioDeviceManager.StopBleScan(); }).Wait(Constants.StopScanningTimeout);
 
                     // If a time-post occurred, don't try to connect to the stethoscope
                     if (waitIdx == totalTimeoutMs)
@@ -822,7 +822,7 @@ namespace EvbeRia
             }
 
             // Reached after 3 failed attempts or after a user disconnect stopped the loop.
-            PrintLog($"Failed to get stethoscope to connect to after {3} attempts");
+            PrintLog($"Failed to get stethoscope to connect to after {Constants.ReinitializeRetries} attempts");
             return false;
         }
 
@@ -909,7 +909,7 @@ namespace EvbeRia
             int playIdx;
             // Up to 5 start attempts, each bounded to 5 seconds, with 200 ms between failures. A
             // success breaks out before the pause.
-            for (playIdx = 0; playIdx < 5 && !m_userDisconnected; ++playIdx)
+            for (playIdx = 0; playIdx < Constants.StartStreamingRetries && !m_userDisconnected; ++playIdx)
             {
                 try
                 {
@@ -935,16 +935,16 @@ namespace EvbeRia
                     }
                 }
 
-                Thread.Sleep(200);
+                Thread.Sleep(Constants.RetryStartStreamingSleepDuration);
             }
 
             // Reaching 5 attempts means every start failed. A user disconnect also returns false,
             // but without the retry log.
-            if (playIdx == 5 || m_userDisconnected) // failed to start so disconnect
+            if (playIdx == Constants.StartStreamingRetries || m_userDisconnected) // failed to start so disconnect
             {
                 if (!m_userDisconnected)
                 {
-                    PrintLog($"Failed calling stethoscope Play after {5} retries");
+                    PrintLog($"Failed calling stethoscope Play after {Constants.StartStreamingRetries} retries");
                 }
                 // Returning false here leaves no capture thread created.
                 return false;
