@@ -777,12 +777,11 @@ namespace EvbeRia
                     // Wait until it is connected or we time-out
                     const int connectTimeoutSec = 5;
                     const int waitMs = 100;
-                    // Despite the name, this is a count of polls, not milliseconds: (5 * 1000) /
-                    // 100 = 50 waits of 100 ms each. waitIdx ends equal to 50 only when every wait
-                    // timed out.
-                    const int totalTimeoutMs = (connectTimeoutSec * 1000) / waitMs;
+                    // A count of polls, not milliseconds: (5 * 1000) / 100 = 50 waits of 100 ms
+                    // each. waitIdx ends equal to 50 only when every wait timed out.
+                    const int waitCount = (connectTimeoutSec * 1000) / waitMs;
                     int waitIdx = 0;
-                    for (waitIdx = 0; waitIdx < totalTimeoutMs; ++waitIdx)
+                    for (waitIdx = 0; waitIdx < waitCount; ++waitIdx)
                     {
                         if (UserDisconnected())
                         {
@@ -803,7 +802,7 @@ namespace EvbeRia
                     Task.Run(() => { m_ixsavioDeviceManager.StopBleScan(); }).Wait(Constants.StopScanningTimeout);
 
                     // If a time-post occurred, don't try to connect to the stethoscope
-                    if (waitIdx == totalTimeoutMs)
+                    if (waitIdx == waitCount)
                     {
                         PrintLog($"Failed to get stethoscope to connect to after waiting for {connectTimeoutSec} seconds");
                         continue;
