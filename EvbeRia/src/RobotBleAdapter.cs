@@ -121,7 +121,7 @@ namespace EvbeRia
                     // FromBluetoothAddressAsync completes with null when the system cannot reach
                     // the address; that case is reported as the SDK's not-found exception.
                     if (winrtDevice == null) throw new BleDeviceNotFoundException(deviceId);
-                    return (IBleDevice)new RobotBleDevice(winrtDevice);
+                    return new RobotBleDevice(winrtDevice);
                 });
         }
 
@@ -187,7 +187,7 @@ namespace EvbeRia
         {
             // Task.Run keeps the blocking Wait in WakeUpLink off the caller's thread. The returned
             // task never faults, because WakeUpLink catches everything.
-            return Task.Run(new System.Action(WakeUpLink));
+            return Task.Run(WakeUpLink);
         }
 
         private void WakeUpLink()
@@ -239,7 +239,7 @@ namespace EvbeRia
                     // A failed lookup and a missing service both come back as null rather than as
                     // an exception. With several matches, only the first is used.
                     if (r.Status != GattCommunicationStatus.Success || r.Services.Count == 0) return null;
-                    return (IGattService)new RobotGattService(r.Services[0]);
+                    return new RobotGattService(r.Services[0]);
                 });
         }
 
@@ -300,7 +300,7 @@ namespace EvbeRia
                 {
                     var r = t.GetAwaiter().GetResult();
                     if (r.Status != GattCommunicationStatus.Success || r.Characteristics.Count == 0) return null;
-                    return (IGattCharacteristic)new RobotGattCharacteristic(r.Characteristics[0]);
+                    return new RobotGattCharacteristic(r.Characteristics[0]);
                 });
         }
 
