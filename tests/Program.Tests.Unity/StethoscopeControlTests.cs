@@ -9,7 +9,7 @@ using Xunit;
 namespace Program.Tests.Unity;
 
 /// <summary>
-/// Jobs E1-E7 through IxsavioStethoscopeControlClass as Unity drives it: native callbacks as
+/// IxsavioStethoscopeControlClass as Unity drives it: native callbacks as
 /// function pointers, a simulated Ixsavio Core on the simulated radio playing a 200 Hz tone.
 /// </summary>
 public sealed unsafe class StethoscopeControlTests : IDisposable
@@ -63,7 +63,7 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     }
 
     [Fact]
-    public void E1_StartScanning_ListsTheStethoscope()
+    public void StartScanning_ListsTheStethoscope()
     {
         Assert.True(m_control.StartScanning());
         Assert.Contains($"list add {Id} Ixsavio Core", s_events);
@@ -71,7 +71,7 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     }
 
     [Fact]
-    public void E2_ConnectWithoutId_ConnectsToTheFirstFoundAndNamesIt()
+    public void ConnectWithoutId_ConnectsToTheFirstFoundAndNamesIt()
     {
         Assert.True(m_control.StartScanning());
         string id = "";
@@ -85,7 +85,7 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     }
 
     [Fact]
-    public void E2_ConnectWithNullIdThroughTheDongle_ConnectsToTheFirstFound()
+    public void ConnectWithNullIdThroughTheDongle_ConnectsToTheFirstFound()
     {
         SimulatedRadio.Default.DonglePresent = true;
         string id = null!;
@@ -96,7 +96,7 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     }
 
     [Fact]
-    public void E2_ConnectThatSucceedsOnItsSecondAttempt_ReportsEachBatteryLevelOnce()
+    public void ConnectThatSucceedsOnItsSecondAttempt_ReportsEachBatteryLevelOnce()
     {
         m_stethoscope.BatteryLevel = 87;
         SimulatedRadio.Default.Remove(m_stethoscope.Peripheral);
@@ -114,7 +114,7 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     }
 
     [Fact]
-    public void E3_SetGain_ScalesTheAudio()
+    public void SetGain_ScalesTheAudio()
     {
         StartStreaming(gain: 1);
         double before = PeakOfNext(2000);
@@ -128,7 +128,7 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     }
 
     [Fact]
-    public void E4_AudioCapture_HandsTheToneOverIn400ByteChunksUntilStopped()
+    public void AudioCapture_HandsTheToneOverIn400ByteChunksUntilStopped()
     {
         StartStreaming(gain: 1);
         WaitFor(() => SampleCount() >= SimulatedStethoscope.SampleRate, TimeSpan.FromSeconds(10));
@@ -165,7 +165,7 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     }
 
     [Fact]
-    public void E4_AudioThatArrivesWhileTheHostHandlesTheFirstSampleRate_IsDroppedAndCaptureRuns()
+    public void AudioThatArrivesWhileTheHostHandlesTheFirstSampleRate_IsDroppedAndCaptureRuns()
     {
         // The host takes a while over the zero sample rate that starting the stream reports, so
         // audio arrives before the capture thread is created.
@@ -176,7 +176,7 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     }
 
     [Fact]
-    public void E4_StoppingCapture_EndsTheStethoscopesSubscriptionAndAStartAfterItDeliversEachPacketOnce()
+    public void StoppingCapture_EndsTheStethoscopesSubscriptionAndAStartAfterItDeliversEachPacketOnce()
     {
         StartStreaming(gain: 1);
         Assert.True(m_control.StartOrStopAudioCapture(false));
@@ -190,7 +190,7 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     }
 
     [Fact]
-    public void E5_Streaming_ReportsBatteryAndSampleRate()
+    public void Streaming_ReportsBatteryAndSampleRate()
     {
         m_stethoscope.BatteryLevel = 64;
         StartStreaming(gain: 1);
@@ -200,7 +200,7 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     }
 
     [Fact]
-    public void E6_Disconnect_ReleasesTheStethoscopeWithoutFatalError()
+    public void Disconnect_ReleasesTheStethoscopeWithoutFatalError()
     {
         string id = Id;
         Assert.True(m_control.Connect(1, ref id));
@@ -213,7 +213,7 @@ public sealed unsafe class StethoscopeControlTests : IDisposable
     }
 
     [Fact]
-    public void E7_ConnectToAnIdNoDeviceHas_FailsAndReportsThroughLogAndExceptionCallbacks()
+    public void ConnectToAnIdNoDeviceHas_FailsAndReportsThroughLogAndExceptionCallbacks()
     {
         string id = "00:11:22:33:44:55";
 
