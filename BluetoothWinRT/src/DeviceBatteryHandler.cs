@@ -71,9 +71,8 @@ namespace BluetoothWinRT
 					}
 					else
 					{
-						foreach (GattDeviceService gattDservice in deviceServices.Services)
+						foreach (GattDeviceService service in deviceServices.Services)
 						{
-							GattDeviceService service = gattDservice;
 							if (service != null && service.Uuid.Equals(GattServiceUuids.Battery))
 							{
 								var serviceAccessStatus = await service.RequestAccessAsync();
@@ -92,9 +91,8 @@ namespace BluetoothWinRT
 									BatteryUpdateFailed(string.Format("ERROR: Failed to get device characteristics: {0}", batteryChrs));
 									break;
 								}
-								foreach (GattCharacteristic gattBatteryLevelChrs in batteryChrs.Characteristics)
+								foreach (GattCharacteristic characteristic in batteryChrs.Characteristics)
 								{
-									GattCharacteristic characteristic = gattBatteryLevelChrs;
 									if (characteristic != null && characteristic.Uuid.Equals(GattCharacteristicUuids.BatteryLevel))
 									{
 										GattReadResult readResult = await characteristic.ReadValueAsync();

@@ -142,11 +142,7 @@ namespace BluetoothWinRT
 
 		private DevicePairingKinds GetSelectedCeremonies()
 		{
-			DevicePairingKinds pairingKinds =
-                DevicePairingKinds.ConfirmOnly |
-                DevicePairingKinds.ProvidePin;
-
-			return pairingKinds;
+			return DevicePairingKinds.ConfirmOnly | DevicePairingKinds.ProvidePin;
 		}
 
 		private void PairingRequestedHandler(DeviceInformationCustomPairing sender, DevicePairingRequestedEventArgs args)
