@@ -519,7 +519,7 @@ namespace BluetoothWinRT
 		/// <summary>
 		/// Handles the DeviceWatcher.EnumerationCompleted event.
 		/// </summary>
-		private void Watcher_EnumerationCompleted(DeviceWatcher sender, object obj)
+		private void Watcher_EnumerationCompleted(DeviceWatcher sender, object args)
 		{
 			this.PrintLog("In Watcher_EnumerationCompleted");
 		}
@@ -527,7 +527,7 @@ namespace BluetoothWinRT
 		/// <summary>
 		/// Handles the DeviceWatcher.Stopped event.
 		/// </summary>
-		private void Watcher_Stopped(DeviceWatcher sender, object obj)
+		private void Watcher_Stopped(DeviceWatcher sender, object args)
 		{
 		}
 
