@@ -27,12 +27,12 @@ static class BluetoothExample
         watcher.LogMessageEvent += message => Console.WriteLine("  log: " + FirstLine(message));
         watcher.m_deviceCustomPair.LogMessageEvent += message => Console.WriteLine("  pair log: " + FirstLine(message));
 
-        Console.WriteLine("B1: watch and list");
+        Console.WriteLine("Watch and list");
         watcher.StartWatcher();
         WaitUntil(() => watcher.GetDeviceList().Count(d => d.base64String.Length > 0) >= 3);
         PrintList(watcher);
 
-        Console.WriteLine("B2: pair by confirming and with a PIN");
+        Console.WriteLine("Pair by confirming and with a PIN");
         ManualResetEventSlim reported = new ManualResetEventSlim();
         watcher.m_deviceCustomPair.ReportPairingResultEvent += (paired, wasPairing, name, id, status) =>
         {
@@ -55,7 +55,7 @@ static class BluetoothExample
         WaitUntil(() => watcher.GetDeviceList().Count(d => d.isPaired) >= 2);
         PrintList(watcher);
 
-        Console.WriteLine("B3: battery levels");
+        Console.WriteLine("Battery levels");
         DeviceBatteryHandler battery = new DeviceBatteryHandler();
         ManualResetEventSlim read = new ManualResetEventSlim();
         battery.BatteryUpdateEvent += (id, level) => { Console.WriteLine($"  battery of {id}: {level}%"); read.Set(); };
@@ -71,7 +71,7 @@ static class BluetoothExample
             }
         }
 
-        Console.WriteLine("B2: unpair");
+        Console.WriteLine("Unpair");
         foreach (SimulatedPeripheral peripheral in new[] { oximeter, cuff })
         {
             reported.Reset();
@@ -81,7 +81,7 @@ static class BluetoothExample
         WaitUntil(() => !watcher.GetDeviceList().Any(d => d.isPaired));
         PrintList(watcher);
 
-        Console.WriteLine("B1, B3: the thermometer leaves");
+        Console.WriteLine("The thermometer leaves");
         SimulatedRadio.Default.Remove(thermometer);
         WaitUntil(() => watcher.GetDeviceList().Count < 3);
         PrintList(watcher);

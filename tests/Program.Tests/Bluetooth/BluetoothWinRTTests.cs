@@ -8,8 +8,9 @@ using Xunit;
 namespace Program.Tests.Bluetooth;
 
 /// <summary>
-/// Jobs B1–B3 of 006 over simulated peripherals on the default simulated radio. Every test
-/// class that puts peripherals on that radio joins this collection, so none run at once.
+/// 006's watching, pairing and battery reading over simulated peripherals on the default
+/// simulated radio. Every test class that puts peripherals on that radio joins this collection,
+/// so none run at once.
 /// </summary>
 [Collection("SimulatedRadio")]
 public class BluetoothWinRTTests
@@ -18,7 +19,7 @@ public class BluetoothWinRTTests
     static readonly Guid BatteryLevel = new Guid("00002a19-0000-1000-8000-00805f9b34fb");
 
     [Fact]
-    public void B1_WatcherListsDevicesAsTheyAreAddedUpdatedAndRemoved()
+    public void WatcherListsDevicesAsTheyAreAddedUpdatedAndRemoved()
     {
         SimulatedPeripheral paired = new SimulatedPeripheral(0xB10000000001, "Paired one") { Glyph = Png(24, 16) };
         paired.Pair();
@@ -55,7 +56,7 @@ public class BluetoothWinRTTests
     }
 
     [Fact]
-    public void B2_PairsByConfirmingAndWithAPinThenUnpairs()
+    public void PairsByConfirmingAndWithAPinThenUnpairs()
     {
         SimulatedPeripheral confirm = new SimulatedPeripheral(0xB20000000001, "Confirm") { PairingKind = SimulatedPairingKind.ConfirmOnly };
         SimulatedPeripheral pin = new SimulatedPeripheral(0xB20000000002, "Pin") { PairingKind = SimulatedPairingKind.ProvidePin, Pin = "0815" };
@@ -98,7 +99,7 @@ public class BluetoothWinRTTests
     }
 
     [Fact]
-    public void B2_PairWithAnUnknownIdIsLoggedWithoutAResult()
+    public void PairWithAnUnknownIdIsLoggedWithoutAResult()
     {
         DeviceWatcherHelper helper = new DeviceWatcherHelper();
         List<string> log = new List<string>();
@@ -114,7 +115,7 @@ public class BluetoothWinRTTests
     }
 
     [Fact]
-    public void B3_ReadBatteryLevelReportsTheLevelTheDeviceHolds()
+    public void ReadBatteryLevelReportsTheLevelTheDeviceHolds()
     {
         SimulatedPeripheral device = new SimulatedPeripheral(0xB30000000001, "Battery");
         device.AddService(BatteryService).AddCharacteristic(BatteryLevel, CharacteristicProperties.Read, new byte[] { 42 });
@@ -136,7 +137,7 @@ public class BluetoothWinRTTests
     }
 
     [Fact]
-    public void B3_ReadBatteryLevelOfADeviceOutOfReachReportsAFailure()
+    public void ReadBatteryLevelOfADeviceOutOfReachReportsAFailure()
     {
         SimulatedPeripheral device = new SimulatedPeripheral(0xB30000000002, "Unreachable") { IsConnectable = false };
         device.AddService(BatteryService).AddCharacteristic(BatteryLevel, CharacteristicProperties.Read, new byte[] { 42 });
@@ -146,7 +147,7 @@ public class BluetoothWinRTTests
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void B3_ReadBatteryLevelOfADeviceWithoutABatteryLevelReportsAFailure(bool batteryService)
+    public void ReadBatteryLevelOfADeviceWithoutABatteryLevelReportsAFailure(bool batteryService)
     {
         SimulatedPeripheral device = new SimulatedPeripheral(0xB30000000003, "No level");
         if (batteryService)
