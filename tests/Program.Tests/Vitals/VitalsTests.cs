@@ -7,7 +7,7 @@ namespace Program.Tests.Vitals;
 
 public class VitalsTests
 {
-    // A1: events, scan, connect, device list, disconnect and error codes through the declarations.
+    // Events, scan, connect, device list, disconnect and error codes through the declarations.
     [Fact]
     public void ScanRaisesArrivalRemovalAndCompleteAndConnectListsAndFailsWithErrorCodes()
     {
